@@ -1,0 +1,13 @@
+namespace TORTEZA.VMReader
+{
+    /// <summary>
+    /// Holds no state.
+    /// </summary>
+    class ExceptionMessages
+    {
+        public ExceptionMessages()
+        {
+        }
+
+    }
+}

@@ -1,0 +1,15 @@
+namespace TORTEZA.VMReader
+{
+    /// <summary>
+    /// Holds no state.
+    /// </summary>
+    class Globals
+    {
+        public Globals()
+        {
+
+        }
+
+       
+    }
+}

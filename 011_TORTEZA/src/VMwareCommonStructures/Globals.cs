@@ -1,0 +1,12 @@
+using System;
+
+namespace TORTEZA.VMwareCommonStructures
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    [Serializable]
+    class Globals
+    {
+    }
+}
