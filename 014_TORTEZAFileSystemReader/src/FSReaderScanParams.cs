@@ -1,0 +1,10 @@
+using System;
+
+namespace TORTEZA.FileSystemReader
+{
+    [Serializable]
+    public class FSReaderScanParams
+    {
+        public SCAN_FILTER ScanFilter { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace TORTEZA.FileSystemReader
+{
+    public abstract class IFileSystemReaderFactory
+    {
+        public abstract IFileSystemReader CreateInstance(FileSystemReaderParams p_objFileSystemReaderParams);
+    }
+}

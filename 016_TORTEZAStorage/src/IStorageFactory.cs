@@ -1,0 +1,7 @@
+namespace TORTEZA.Storage
+{
+    public abstract class IStorageFactory
+    {
+        public abstract IStorageReader CreateInstance(StorageParams p_objStorageParams);
+    }
+}
