@@ -1,0 +1,54 @@
+#!/usr/bin/env bash
+# Makes the FAT32 test disk and its VHD and VMDK forms, gzip'd beside this script.
+# Needs Debian's fdisk (sfdisk), dosfstools, mtools, qemu-utils and perl.
+# Disk: 40 MiB (FAT32 needs 65525 clusters), MBR, one partition of type 0x0B from sector 2048, FAT32 with 512-byte clusters:
+#   /README.TXT                       small file
+#   /A long file name for the test.txt long name
+#   /BIG.BIN                          1.5 MB, byte i = (i*7+3) % 251, laid over a freed gap
+#   /MAIL.PST                         for the scan filter
+#   /DOCS/NOTE.TXT, /DOCS/SUB/DEEP.TXT  two levels of folders
+#   /GONE.TXT                         deleted (mdel), its entry left marked
+# Every file's modification time is 2020-05-17 10:20:30.
+set -euo pipefail
+here=$(cd "$(dirname "$0")" && pwd)
+work=$(mktemp -d)
+trap 'rm -rf "$work"' EXIT
+cd "$work"
+
+stamp() { touch -d '2020-05-17 10:20:30' "$@"; }
+printf 'Hello from the FAT32 test disk.\n' > README.TXT
+printf 'A file with a long name.\n' > long.txt
+perl -e 'print chr(($_*7+3)%251) for 0..1499999' > BIG.BIN
+printf '!BDN fake pst\n' > MAIL.PST
+printf 'Note in DOCS.\n' > NOTE.TXT
+printf 'Deep in DOCS/SUB.\n' > DEEP.TXT
+head -c 3000 /dev/zero | tr '\0' 'g' > GONE.TXT
+printf 'gap filler\n' > GAP.TXT
+stamp README.TXT long.txt BIG.BIN MAIL.PST NOTE.TXT DEEP.TXT GONE.TXT GAP.TXT
+
+truncate -s 40M disk.img
+printf 'label: dos\nstart=2048, type=b\n' | sfdisk -q disk.img
+truncate -s $(( (81920 - 2048) * 512 )) part.img
+mkfs.vfat -F 32 -s 1 -S 512 -n TESTFAT32 part.img > /dev/null 2>&1
+export MTOOLS_SKIP_CHECK=1
+mcopy -m -i part.img README.TXT ::/README.TXT
+mcopy -m -i part.img GAP.TXT ::/GAP.TXT
+mcopy -m -i part.img GONE.TXT ::/GONE.TXT
+mmd -i part.img ::/DOCS ::/DOCS/SUB
+mcopy -m -i part.img NOTE.TXT ::/DOCS/NOTE.TXT
+mcopy -m -i part.img DEEP.TXT ::/DOCS/SUB/DEEP.TXT
+mdel -i part.img ::/GAP.TXT
+mcopy -m -i part.img BIG.BIN ::/BIG.BIN
+mcopy -m -i part.img long.txt "::/A long file name for the test.txt"
+mcopy -m -i part.img MAIL.PST ::/MAIL.PST
+mdel -i part.img ::/GONE.TXT
+dd if=part.img of=disk.img bs=512 seek=2048 conv=notrunc status=none
+
+qemu-img convert -f raw -O vpc -o subformat=fixed disk.img fat32-fixed.vhd
+qemu-img convert -f raw -O vpc -o subformat=dynamic disk.img fat32-dynamic.vhd
+qemu-img convert -f raw -O vmdk -o subformat=monolithicSparse disk.img fat32-sparse.vmdk
+qemu-img convert -f raw -O vmdk -o subformat=monolithicFlat disk.img fat32-flat.vmdk
+cp disk.img fat32.img
+for f in fat32.img fat32-fixed.vhd fat32-dynamic.vhd fat32-sparse.vmdk fat32-flat.vmdk fat32-flat-flat.vmdk; do
+  gzip -9n < "$f" > "$here/$f.gz"
+done
