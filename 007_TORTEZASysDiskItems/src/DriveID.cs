@@ -92,8 +92,7 @@ namespace TORTEZA.SysDiskItems
 		}
 
 		/// <summary>
-		/// Starts at index 0, so the reader ID slot is parsed as the item type and every later
-		/// field shifts by one; the returned object keeps an empty reader ID.
+		/// Reads the reader ID, then the four drive fields, in the order IDToString writes them.
 		/// </summary>
 		public DriveID StringToID(string p_strID)
 		{
@@ -103,6 +102,7 @@ namespace TORTEZA.SysDiskItems
 				string[] IdComponents = p_strID.Split(GenericID.SEP.ToCharArray());
 				MemberInfo[] members = objDriveId.GetType().GetMembers();
 				int index            = 0;
+				objDriveId.m_ReaderID = IdComponents[index++];
 				this.InitObject(ref objDriveId, IdComponents, members, ref index);
 			}
 			catch(Exception ex)
