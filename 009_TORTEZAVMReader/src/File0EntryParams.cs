@@ -1,4 +1,3 @@
-using TORTEZA.SysDiskItems.DiskItems;
 using TORTEZA.SysDiskItems;
 using TORTEZA.VMwareCommon;
 using System.Collections;

@@ -119,11 +119,11 @@ namespace TORTEZA.VMReader
 
 				bool bIsDriveSupported = false;
 
-				if(ItemType.typeNTFS == partInfo.driveType)
+				if((int)PartType.NTFS == partInfo.driveType)
 				{
 					bIsDriveSupported = SetDriveID(curPartition,bIsDriveSupported);
 					
-					curPartition.FileSystem = PartType.typeNTFS;
+					curPartition.FileSystem = PartType.NTFS;
 
 					// Byte 11 holds bytes per sector and byte 48 the MFT cluster, as in the NTFS
 					// boot sector.

@@ -155,7 +155,7 @@ namespace TORTEZA.VMReader
 										
 				bool bIsDriveSupported = false;
 					
-				if( VMwareCommon.ItemType.typeNTFS == partInfo.driveType )
+				if( (int)PartType.NTFS == partInfo.driveType )
 				{
 					// SetDriveID decides whether the drive counts as supported; only NTFS
 					// partitions reach this call.

@@ -6,14 +6,14 @@ namespace TORTEZA.VMReader
 	{
 		internal uint Sectors;
 
-		public ulong SectToBytes
+		public long SectToBytes
 		{
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				// Multiplying by 512UL does the math in 64 bits, so large sector counts do not
 				// overflow.
-				return (Sectors * 512UL);//512 Bytes is one sector's length.
+				return (long)(Sectors * 512UL);//512 Bytes is one sector's length.
 			}
 		}
 	}

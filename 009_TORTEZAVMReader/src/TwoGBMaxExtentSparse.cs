@@ -3,7 +3,6 @@ using System.IO;
 
 using TORTEZA.SysDiskItems;
 using TORTEZA.VMwareCommon;
-using TORTEZA.SysDiskItems.DiskItems;
 
 
 namespace TORTEZA.VMReader
@@ -83,7 +82,7 @@ namespace TORTEZA.VMReader
                     BinaryReader objBinReader = new BinaryReader(objBootMemStream);
 
                     bool bFSFound = false;
-                    if (partInfo.driveType == (int)eDriveTypes.NTFS)
+                    if (partInfo.driveType == (int)PartType.NTFS)
                     {
                         bFSFound = SetDriveID(vmDrive, bFSFound);
 

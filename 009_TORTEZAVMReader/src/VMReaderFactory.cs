@@ -146,8 +146,8 @@ namespace TORTEZA.VMReader
 
 							header.compressAlgorithm = binReader.ReadUInt16();
 
-							ulong descOffset = header.descriptorOffset.SectToBytes;
-							ulong descSize = header.descriptorSize.SectToBytes;
+							ulong descOffset = (ulong)header.descriptorOffset.SectToBytes;
+							ulong descSize = (ulong)header.descriptorSize.SectToBytes;
 							ulong fileLength = (ulong)readFileStream.Length;
 
 							// Rejects descriptors past the end of the file or too large for a

@@ -11,14 +11,6 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.CompilerServices;
 namespace TORTEZA.VMReader
 {
-    public enum VMDKType
-    {
-        monolithicFlat,
-        monoithicSparse,
-        twoGbMaxExtentSparse,
-        twoGbMaxExtentFlat
-    }
-
     public abstract class VMReaderManager : IDiskReader
     {
 
@@ -216,8 +208,8 @@ namespace TORTEZA.VMReader
                 return;
             }
             String strPoint = ".";
-            String strColonslash = ":\\";
-            String slash = "\\";
+            String strColonslash = ":" + Path.DirectorySeparatorChar;
+            String slash = Path.DirectorySeparatorChar.ToString();
             ReadParams rdParams = null;
             File0EntryParams parseEntries = null;
             byte[] bytArrReadFile = null;
@@ -1729,7 +1721,7 @@ namespace TORTEZA.VMReader
                             continue;
                         }
 
-                        if (RecoveryMode.Undelete == m_RecoveryMode && genericItem.m_bIsDeleted)
+                        if (RecoveryMode.Normal == m_RecoveryMode && genericItem.m_bIsDeleted)
                         {
                             continue;
                         }
@@ -1847,7 +1839,7 @@ namespace TORTEZA.VMReader
             string[] strSplit = null;
             try
             {
-                strSplit = p_InodePath.Split("\\".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                strSplit = p_InodePath.Split(new char[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
                 if (null != strSplit && strSplit.Length > 0)
                 {
                     arrRetValues = new ArrayList();
