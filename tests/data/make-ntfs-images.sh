@@ -1,0 +1,55 @@
+#!/usr/bin/env bash
+# Makes the NTFS test disk and its three VMDK forms, gzip'd beside this script.
+# Needs Debian's fdisk (sfdisk), ntfs-3g (mkntfs and a FUSE mount, so root), qemu-utils and perl.
+# Disk: 8 MiB, MBR, one partition of type 0x07 from sector 2048, NTFS (mkntfs, 4 KiB clusters),
+# written through an ntfs-3g mount:
+#   /README.TXT                             small file, resident in its MFT record
+#   /A long file name for the NTFS test.txt long name
+#   /BIG.BIN                                300000 bytes, byte i = (i*7+3) % 251, non-resident,
+#                                           in two runs: its halves are written around SPLIT.TXT
+#   /SPLIT.TXT                              5000 bytes of 'm'
+#   /Docs/NOTE.TXT                          modified 2019-01-02 08:00:00
+#   /Docs/Sub/DEEP.TXT                      two levels of folders
+#   /GONE.TXT                               3000 bytes of 'g', deleted
+# Every other file's modification time is 2020-05-17 10:20:30.
+# Outputs: ntfs-sparse.vmdk (monolithicSparse), ntfs-flat.vmdk + ntfs-flat-flat.vmdk
+# (monolithicFlat), ntfs-2gb.vmdk + ntfs-2gb-f001.vmdk (twoGbMaxExtentFlat). Unpack each kind
+# into its own folder: with several .vmdk in one folder the reader takes the smallest as descriptor.
+set -euo pipefail
+export TZ=UTC
+here=$(cd "$(dirname "$0")" && pwd)
+work=$(mktemp -d)
+mnt="$work/mnt"
+trap 'mountpoint -q "$mnt" && umount "$mnt"; rm -rf "$work"' EXIT
+cd "$work"
+
+truncate -s 8M disk.img
+printf 'label: dos\nstart=2048, type=7\n' | sfdisk -q disk.img
+truncate -s $(( (16384 - 2048) * 512 )) part.img
+mkntfs -Q -F -q -p 2048 -H 255 -S 63 -L TESTNTFS part.img 2> /dev/null
+
+mkdir "$mnt"
+ntfs-3g part.img "$mnt"
+printf 'Hello from the NTFS test disk.\n' > "$mnt/README.TXT"
+printf 'A file with a long name.\n' > "$mnt/A long file name for the NTFS test.txt"
+perl -e 'print chr(($_*7+3)%251) for 0..299999' > big.bin
+head -c 150000 big.bin > "$mnt/BIG.BIN"
+head -c 5000 /dev/zero | tr '\0' 'm' > "$mnt/SPLIT.TXT"
+tail -c +150001 big.bin >> "$mnt/BIG.BIN"
+mkdir -p "$mnt/Docs/Sub"
+printf 'Note in Docs.\n' > "$mnt/Docs/NOTE.TXT"
+printf 'Deep in Docs/Sub.\n' > "$mnt/Docs/Sub/DEEP.TXT"
+head -c 3000 /dev/zero | tr '\0' 'g' > "$mnt/GONE.TXT"
+touch -d '2020-05-17 10:20:30' "$mnt/README.TXT" "$mnt/A long file name for the NTFS test.txt" \
+  "$mnt/BIG.BIN" "$mnt/SPLIT.TXT" "$mnt/Docs/Sub/DEEP.TXT" "$mnt/GONE.TXT"
+touch -d '2019-01-02 08:00:00' "$mnt/Docs/NOTE.TXT"
+rm "$mnt/GONE.TXT"
+umount "$mnt"
+dd if=part.img of=disk.img bs=512 seek=2048 conv=notrunc status=none
+
+qemu-img convert -f raw -O vmdk -o subformat=monolithicSparse disk.img ntfs-sparse.vmdk
+qemu-img convert -f raw -O vmdk -o subformat=monolithicFlat disk.img ntfs-flat.vmdk
+qemu-img convert -f raw -O vmdk -o subformat=twoGbMaxExtentFlat disk.img ntfs-2gb.vmdk
+for f in ntfs-sparse.vmdk ntfs-flat.vmdk ntfs-flat-flat.vmdk ntfs-2gb.vmdk ntfs-2gb-f001.vmdk; do
+  gzip -9n < "$f" > "$here/$f.gz"
+done
