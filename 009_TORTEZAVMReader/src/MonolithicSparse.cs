@@ -177,7 +177,9 @@ namespace TORTEZA.VMReader
 					// 4096 = 16384.
 					long lMFTSeekOffeset = curPartition.m_lMFTClusterNo * curPartition.ClusterSize;
 					int iRemainder1 = 0;
-					int iGtEntry1 = this.virtualOffToGrainPos(lMFTSeekOffeset, out iRemainder1 );
+					int iGtEntry1 = this.virtualOffToGrainPos(lMFTSeekOffeset + iRemainder, out iRemainder1 );
+					// getMFTOffset adds this to the grain: the MFT's own place inside its grain.
+					curPartition.m_iPartPosRem = iRemainder1;
 
 					// The MFT entry is found from the partition's own grain table position, not
 					// the disk start.

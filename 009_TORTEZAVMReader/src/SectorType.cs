@@ -2,6 +2,7 @@ using System.Runtime.CompilerServices;
 
 namespace TORTEZA.VMReader
 {
+	[System.Serializable]
 	public struct SectorType
 	{
 		internal uint Sectors;

@@ -15,6 +15,7 @@ namespace TORTEZA.VMReader
 	class VMDrive : Drive
 	{
 		internal static Logger.ExceptionLogger m_objLogFile;
+		[NonSerialized]
 		internal VMReaderManager m_VMReader;
 		internal int m_iRootInodeNo;
 

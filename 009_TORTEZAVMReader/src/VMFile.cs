@@ -22,6 +22,7 @@ namespace TORTEZA.VMReader
         internal int m_iResDtOffset;
         internal uint m_dwMftParentDir;
         internal DriveID m_objDriveID;
+        [NonSerialized]
         internal VMReaderManager m_VMReader;
 
          internal VMFile()
@@ -93,6 +94,7 @@ namespace TORTEZA.VMReader
                      if (Offset + p_Size > base.Size)
                      {
                          p_Size = (int)(base.Size - Offset);
+                         objReadParams.Size = p_Size;
                      }
                      bytBuffer = m_VMReader.Read(objReadParams);
                  }

@@ -119,8 +119,8 @@ namespace TORTEZA.VMReader
 			
 				if(ExtentType.SPARSE == extent.extType)
 				{
-					// Only sparse extents take an offset, from the last field.
-					extent.Offset = long.Parse(splitInfo[splitInfo.Length - 1]);
+					// Only sparse extents take an offset, from the last field when it has one.
+					long.TryParse(splitInfo[splitInfo.Length - 1], out extent.Offset);
 				}
 			
 				success = true;

@@ -668,7 +668,7 @@ namespace TORTEZA.VMReader
                         if (fileOffset <= clusterSize && hardLink <= clusterSize)
                         {
                             temBuffer = getBlkFrmDataRun(objDrive.m_PartStartOffset.SectToBytes,
-                                (long)p_objReadParams.m_arrStartOffsets[index], fileOffset, p_objReadParams.Size);
+                                (long)p_objReadParams.m_arrStartOffsets[index], fileOffset, p_objReadParams.Size - iStrmPosition);
                             System.Array.Copy(temBuffer, 0, bytArrBuf, iStrmPosition, temBuffer.Length);
                             iStrmPosition += temBuffer.Length;
                         }
@@ -676,13 +676,14 @@ namespace TORTEZA.VMReader
                         {
                             int iSize = (int)(clusterSize - fileOffset);
                             temBuffer = getBlkFrmDataRun(objDrive.m_PartStartOffset.SectToBytes,
-                                (long)p_objReadParams.m_arrStartOffsets[0], fileOffset, iSize);
+                                (long)p_objReadParams.m_arrStartOffsets[index], fileOffset, iSize);
                             System.Array.Copy(temBuffer, 0, bytArrBuf, iStrmPosition, temBuffer.Length);
                             iStrmPosition += temBuffer.Length;
                         }
                         fileOffset -= clusterSize;
                         hardLink -= clusterSize;
-                        fileOffset -= iStrmPosition;
+                        // Once a run has been read into, the next run is read from its start.
+                        fileOffset = Math.Max(fileOffset, 0);
                         index++;
                     }
                 }
@@ -1917,7 +1918,7 @@ namespace TORTEZA.VMReader
                 Int64 mftPos = 1024;
                 Int64 mftSize = mftFile.Size;
                 rdParams = new ReadParams(false, mftPos, 1024, 0, mftFile.m_arrStartOffsets,mftFile.m_arrAllocClusters,mftFile.m_objFileID);
-                while (mftPos <= mftSize && !m_StopFlag)
+                while (mftPos < mftSize && !m_StopFlag)
                 {
                     rdParams.lOffset = mftPos;
                     bytArrReadFile = Read(rdParams);
@@ -2426,7 +2427,7 @@ namespace TORTEZA.VMReader
                 if (getDrive(p_objDriveID.m_DriveIndexOrID, out objVmDrive) &&
                     objVmDrive.m_dictFolderIDToChildItems.TryGetValue(objVmDrive.m_iRootInodeNo, out arrChildItems))
                 {
-                    readFoldersRecursively(ref uiFolderCnt, arrChildItems, objVmDrive);                    
+                    readFoldersRecursively(ref uiFolderCnt, arrChildItems, objVmDrive, objVmDrive.m_iRootInodeNo);                    
                 }
             }
             catch (Exception ex)
@@ -2437,7 +2438,7 @@ namespace TORTEZA.VMReader
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void readFoldersRecursively(ref uint uiFolderCnt, ArrayList arrSubItems, VMDrive vmDrive)
+        private void readFoldersRecursively(ref uint uiFolderCnt, ArrayList arrSubItems, VMDrive vmDrive, int p_iParentInode)
         {
             try
             {
@@ -2448,16 +2449,18 @@ namespace TORTEZA.VMReader
                     {
                         break;
                     }
-                    objItemParam = new ItemParams(uiFolderCnt, vmDrive.m_iRootInodeNo, vmDrive,currItemInode, false, true);
-                    if (processItem(ref objItemParam))
+                    objItemParam = new ItemParams(uiFolderCnt, p_iParentInode, vmDrive,currItemInode, false, true);
+                    if (processItem(ref objItemParam) && objItemParam.m_objGenericItem.m_bIsFolder)
                     {
+                        uiFolderCnt = objItemParam.m_uiItemCnt;
                         ArrayList arrInnerSubItems = null;
                         VMFolder objFolder = (VMFolder)objItemParam.m_objGenericItem;
                         IDParser idParser = new IDParser(objFolder.m_objFolderID.m_FolderIndexOrID);
                         
-                        if (vmDrive.m_dictFolderIDToChildItems.TryGetValue(idParser.m_iInodeNo, out arrInnerSubItems))
+                        // The root "." is a child of itself: it is not walked again.
+                        if (idParser.m_iInodeNo != p_iParentInode && vmDrive.m_dictFolderIDToChildItems.TryGetValue(idParser.m_iInodeNo, out arrInnerSubItems))
                         {
-                            readFoldersRecursively(ref uiFolderCnt, arrInnerSubItems, vmDrive);
+                            readFoldersRecursively(ref uiFolderCnt, arrInnerSubItems, vmDrive, idParser.m_iInodeNo);
                         }
 
                     }
@@ -2475,7 +2478,7 @@ namespace TORTEZA.VMReader
             UInt32 uiItemCnt = 0;
             try
             {
-                int iFldNo = int.Parse(p_objFolderItemsID.m_FolderIndexOrID);
+                int iFldNo = new IDParser(p_objFolderItemsID.m_FolderIndexOrID).m_iInodeNo;
                 ArrayList arrSubItemInodes = new ArrayList();
                 VMDrive vmDrive;
                 if (getDrive(p_objFolderItemsID.m_DriveIndexOrID, out vmDrive) &&
@@ -2490,6 +2493,7 @@ namespace TORTEZA.VMReader
                         }
                         objItemParam = new ItemParams(uiItemCnt, iFldNo, vmDrive,currItemInode, true,true);
                         processItem(ref objItemParam);
+                        uiItemCnt = objItemParam.m_uiItemCnt;
                     }
                     if (null != objItemParam)
                     {

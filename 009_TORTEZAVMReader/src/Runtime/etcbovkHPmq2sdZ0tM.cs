@@ -443,6 +443,7 @@ namespace TORTEZA.VMReader
 
 namespace TORTEZA.VMReader
 {
+	[System.Serializable]
 	public struct GrainTableEntry
 	{
 		internal short extentIndex;
@@ -647,6 +648,7 @@ namespace TORTEZA.VMReader
 
 namespace TORTEZA.VMReader
 {
+	[System.Serializable]
 	public struct VMExtent
 	{
 		internal Access extAccess;
