@@ -292,6 +292,23 @@ namespace TORTEZA.VMWareReader
         public TORTEZA.FileSystemItems.PartitionInfo[] GetPartitions()
         {
             TORTEZA.FileSystemItems.PartitionInfo[] l_objPartitions = null;
+            List<TORTEZA.FileSystemItems.PartitionInfo> l_objPartLst = new List<TORTEZA.FileSystemItems.PartitionInfo>();
+            for (int l_intPartIdx = 0; l_intPartIdx < PartInfoLst.Count; l_intPartIdx++)
+            {
+                VMwareCommonStructures.PartitionInfo l_objPartInfo = (VMwareCommonStructures.PartitionInfo)PartInfoLst[l_intPartIdx];
+                if (l_objPartInfo.PartStartOff.Sectors == 0)
+                    continue;
+                TORTEZA.FileSystemItems.PartitionInfo l_objPartition = new TORTEZA.FileSystemItems.PartitionInfo();
+                if (l_objPartInfo.driveType == 7)
+                    l_objPartition.FileSystemType = FileSystemType.NTFS;
+                if (l_objPartInfo.driveType == 11)
+                    l_objPartition.FileSystemType = FileSystemType.FAT32;
+                l_objPartition.PartitionLabel = "Partition" + l_intPartIdx;
+                l_objPartition.Offset = l_objPartInfo.PartStartOff.Sectors;
+                l_objPartition.TotalSpace = l_objPartInfo.PartSize.Sectors;
+                l_objPartLst.Add(l_objPartition);
+            }
+            l_objPartitions = l_objPartLst.ToArray();
             return l_objPartitions;
         }
         
@@ -340,7 +357,8 @@ namespace TORTEZA.VMWareReader
                 if (m_objAppVar.m_blStopScan) break;
                 CurrentScanningPart = (VMwareCommonStructures.PartitionInfo)PartInfoLst[l_intPartitionCount];
                 VMwareCommonStructures.StreamObjects.SetFileSysReader(p_objFSReader);
-                p_objFSReader.NormalScan(p_objScanParams);
+                if (p_objFSReader.NormalScan(p_objScanParams))
+                    l_blResult = true;
                 l_intPartitionCount++;
             }
             return l_blResult;
@@ -502,7 +520,7 @@ namespace TORTEZA.VMWareReader
 
             try
             {
-                VMStreamObjects.GetVMReaderMgr().GetMBR(ref l_objMBRSect);
+                VMStreamObjects.GetVMReaderMgr().GetMBR(out l_objMBRSect);
                 l_objMemoryStream = new MemoryStream(l_objMBRSect);
                 l_objBinaryReader = new BinaryReader(l_objMemoryStream);
                 l_objMemoryStream.Position = 446;// 0x1BE;
@@ -518,6 +536,7 @@ namespace TORTEZA.VMWareReader
                     l_objPartInfo.driveType = l_objBinaryReader.ReadByte();
                     l_objBinaryReader.BaseStream.Position += 3;
                     l_objPartInfo.PartStartOff.Sectors = l_objBinaryReader.ReadUInt32();
+                    l_objPartInfo.PartSize.Sectors = l_objBinaryReader.ReadUInt32();
                     PartInfoLst.Add(l_objPartInfo);
                     if (l_objPartInfo.PartStartOff.Sectors != 0)
                     {
@@ -527,7 +546,7 @@ namespace TORTEZA.VMWareReader
                             int l_iGrainOff = 0;
                             int l_i32Idx = 0;
                             Int64 l_intTableOff = 0;
-                            l_i32Idx = VMStreamObjects.GetVMReaderMgr().virtualOffToGrainPos((l_objPartInfo.PartStartOff.Sectors) * 512L, ref l_iGrainOff);
+                            l_i32Idx = VMStreamObjects.GetVMReaderMgr().virtualOffToGrainPos((l_objPartInfo.PartStartOff.Sectors) * 512L, out l_iGrainOff);
                             l_intTableOff = VMStreamObjects.GetVMReaderMgr().m_FirstGrainEntry.EntryFileOffset + l_i32Idx;
                             StreamObjects.GetBinReader().BaseStream.Position = l_intTableOff;
                             l_intTableOff = StreamObjects.GetBinReader().ReadUInt32();
@@ -556,7 +575,6 @@ namespace TORTEZA.VMWareReader
                             }
                         }
                     }
-                    l_objBinaryReader.BaseStream.Position += 4;
                 }
             }
             catch (Exception ex)
@@ -577,11 +595,11 @@ namespace TORTEZA.VMWareReader
 
             if (VMStreamObjects.GetVMReaderMgr().GetType().ToString().Contains("MonolithicSparse"))
             {
-                l_iRet = VMStreamObjects.GetVMReaderMgr().virtualOffToGrainPos((long)(CurrentScanningPart.PartStartOff.SectToBytes), ref l_intGrainOff);
+                l_iRet = VMStreamObjects.GetVMReaderMgr().virtualOffToGrainPos((long)(CurrentScanningPart.PartStartOff.SectToBytes), out l_intGrainOff);
                 l_i64RealoffToUse = l_iRet + VMStreamObjects.GetVMReaderMgr().m_FirstGrainEntry.EntryFileOffset;
 
                 p_lngOffset -= StreamObjects.GetFileSysReader().PartitionOffset;
-                l_iRet = VMStreamObjects.GetVMReaderMgr().virtualOffToGrainPos(p_lngOffset, ref l_intGrainOff);
+                l_iRet = VMStreamObjects.GetVMReaderMgr().virtualOffToGrainPos(p_lngOffset, out l_intGrainOff);
                 l_intTableOff = l_i64RealoffToUse + l_iRet;
                 StreamObjects.GetBinReader().BaseStream.Position = l_intTableOff;
                 l_intTableOff = StreamObjects.GetBinReader().ReadUInt32();
@@ -656,11 +674,11 @@ namespace TORTEZA.VMWareReader
             p_btBuffer = null;
             if (VMStreamObjects.GetVMReaderMgr().GetType().ToString().Contains("MonolithicSparse"))
             {
-                l_i32Idx = VMStreamObjects.GetVMReaderMgr().virtualOffToGrainPos((long)(CurrentScanningPart.PartStartOff.SectToBytes), ref l_intGrainOff);
+                l_i32Idx = VMStreamObjects.GetVMReaderMgr().virtualOffToGrainPos((long)(CurrentScanningPart.PartStartOff.SectToBytes), out l_intGrainOff);
                 l_i64RealoffToUse = l_i32Idx + VMStreamObjects.GetVMReaderMgr().m_FirstGrainEntry.EntryFileOffset;
 
                 p_lngOffset -= StreamObjects.GetFileSysReader().PartitionOffset;
-                l_i32Idx = VMStreamObjects.GetVMReaderMgr().virtualOffToGrainPos(p_lngOffset, ref l_intGrainOff);
+                l_i32Idx = VMStreamObjects.GetVMReaderMgr().virtualOffToGrainPos(p_lngOffset, out l_intGrainOff);
                 l_intTableOff = l_i64RealoffToUse + l_i32Idx;
                 StreamObjects.GetBinReader().BaseStream.Position = l_intTableOff;
                 l_intTableOff = StreamObjects.GetBinReader().ReadUInt32();
@@ -668,7 +686,7 @@ namespace TORTEZA.VMWareReader
             }
             else
                 l_ui64Offset = (ulong)p_lngOffset;
-            VMStreamObjects.GetVMReaderMgr().getBuffer((Int64)l_ui64Offset, (int)p_lngSize, ref p_btBuffer);
+            VMStreamObjects.GetVMReaderMgr().getBuffer((Int64)l_ui64Offset, (int)p_lngSize, out p_btBuffer);
             if(p_btBuffer !=null)
                 l_iRet = p_btBuffer.Length;
             return l_iRet;
@@ -729,7 +747,7 @@ namespace TORTEZA.VMWareReader
                             if (m_objAppVar.m_blStopScan)
                                 return;
 
-                            l_iRet = VMStreamObjects.GetVMReaderMgr().virtualOffToGrainPos((long)(CurrentScanningPart.PartStartOff.SectToBytes) + CurrentFileOffsets[l_intOffItr] + l_lngTotalSize, ref l_intGrainOff);
+                            l_iRet = VMStreamObjects.GetVMReaderMgr().virtualOffToGrainPos((long)(CurrentScanningPart.PartStartOff.SectToBytes) + CurrentFileOffsets[l_intOffItr] + l_lngTotalSize, out l_intGrainOff);
                             l_i64RealoffToUse = l_iRet + VMStreamObjects.GetVMReaderMgr().m_FirstGrainEntry.EntryFileOffset;
                             StreamObjects.GetBinReader().BaseStream.Position = l_i64RealoffToUse;
                             l_intTableOffRead = StreamObjects.GetBinReader().ReadUInt32();
