@@ -638,7 +638,7 @@ namespace TORTEZA.FAT32Reader
             objMemStream = new MemoryStream(p_btBootSector);
             objBinReader = new BinaryReader(objMemStream);
             objPartInfo = new PartitionInfo();
-            objPartInfo.FileSystemType = FileSystemType.FileSystem32;
+            objPartInfo.FileSystemType = FileSystemType.FAT32;
             // The label is fixed, and the total size is the sector count at offset 32 times
             // BytesPerSector. BytesPerSector must already be set, since it is -1 until metadata is
             // read.
