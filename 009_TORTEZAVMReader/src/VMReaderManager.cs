@@ -11,14 +11,6 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.CompilerServices;
 namespace TORTEZA.VMReader
 {
-    public enum VMDKType
-    {
-        monolithicFlat,
-        monoithicSparse,
-        twoGbMaxExtentSparse,
-        twoGbMaxExtentFlat
-    }
-
     public abstract class VMReaderManager : IDiskReader
     {
 
@@ -216,8 +208,8 @@ namespace TORTEZA.VMReader
                 return;
             }
             String strPoint = ".";
-            String strColonslash = ":\\";
-            String slash = "\\";
+            String strColonslash = ":" + Path.DirectorySeparatorChar;
+            String slash = Path.DirectorySeparatorChar.ToString();
             ReadParams rdParams = null;
             File0EntryParams parseEntries = null;
             byte[] bytArrReadFile = null;
@@ -676,7 +668,7 @@ namespace TORTEZA.VMReader
                         if (fileOffset <= clusterSize && hardLink <= clusterSize)
                         {
                             temBuffer = getBlkFrmDataRun(objDrive.m_PartStartOffset.SectToBytes,
-                                (long)p_objReadParams.m_arrStartOffsets[index], fileOffset, p_objReadParams.Size);
+                                (long)p_objReadParams.m_arrStartOffsets[index], fileOffset, p_objReadParams.Size - iStrmPosition);
                             System.Array.Copy(temBuffer, 0, bytArrBuf, iStrmPosition, temBuffer.Length);
                             iStrmPosition += temBuffer.Length;
                         }
@@ -684,13 +676,14 @@ namespace TORTEZA.VMReader
                         {
                             int iSize = (int)(clusterSize - fileOffset);
                             temBuffer = getBlkFrmDataRun(objDrive.m_PartStartOffset.SectToBytes,
-                                (long)p_objReadParams.m_arrStartOffsets[0], fileOffset, iSize);
+                                (long)p_objReadParams.m_arrStartOffsets[index], fileOffset, iSize);
                             System.Array.Copy(temBuffer, 0, bytArrBuf, iStrmPosition, temBuffer.Length);
                             iStrmPosition += temBuffer.Length;
                         }
                         fileOffset -= clusterSize;
                         hardLink -= clusterSize;
-                        fileOffset -= iStrmPosition;
+                        // Once a run has been read into, the next run is read from its start.
+                        fileOffset = Math.Max(fileOffset, 0);
                         index++;
                     }
                 }
@@ -1729,7 +1722,7 @@ namespace TORTEZA.VMReader
                             continue;
                         }
 
-                        if (RecoveryMode.Undelete == m_RecoveryMode && genericItem.m_bIsDeleted)
+                        if (RecoveryMode.Normal == m_RecoveryMode && genericItem.m_bIsDeleted)
                         {
                             continue;
                         }
@@ -1847,7 +1840,7 @@ namespace TORTEZA.VMReader
             string[] strSplit = null;
             try
             {
-                strSplit = p_InodePath.Split("\\".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                strSplit = p_InodePath.Split(new char[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries);
                 if (null != strSplit && strSplit.Length > 0)
                 {
                     arrRetValues = new ArrayList();
@@ -1925,7 +1918,7 @@ namespace TORTEZA.VMReader
                 Int64 mftPos = 1024;
                 Int64 mftSize = mftFile.Size;
                 rdParams = new ReadParams(false, mftPos, 1024, 0, mftFile.m_arrStartOffsets,mftFile.m_arrAllocClusters,mftFile.m_objFileID);
-                while (mftPos <= mftSize && !m_StopFlag)
+                while (mftPos < mftSize && !m_StopFlag)
                 {
                     rdParams.lOffset = mftPos;
                     bytArrReadFile = Read(rdParams);
@@ -2434,7 +2427,7 @@ namespace TORTEZA.VMReader
                 if (getDrive(p_objDriveID.m_DriveIndexOrID, out objVmDrive) &&
                     objVmDrive.m_dictFolderIDToChildItems.TryGetValue(objVmDrive.m_iRootInodeNo, out arrChildItems))
                 {
-                    readFoldersRecursively(ref uiFolderCnt, arrChildItems, objVmDrive);                    
+                    readFoldersRecursively(ref uiFolderCnt, arrChildItems, objVmDrive, objVmDrive.m_iRootInodeNo);                    
                 }
             }
             catch (Exception ex)
@@ -2445,7 +2438,7 @@ namespace TORTEZA.VMReader
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void readFoldersRecursively(ref uint uiFolderCnt, ArrayList arrSubItems, VMDrive vmDrive)
+        private void readFoldersRecursively(ref uint uiFolderCnt, ArrayList arrSubItems, VMDrive vmDrive, int p_iParentInode)
         {
             try
             {
@@ -2456,16 +2449,18 @@ namespace TORTEZA.VMReader
                     {
                         break;
                     }
-                    objItemParam = new ItemParams(uiFolderCnt, vmDrive.m_iRootInodeNo, vmDrive,currItemInode, false, true);
-                    if (processItem(ref objItemParam))
+                    objItemParam = new ItemParams(uiFolderCnt, p_iParentInode, vmDrive,currItemInode, false, true);
+                    if (processItem(ref objItemParam) && objItemParam.m_objGenericItem.m_bIsFolder)
                     {
+                        uiFolderCnt = objItemParam.m_uiItemCnt;
                         ArrayList arrInnerSubItems = null;
                         VMFolder objFolder = (VMFolder)objItemParam.m_objGenericItem;
                         IDParser idParser = new IDParser(objFolder.m_objFolderID.m_FolderIndexOrID);
                         
-                        if (vmDrive.m_dictFolderIDToChildItems.TryGetValue(idParser.m_iInodeNo, out arrInnerSubItems))
+                        // The root "." is a child of itself: it is not walked again.
+                        if (idParser.m_iInodeNo != p_iParentInode && vmDrive.m_dictFolderIDToChildItems.TryGetValue(idParser.m_iInodeNo, out arrInnerSubItems))
                         {
-                            readFoldersRecursively(ref uiFolderCnt, arrInnerSubItems, vmDrive);
+                            readFoldersRecursively(ref uiFolderCnt, arrInnerSubItems, vmDrive, idParser.m_iInodeNo);
                         }
 
                     }
@@ -2483,7 +2478,7 @@ namespace TORTEZA.VMReader
             UInt32 uiItemCnt = 0;
             try
             {
-                int iFldNo = int.Parse(p_objFolderItemsID.m_FolderIndexOrID);
+                int iFldNo = new IDParser(p_objFolderItemsID.m_FolderIndexOrID).m_iInodeNo;
                 ArrayList arrSubItemInodes = new ArrayList();
                 VMDrive vmDrive;
                 if (getDrive(p_objFolderItemsID.m_DriveIndexOrID, out vmDrive) &&
@@ -2498,6 +2493,7 @@ namespace TORTEZA.VMReader
                         }
                         objItemParam = new ItemParams(uiItemCnt, iFldNo, vmDrive,currItemInode, true,true);
                         processItem(ref objItemParam);
+                        uiItemCnt = objItemParam.m_uiItemCnt;
                     }
                     if (null != objItemParam)
                     {
