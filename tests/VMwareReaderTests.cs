@@ -87,8 +87,9 @@ namespace TORTEZA.Tests
                 VMwareReader objReader = Open(strFolder, p_strImages[0], p_blSparse);
                 List<SysFile> lstFiles = new List<SysFile>();
                 List<SysFolder> lstFolders = new List<SysFolder>();
-                objReader.eFileFound += lstFiles.Add;
-                objReader.eFolderFound += lstFolders.Add;
+                // Handlers as a caller's: not serializable, and not saved with the scan.
+                objReader.eFileFound += f => lstFiles.Add(f);
+                objReader.eFolderFound += f => lstFolders.Add(f);
 
                 Assert.True(objReader.Scan(All()));
                 FileSystemItems.PartitionInfo objPart = Assert.Single(objReader.GetPartitions());

@@ -26,8 +26,11 @@ namespace TORTEZA.VMWareReader
         private SCAN_FILTER m_objScanFilter = null;
         private FileSystemReaderParams m_objFSReaderParams = null;
 
+        [NonSerialized]
         private FileFound m_delFileFound;
+        [NonSerialized]
         private FolderFound m_delFolderFound;
+        [NonSerialized]
         private UpdateProgress m_delUpdatePercent;
 
         #endregion
