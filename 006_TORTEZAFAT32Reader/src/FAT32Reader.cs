@@ -1650,8 +1650,8 @@ namespace TORTEZA.FAT32Reader
                             strParentFolderName = path;
                             // The parent folder name is the path segment just before the file
                             // name.
-                            strParentFolderName = strParentFolderName.Substring(0, strParentFolderName.LastIndexOf('\\'));
-                            strParentFolderName = strParentFolderName.Substring(strParentFolderName.LastIndexOf('\\') + 1);
+                            strParentFolderName = strParentFolderName.Substring(0, strParentFolderName.LastIndexOf(Path.DirectorySeparatorChar));
+                            strParentFolderName = strParentFolderName.Substring(strParentFolderName.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                             p_objFile.ParentFolderNames.Add(strParentFolderName);
                             strParentFolderName = string.Empty;
                         }
@@ -1952,7 +1952,7 @@ namespace TORTEZA.FAT32Reader
         {
             if (p_strPath != null)
             {
-                if (p_strPath.Equals(".\\."))
+                if (p_strPath.Equals("." + Path.DirectorySeparatorChar + "."))
                 {
                     // The "." volume entry combined with the root "." becomes the partition root.
                     p_strPath = PartitionName + Path.DirectorySeparatorChar;
@@ -1963,7 +1963,7 @@ namespace TORTEZA.FAT32Reader
                     // name is prefixed.
                     if (p_strPath.StartsWith("."))
                     {
-                        p_strPath = p_strPath.Remove(0, p_strPath.IndexOf("\\") + 1);
+                        p_strPath = p_strPath.Remove(0, p_strPath.IndexOf(Path.DirectorySeparatorChar) + 1);
                     }
                     p_strPath = PartitionName + Path.DirectorySeparatorChar + p_strPath;
                 }
