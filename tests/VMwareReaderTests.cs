@@ -108,8 +108,9 @@ namespace TORTEZA.Tests
                 Assert.Equal(Enumerable.Repeat((byte)'g', 3000), Content(objGone));
 
                 SysFile objReadme = lstFiles.Single(f => f.Name == "README.TXT");
-                FolderID objRoot = objReadme.FileID.ParentFolderID;
-                SysFolder objDocs = Assert.Single(objReader.GetSubFolders(objRoot), f => f.Name == "DOCS");
+                SysFolder objDocs = lstFolders.Single(f => f.Name == "DOCS");
+                FolderID objRoot = new FolderID { FolderNodeNumber = objDocs.ParentFolderID, ReaderID = objDocs.FolderID.ReaderID };
+                Assert.Single(objReader.GetSubFolders(objRoot), f => f.Name == "DOCS");
                 Assert.Equal("SUB", Assert.Single(objReader.GetSubFolders(objDocs.FolderID)).Name);
                 lstFiles.Clear();
                 Assert.True(objReader.GetFolderFiles(objDocs.FolderID));
