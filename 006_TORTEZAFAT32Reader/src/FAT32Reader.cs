@@ -314,10 +314,10 @@ namespace TORTEZA.FAT32Reader
 
             SysFile objFile = null;
 
-            // The root listing is keyed by a fixed folder node number. Only the files recorded
+            // The root listing is keyed by the root folder's sector. Only the files recorded
             // under that key are returned. Names beginning with "$" are left out, and the result
             // is null when there is none.
-            if (FolderToSubObjectsMap.TryGetValue(8176, out objSubObjects))
+            if (FolderToSubObjectsMap.TryGetValue(RootDirOffset / BytesPerSector, out objSubObjects))
             {
                 foreach (var subObject in objSubObjects)
                 {
@@ -546,15 +546,12 @@ namespace TORTEZA.FAT32Reader
                     else
                     {
                         intReadSize = this.BytesPerCluster;
-                        // A large read from the file's start goes cluster by cluster and appends
-                        // each piece. It stops only when the total equals p_intSize, so a short
-                        // read from the callback keeps the loop going.
+                        // A large read that starts in the first cluster goes cluster by cluster
+                        // and appends each piece. It stops only when the total equals p_intSize,
+                        // so a short read from the callback keeps the loop going.
                         while (intReadBytes != p_intSize)
                         {
-                            if ((p_intSize - intReadBytes) < this.BytesPerCluster)
-                            {
-                                intReadSize = p_intSize - intReadBytes;
-                            }
+                            intReadSize = (int)Math.Min(p_intSize - intReadBytes, this.BytesPerCluster - p_lngOffset);
                             if (intReadBytes != 0)
                             {
                                 if (nextClusterNo == 0)
@@ -571,7 +568,7 @@ namespace TORTEZA.FAT32Reader
 
                             if (m_delGetBuffer != null)
                             {
-                                intActiualReadBytes = m_delGetBuffer(out buffer, lngDataAreaOffset + PartitionOffset, ((long)intReadSize));
+                                intActiualReadBytes = m_delGetBuffer(out buffer, lngDataAreaOffset + p_lngOffset + PartitionOffset, ((long)intReadSize));
                             }
 
                             if (p_btBuffer == null)
@@ -587,7 +584,7 @@ namespace TORTEZA.FAT32Reader
 
 
                             intReadBytes += intActiualReadBytes;
-                            p_lngOffset += this.BytesPerCluster;
+                            p_lngOffset = 0;
                         }
 
                     }
@@ -887,7 +884,7 @@ namespace TORTEZA.FAT32Reader
             bool blisLongName = false;
             string strLongFileName = null;
             string strFileName = null;
-            int intParentClusterNo = 0;
+            int intParentClusterNo = (int)p_uintStartClusterNumber;
 
             try
             {
@@ -1222,9 +1219,9 @@ namespace TORTEZA.FAT32Reader
                         intOffset += 0x0020;
                         if (intOffset >= BytesPerCluster)
                         {
-                            // The next cluster is looked up from intParentClusterNo, the cluster
-                            // number taken from this directory's "." entry. It is not taken from
-                            // p_uintStartClusterNumber.
+                            // The next cluster is looked up from intParentClusterNo: the cluster
+                            // this node was read from, or the one named by this directory's "."
+                            // entry.
                             uint uintStartClusterNumber = (uint)intParentClusterNo;
                             uint uintClusterNumber = CalculateNextClusterNumberFromFAT(ref uintStartClusterNumber);
                             // Values below 2 and values of 0x0FFFFFF7 and above end the
@@ -1521,7 +1518,7 @@ namespace TORTEZA.FAT32Reader
                 }
 
                 p_objFile.Name = p_strFileName;
-                p_objFile.LastAccess = this.GetDateTime(p_objShrotFileEntry.LastAccessDate, (uint)p_objShrotFileEntry.LastAccessDate);
+                p_objFile.LastAccess = this.GetDateTime(p_objShrotFileEntry.LastAccessDate, (uint)0);
                 p_objFile.Modified = this.GetDateTime(p_objShrotFileEntry.ModifyDate, p_objShrotFileEntry.ModifyTime);
                 p_objFile.Created = this.GetDateTime(p_objShrotFileEntry.CreateDate, p_objShrotFileEntry.CreateTime);
 
@@ -2065,7 +2062,7 @@ namespace TORTEZA.FAT32Reader
             uint uintStartClusterNumber = 0;
             long lngOldParentID = 0;
 
-            // This start cluster is passed by reference, but ReadNode never uses it.
+            // The root starts at cluster 2; a subfolder's "." entry gives its own cluster.
             uintStartClusterNumber = 2;
             lngOldParentID = p_lngOffset / this.BytesPerSector;
 
@@ -2165,7 +2162,7 @@ namespace TORTEZA.FAT32Reader
                 {
                     return false;
                 }
-                if (p_objType.IsPrimitive || p_objType.IsEnum || p_objType == typeof(string) || p_objType == typeof(decimal)
+                if (p_objType.IsPrimitive || p_objType.IsEnum || p_objType == typeof(string) || p_objType == typeof(object) || p_objType == typeof(decimal)
                     || p_objType == typeof(DateTime) || p_objType == typeof(TimeSpan) || p_objType == typeof(Guid) || p_objType == typeof(Nullable<>))
                 {
                     return true;
