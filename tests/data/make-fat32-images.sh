@@ -4,7 +4,7 @@
 # Disk: 40 MiB (FAT32 needs 65525 clusters), MBR, one partition of type 0x0B from sector 2048, FAT32 with 512-byte clusters:
 #   /README.TXT                       small file
 #   /A long file name for the test.txt long name
-#   /BIG.BIN                          1.5 MB, byte i = (i*7+3) % 251, laid over a freed gap
+#   /BIG.BIN                          1.5 MB, byte i = (i*7+3) % 251 (mtools lays it in one run)
 #   /MAIL.PST                         for the scan filter
 #   /DOCS/NOTE.TXT, /DOCS/SUB/DEEP.TXT  two levels of folders
 #   /GONE.TXT                         deleted (mdel), its entry left marked
