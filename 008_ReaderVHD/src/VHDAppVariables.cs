@@ -12,7 +12,7 @@ namespace Reader_VHD
         /// The numeric values are fixed on purpose, so a disk type number read from the image can
         /// be cast straight to this enum.
         /// </summary>
-        internal enum VHDtype { Fixed = 2, dynamic = 3 }
+        internal enum VHDtype { Fixed = 2, Dynamic = 3 }
         internal string m_strFilePath;
         internal string m_strReaderID;
         internal SysFile m_objFileToPreview;                                   

@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
+using TORTEZA;
 using TORTEZA.FileSystemItems;
 using TORTEZA.FileSystemReader;
 using TORTEZA.FileSystemReaderManager;
@@ -142,7 +144,8 @@ namespace Reader_VHD
     public SysFile[] GetFiles(FileID[] p_objFileIDs)
     {
       SysFile[] objFiles = null;
-
+      for (var i = 0; i < m_objAppVar.m_Partitions.Length && objFiles == null; i++)
+        objFiles = StreamObjects.GetFileSysReader(i).ReadFileNodes(p_objFileIDs);
       return objFiles;
     }
 
@@ -264,8 +267,9 @@ namespace Reader_VHD
         if (!File.Exists(p_filePath))
           return false;
 
-        objReaderStream = File.Open(p_filePath, FileMode.Open, FileAccess.Read, FileShare.Read);
-        objFSReader = (IFileSystemReader) objBinFormatter.Deserialize(objReaderStream);
+        for (var i = 0; i < m_objAppVar.m_Partitions.Length; i++)
+          if (!StreamObjects.GetFileSysReader(i).DeSerialize(p_filePath))
+            return false;
       }
       catch (Exception ex)
       {
@@ -288,6 +292,11 @@ namespace Reader_VHD
     public List<SysFolder> GetSubFolders(FolderID p_objFolderID)
     {
       SysFolder[] arrDirInfos = null;
+      object[] arrObjects = null;
+      for (var i = 0; i < m_objAppVar.m_Partitions.Length && arrObjects == null; i++)
+        arrObjects = StreamObjects.GetFileSysReader(i).GetFolderObjects(p_objFolderID);
+      if (arrObjects != null)
+        arrDirInfos = arrObjects.OfType<SysFolder>().ToArray();
       var objSubFolders = new List<SysFolder>(arrDirInfos ?? new SysFolder[0]);
       return objSubFolders;
     }
@@ -296,6 +305,7 @@ namespace Reader_VHD
     {
       var intBytesRead = 0;
       p_btBuffer = null;
+      intBytesRead = Read(FileToPreview.FileID, out p_btBuffer, p_lngOffset, p_intSize);
       return intBytesRead;
     }
 
@@ -303,6 +313,8 @@ namespace Reader_VHD
     {
       var intBytesRead = 0;
       p_btBuffer = null;
+      for (var i = 0; i < m_objAppVar.m_Partitions.Length && intBytesRead == 0; i++)
+        intBytesRead = StreamObjects.GetFileSysReader(i).Read(p_objFileID, out p_btBuffer, p_lngOffset, p_intSize);
       return intBytesRead;
     }
 
