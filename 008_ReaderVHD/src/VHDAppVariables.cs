@@ -32,6 +32,11 @@ namespace Reader_VHD
         internal PartitionInfo[] m_Partitions;
         internal PartitionInfo m_objPartition;
         internal bool m_blStopScan;
+        /// <summary>
+        /// Set while Scan runs: only then are found files' offsets mapped through the block table,
+        /// so files raised again (GetAllFiles) keep the offsets mapped once.
+        /// </summary>
+        internal bool m_blScanning;
 
         public VHDAppVariables()
         {

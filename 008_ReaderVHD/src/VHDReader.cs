@@ -108,6 +108,11 @@ namespace Reader_VHD
         p_objFSReaderParams.PartitionName = "Partition" + i;
         p_objFSReaderParams.BootSectorBlock = GetBootSectorBlock(m_objAppVar.m_Partitions[i].Offset);
         StreamObjects.AddFileSysReader(objFSreaderMan.GetFileSystemReader(p_objFSReaderParams));
+        StreamObjects.GetFileSysReader(i).eFileFoundEvent += m_objFileSystemReader_eFileFoundEvent;
+        StreamObjects.GetFileSysReader(i).eFolderFoundEvent += m_objFileSystemReader_eFolderFoundEvent;
+        StreamObjects.GetFileSysReader(i).eGetBufferEvent += m_objFileSystemReader_eGetBufferEvent;
+        StreamObjects.GetFileSysReader(i).eUpdatePercent += m_objFileSystemReader_eUpdatePercent;
+        m_objAppVar.m_objPartition = m_objAppVar.m_Partitions[i];
       }
     }
 
@@ -162,8 +167,8 @@ namespace Reader_VHD
           arrObjects = StreamObjects.GetFileSysReader(i).GetFolderObjects(p_objFolderID);
           foreach (var objFileObj in arrObjects)
           {
-            objFileToAdd = (SysFile) objFileObj;
-            if (eFileFound != null)
+            objFileToAdd = objFileObj as SysFile;
+            if (eFileFound != null && objFileToAdd != null)
               eFileFound(objFileToAdd);
           }
 
@@ -335,15 +340,12 @@ namespace Reader_VHD
       try
       {
         m_objScanFilter = p_objScanParams.ScanFilter;
+        m_objAppVar.m_blScanning = true;
 
         for (var i = 0; i < m_objAppVar.m_Partitions.Length; i++)
         {
           if (m_objAppVar.m_blStopScan)
             break;
-          StreamObjects.GetFileSysReader(i).eFileFoundEvent += m_objFileSystemReader_eFileFoundEvent;
-          StreamObjects.GetFileSysReader(i).eFolderFoundEvent += m_objFileSystemReader_eFolderFoundEvent;
-          StreamObjects.GetFileSysReader(i).eGetBufferEvent += m_objFileSystemReader_eGetBufferEvent;
-          StreamObjects.GetFileSysReader(i).eUpdatePercent += m_objFileSystemReader_eUpdatePercent;
           m_objAppVar.m_objPartition = m_objAppVar.m_Partitions[i];
 
           if (StreamObjects.GetFileSysReader(i).NormalScan(p_objScanParams))
@@ -355,6 +357,7 @@ namespace Reader_VHD
         m_objHelper.LogError(ex);
       }
 
+      m_objAppVar.m_blScanning = false;
       return blMatch;
     }
 
@@ -395,7 +398,7 @@ namespace Reader_VHD
           uiSector = uiSector/512;
 
           objdataOffset = getDataOffset(uiSector, m_objAppVar.m_BlockSizeInSectors);
-          lngOffset = ReadOffsetFromBlockAllocationTable(objdataOffset);
+          lngOffset = ReadOffsetFromBlockAllocationTable(objdataOffset) + lngOffset%512;
           iNoOfBytes = (int) lngSize;
           iSize = ReadData(out btBuffer, ref lngOffset, ref iNoOfBytes);
         }
@@ -425,7 +428,7 @@ namespace Reader_VHD
       {
         if (eFileFound != null)
         {
-          if ((m_objAppVar.m_fileType == VHDAppVariables.VHDtype.Dynamic) &&
+          if (m_objAppVar.m_blScanning && (m_objAppVar.m_fileType == VHDAppVariables.VHDtype.Dynamic) &&
               (m_objAppVar.m_Partitions[0].FileSystemType == FileSystemType.NTFS))
           {
             var j = 0;
@@ -457,7 +460,7 @@ namespace Reader_VHD
             objFile.Sizes = lstFileSizes;
             eFileFound(objFile);
           }
-          else if ((m_objAppVar.m_fileType == VHDAppVariables.VHDtype.Dynamic) &&
+          else if (m_objAppVar.m_blScanning && (m_objAppVar.m_fileType == VHDAppVariables.VHDtype.Dynamic) &&
                    (m_objAppVar.m_Partitions[0].FileSystemType == FileSystemType.FAT32))
           {
             var j = 0;
@@ -537,7 +540,12 @@ namespace Reader_VHD
                 objFileToAdd = (SysFile) objFileObj;
 
                 if (p_objSearchParams.FilterType.ToString().Equals("none", StringComparison.OrdinalIgnoreCase))
+                {
+                  if (!string.IsNullOrEmpty(objFileToAdd.Name) && !string.IsNullOrEmpty(p_objSearchParams.TextToSearch) &&
+                      objFileToAdd.Name.ToLower().Contains(p_objSearchParams.TextToSearch.ToLower()) && eFileFound != null)
+                    eFileFound(objFileToAdd);
                   continue;
+                }
 
                 if (p_objSearchParams.FilterType.ToString().Equals("created", StringComparison.OrdinalIgnoreCase))
                   dtFile = objFileToAdd.Created;
@@ -563,12 +571,6 @@ namespace Reader_VHD
                   }
                 }
               }
-            }
-            else if (!string.IsNullOrEmpty(objFileToAdd.Name) &&
-                     objFileToAdd.Name.ToLower().Contains(p_objSearchParams.TextToSearch.ToLower()))
-            {
-              if (eFileFound != null)
-                eFileFound(objFileToAdd);
             }
           }
         }
