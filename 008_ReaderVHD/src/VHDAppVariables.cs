@@ -12,7 +12,7 @@ namespace Reader_VHD
         /// The numeric values are fixed on purpose, so a disk type number read from the image can
         /// be cast straight to this enum.
         /// </summary>
-        internal enum VHDtype { Fixed = 2, dynamic = 3 }
+        internal enum VHDtype { Fixed = 2, Dynamic = 3 }
         internal string m_strFilePath;
         internal string m_strReaderID;
         internal SysFile m_objFileToPreview;                                   
@@ -32,6 +32,11 @@ namespace Reader_VHD
         internal PartitionInfo[] m_Partitions;
         internal PartitionInfo m_objPartition;
         internal bool m_blStopScan;
+        /// <summary>
+        /// Set while Scan runs: only then are found files' offsets mapped through the block table,
+        /// so files raised again (GetAllFiles) keep the offsets mapped once.
+        /// </summary>
+        internal bool m_blScanning;
 
         public VHDAppVariables()
         {

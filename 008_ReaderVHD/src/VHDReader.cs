@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
+using TORTEZA;
 using TORTEZA.FileSystemItems;
 using TORTEZA.FileSystemReader;
 using TORTEZA.FileSystemReaderManager;
@@ -106,6 +108,11 @@ namespace Reader_VHD
         p_objFSReaderParams.PartitionName = "Partition" + i;
         p_objFSReaderParams.BootSectorBlock = GetBootSectorBlock(m_objAppVar.m_Partitions[i].Offset);
         StreamObjects.AddFileSysReader(objFSreaderMan.GetFileSystemReader(p_objFSReaderParams));
+        StreamObjects.GetFileSysReader(i).eFileFoundEvent += m_objFileSystemReader_eFileFoundEvent;
+        StreamObjects.GetFileSysReader(i).eFolderFoundEvent += m_objFileSystemReader_eFolderFoundEvent;
+        StreamObjects.GetFileSysReader(i).eGetBufferEvent += m_objFileSystemReader_eGetBufferEvent;
+        StreamObjects.GetFileSysReader(i).eUpdatePercent += m_objFileSystemReader_eUpdatePercent;
+        m_objAppVar.m_objPartition = m_objAppVar.m_Partitions[i];
       }
     }
 
@@ -142,7 +149,8 @@ namespace Reader_VHD
     public SysFile[] GetFiles(FileID[] p_objFileIDs)
     {
       SysFile[] objFiles = null;
-
+      for (var i = 0; i < m_objAppVar.m_Partitions.Length && objFiles == null; i++)
+        objFiles = StreamObjects.GetFileSysReader(i).ReadFileNodes(p_objFileIDs);
       return objFiles;
     }
 
@@ -159,8 +167,8 @@ namespace Reader_VHD
           arrObjects = StreamObjects.GetFileSysReader(i).GetFolderObjects(p_objFolderID);
           foreach (var objFileObj in arrObjects)
           {
-            objFileToAdd = (SysFile) objFileObj;
-            if (eFileFound != null)
+            objFileToAdd = objFileObj as SysFile;
+            if (eFileFound != null && objFileToAdd != null)
               eFileFound(objFileToAdd);
           }
 
@@ -264,8 +272,9 @@ namespace Reader_VHD
         if (!File.Exists(p_filePath))
           return false;
 
-        objReaderStream = File.Open(p_filePath, FileMode.Open, FileAccess.Read, FileShare.Read);
-        objFSReader = (IFileSystemReader) objBinFormatter.Deserialize(objReaderStream);
+        for (var i = 0; i < m_objAppVar.m_Partitions.Length; i++)
+          if (!StreamObjects.GetFileSysReader(i).DeSerialize(p_filePath))
+            return false;
       }
       catch (Exception ex)
       {
@@ -288,6 +297,11 @@ namespace Reader_VHD
     public List<SysFolder> GetSubFolders(FolderID p_objFolderID)
     {
       SysFolder[] arrDirInfos = null;
+      object[] arrObjects = null;
+      for (var i = 0; i < m_objAppVar.m_Partitions.Length && arrObjects == null; i++)
+        arrObjects = StreamObjects.GetFileSysReader(i).GetFolderObjects(p_objFolderID);
+      if (arrObjects != null)
+        arrDirInfos = arrObjects.OfType<SysFolder>().ToArray();
       var objSubFolders = new List<SysFolder>(arrDirInfos ?? new SysFolder[0]);
       return objSubFolders;
     }
@@ -296,6 +310,7 @@ namespace Reader_VHD
     {
       var intBytesRead = 0;
       p_btBuffer = null;
+      intBytesRead = Read(FileToPreview.FileID, out p_btBuffer, p_lngOffset, p_intSize);
       return intBytesRead;
     }
 
@@ -303,6 +318,8 @@ namespace Reader_VHD
     {
       var intBytesRead = 0;
       p_btBuffer = null;
+      for (var i = 0; i < m_objAppVar.m_Partitions.Length && intBytesRead == 0; i++)
+        intBytesRead = StreamObjects.GetFileSysReader(i).Read(p_objFileID, out p_btBuffer, p_lngOffset, p_intSize);
       return intBytesRead;
     }
 
@@ -323,15 +340,12 @@ namespace Reader_VHD
       try
       {
         m_objScanFilter = p_objScanParams.ScanFilter;
+        m_objAppVar.m_blScanning = true;
 
         for (var i = 0; i < m_objAppVar.m_Partitions.Length; i++)
         {
           if (m_objAppVar.m_blStopScan)
             break;
-          StreamObjects.GetFileSysReader(i).eFileFoundEvent += m_objFileSystemReader_eFileFoundEvent;
-          StreamObjects.GetFileSysReader(i).eFolderFoundEvent += m_objFileSystemReader_eFolderFoundEvent;
-          StreamObjects.GetFileSysReader(i).eGetBufferEvent += m_objFileSystemReader_eGetBufferEvent;
-          StreamObjects.GetFileSysReader(i).eUpdatePercent += m_objFileSystemReader_eUpdatePercent;
           m_objAppVar.m_objPartition = m_objAppVar.m_Partitions[i];
 
           if (StreamObjects.GetFileSysReader(i).NormalScan(p_objScanParams))
@@ -343,6 +357,7 @@ namespace Reader_VHD
         m_objHelper.LogError(ex);
       }
 
+      m_objAppVar.m_blScanning = false;
       return blMatch;
     }
 
@@ -383,7 +398,7 @@ namespace Reader_VHD
           uiSector = uiSector/512;
 
           objdataOffset = getDataOffset(uiSector, m_objAppVar.m_BlockSizeInSectors);
-          lngOffset = ReadOffsetFromBlockAllocationTable(objdataOffset);
+          lngOffset = ReadOffsetFromBlockAllocationTable(objdataOffset) + lngOffset%512;
           iNoOfBytes = (int) lngSize;
           iSize = ReadData(out btBuffer, ref lngOffset, ref iNoOfBytes);
         }
@@ -413,7 +428,7 @@ namespace Reader_VHD
       {
         if (eFileFound != null)
         {
-          if ((m_objAppVar.m_fileType == VHDAppVariables.VHDtype.Dynamic) &&
+          if (m_objAppVar.m_blScanning && (m_objAppVar.m_fileType == VHDAppVariables.VHDtype.Dynamic) &&
               (m_objAppVar.m_Partitions[0].FileSystemType == FileSystemType.NTFS))
           {
             var j = 0;
@@ -445,7 +460,7 @@ namespace Reader_VHD
             objFile.Sizes = lstFileSizes;
             eFileFound(objFile);
           }
-          else if ((m_objAppVar.m_fileType == VHDAppVariables.VHDtype.Dynamic) &&
+          else if (m_objAppVar.m_blScanning && (m_objAppVar.m_fileType == VHDAppVariables.VHDtype.Dynamic) &&
                    (m_objAppVar.m_Partitions[0].FileSystemType == FileSystemType.FAT32))
           {
             var j = 0;
@@ -525,7 +540,12 @@ namespace Reader_VHD
                 objFileToAdd = (SysFile) objFileObj;
 
                 if (p_objSearchParams.FilterType.ToString().Equals("none", StringComparison.OrdinalIgnoreCase))
+                {
+                  if (!string.IsNullOrEmpty(objFileToAdd.Name) && !string.IsNullOrEmpty(p_objSearchParams.TextToSearch) &&
+                      objFileToAdd.Name.ToLower().Contains(p_objSearchParams.TextToSearch.ToLower()) && eFileFound != null)
+                    eFileFound(objFileToAdd);
                   continue;
+                }
 
                 if (p_objSearchParams.FilterType.ToString().Equals("created", StringComparison.OrdinalIgnoreCase))
                   dtFile = objFileToAdd.Created;
@@ -551,12 +571,6 @@ namespace Reader_VHD
                   }
                 }
               }
-            }
-            else if (!string.IsNullOrEmpty(objFileToAdd.Name) &&
-                     objFileToAdd.Name.ToLower().Contains(p_objSearchParams.TextToSearch.ToLower()))
-            {
-              if (eFileFound != null)
-                eFileFound(objFileToAdd);
             }
           }
         }
