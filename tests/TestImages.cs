@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using System.IO.Compression;
 
+// The readers keep their open image in statics: tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace TORTEZA.Tests
 {
     /// <summary>
