@@ -14,7 +14,7 @@ namespace ScanDisk
     /// </summary>
     internal static class Program
     {
-        private static int Main(string[] p_args)
+        internal static int Main(string[] p_args)
         {
             if (p_args.Length != 1 || !File.Exists(p_args[0]))
             {
@@ -49,10 +49,10 @@ namespace ScanDisk
                 }
                 foreach (PartitionInfo objPart in arrParts)
                 {
-                    Console.WriteLine("partition {0} at sector {1}: {2} bytes", objPart.FileSystemType, objPart.Offset, objPart.TotalSpace);
+                    Console.WriteLine("partition {0} at sector {1}, {2} sectors", objPart.FileSystemType, objPart.Offset, objPart.TotalSpace);
                 }
-                objReader.eFolderFound += objFolder => Console.WriteLine("folder {0}{1}", Path.Combine(objFolder.FolderPath ?? "", objFolder.Name), objFolder.Deleted ? " (deleted)" : "");
-                objReader.eFileFound += objFile => Console.WriteLine("file   {0} {1} bytes{2}", objFile.FilePath != null && objFile.FilePath.Count > 0 ? Path.Combine(objFile.FilePath[0], objFile.Name) : objFile.Name, objFile.ActualSize, objFile.Deleted ? " (deleted)" : "");
+                objReader.eFolderFound += objFolder => Console.WriteLine("folder {0}{1}", objFolder.FolderPath ?? objFolder.Name, objFolder.Deleted ? " (deleted)" : "");
+                objReader.eFileFound += objFile => Console.WriteLine("file   {0} {1} bytes{2}", objFile.FilePath != null && objFile.FilePath.Count > 0 ? objFile.FilePath[0] : objFile.Name, objFile.ActualSize, objFile.Deleted ? " (deleted)" : "");
                 SCAN_FILTER objFilter = new SCAN_FILTER { ALL = true, EDB = true, OST = true, PST = true, BAT = true, DBX = true, EML = true, MSG = true, NSF = true, OLM = true };
                 if (!objReader.Scan(new FSReaderScanParams { ScanFilter = objFilter }))
                 {
