@@ -234,7 +234,7 @@ namespace TORTEZA.Tests
         [Theory]
         [InlineData(100, 5000)]    // starts inside the first cluster, runs over ten
         [InlineData(600, 2000)]    // starts past the first cluster, follows the chain
-        [InlineData(511, 2)]       // a small read over a cluster boundary
+        [InlineData(511, 2)]       // a small read over the gap between its runs (clusters 4 and 15)
         [InlineData(1499000, 1000)] // the tail of the file, in its last clusters
         public void ReadAtAnOffsetGivesTheFileBytesThere(long p_lngOffset, int p_intSize)
         {

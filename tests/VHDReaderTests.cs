@@ -186,9 +186,9 @@ namespace TORTEZA.Tests
                 }
             }
 
-            // BIG.BIN crosses the first 2 MiB block: its run is cut where the block ends.
+            // BIG.BIN: cluster 4, then clusters 15 on (2929 whole clusters), cut where the first 2 MiB block ends.
             SysFile objBig = Found("BIG.BIN");
-            Assert.Equal(new long[] { 2097152 - 1701376, 1500000 - (2097152 - 1701376) }, objBig.Sizes);
+            Assert.Equal(new long[] { 512, 2097152 - 1701376, 2929 * 512 - (2097152 - 1701376) }, objBig.Sizes);
         }
 
         [Fact]

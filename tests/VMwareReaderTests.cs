@@ -167,18 +167,20 @@ namespace TORTEZA.Tests
                 Func<long, long> Grain = v => BitConverter.ToUInt32(btImage, (int)(lngGT + v / 65536 * 4)) * 512L;
                 Assert.Equal(Grain(2048 * 512), ((IFileSystemReader)objReader.FileSystemReaderLst[0]).PartitionOffset);
 
-                // BIG.BIN starts at cluster 15 (data area at sector 1262 of the partition), 2560
-                // bytes before its grain ends, and goes on grain by grain.
+                // BIG.BIN lies in two runs: cluster 4 (data area at sector 1262 of the partition),
+                // then 2929 whole clusters from cluster 15, 2560 bytes before its grain ends. Each
+                // run goes on grain by grain to its end.
                 SysFile objBig = lstFiles.Single(f => f.Name == "BIG.BIN");
                 List<long> lstOffsets = new List<long>(), lstSizes = new List<long>();
-                for (long v = 2048 * 512 + 1262 * 512 + 13 * 512, lngEnd = v + objBig.ActualSize; v < lngEnd; v += 65536 - v % 65536)
-                {
-                    lstOffsets.Add(Grain(v) + v % 65536);
-                    lstSizes.Add(65536 - v % 65536);
-                }
-                Assert.Equal(2560, lstSizes[0]);
-                Assert.Equal(lstOffsets, objBig.Offsets.Take(lstOffsets.Count));
-                Assert.Equal(lstSizes, objBig.Sizes.Take(lstSizes.Count));
+                foreach (long[] arrRun in new[] { new long[] { 4, 512 }, new long[] { 15, 2929 * 512 } })
+                    for (long v = 2048 * 512 + 1262 * 512 + (arrRun[0] - 2) * 512, lngEnd = v + arrRun[1]; v < lngEnd; v += lstSizes.Last())
+                    {
+                        lstOffsets.Add(Grain(v) + v % 65536);
+                        lstSizes.Add(Math.Min(65536 - v % 65536, lngEnd - v));
+                    }
+                Assert.Equal(2560, lstSizes[1]);
+                Assert.Equal(lstOffsets, objBig.Offsets);
+                Assert.Equal(lstSizes, objBig.Sizes);
             }
             finally
             {

@@ -510,7 +510,7 @@ namespace TORTEZA.FAT32Reader
                     // For an offset at or past the first cluster, the chain is followed once per
                     // whole cluster in the offset. Example: offset 9000 with 4096-byte clusters
                     // takes two steps. The read then starts 808 bytes into the cluster it lands
-                    // on, and a request that runs past that cluster reads on contiguously.
+                    // on, and a request that runs past that cluster follows the chain below.
                     if (p_lngOffset >= BytesPerCluster)/*normal case*/
                     {
                         uClusterOffset = (uint)BytesPerCluster;
@@ -528,13 +528,12 @@ namespace TORTEZA.FAT32Reader
                             lngClusterOffset = (this.RootDirOffset + ((long)(nextClusterNo - 2) * this.BytesPerCluster));
                         }
 
-                        if (m_delGetBuffer != null)
-                        {
-                            intActiualReadBytes = m_delGetBuffer(out p_btBuffer, (lngClusterOffset + (p_lngOffset % BytesPerCluster)) + this.PartitionOffset, ((long)p_intSize));
-                        }
-                        intReadBytes = intActiualReadBytes;
+                        lngDataAreaOffset = lngClusterOffset;
+                        uiNodeFirstCluster = nextClusterNo;
+                        nextClusterNo = 0;
+                        p_lngOffset %= BytesPerCluster;
                     }
-                    else if (p_intSize <= BytesPerCluster)/*normal case*/
+                    if (p_lngOffset + p_intSize <= BytesPerCluster)/*normal case*/
                     {
                         if (m_delGetBuffer != null)
                         {
@@ -546,7 +545,7 @@ namespace TORTEZA.FAT32Reader
                     else
                     {
                         intReadSize = this.BytesPerCluster;
-                        // A large read that starts in the first cluster goes cluster by cluster
+                        // A read that runs past the end of its cluster goes cluster by cluster
                         // and appends each piece. It stops only when the total equals p_intSize,
                         // so a short read from the callback keeps the loop going.
                         while (intReadBytes != p_intSize)

@@ -4,7 +4,7 @@
 # Disk: 40 MiB (FAT32 needs 65525 clusters), MBR, one partition of type 0x0B from sector 2048, FAT32 with 512-byte clusters:
 #   /README.TXT                       small file
 #   /A long file name for the test.txt long name
-#   /BIG.BIN                          1.5 MB, byte i = (i*7+3) % 251 (mtools lays it in one run)
+#   /BIG.BIN                          1.5 MB, byte i = (i*7+3) % 251, in two runs: the freed GAP.TXT cluster, then the rest
 #   /MAIL.PST                         for the scan filter
 #   /DOCS/NOTE.TXT, /DOCS/SUB/DEEP.TXT  two levels of folders
 #   /GONE.TXT                         deleted (mdel), its entry left marked
@@ -38,6 +38,8 @@ mmd -i part.img ::/DOCS ::/DOCS/SUB
 mcopy -m -i part.img NOTE.TXT ::/DOCS/NOTE.TXT
 mcopy -m -i part.img DEEP.TXT ::/DOCS/SUB/DEEP.TXT
 mdel -i part.img ::/GAP.TXT
+# Clear FSInfo's next-free hint so mtools fills the freed GAP.TXT cluster first: BIG.BIN in two runs.
+printf '\xff\xff\xff\xff' | dd of=part.img bs=1 seek=$((512+492)) conv=notrunc status=none
 mcopy -m -i part.img BIG.BIN ::/BIG.BIN
 mcopy -m -i part.img long.txt "::/A long file name for the test.txt"
 mcopy -m -i part.img MAIL.PST ::/MAIL.PST

@@ -738,19 +738,23 @@ namespace TORTEZA.VMWareReader
 
                 if (VMStreamObjects.GetVMReaderMgr().GetType().ToString().Contains("MonolithicSparse"))
                 {
+                    // Each run the FAT32 reader gave (its start in CurrentFileOffsets) is mapped grain by grain.
+                    List<long> l_lstRunSizes = new List<long>(p_objFile.Sizes);
+                    p_objFile.Offsets.Clear();
                     p_objFile.Sizes.Clear();
                     l_lngTotalSize = 0;
-                    for (int l_intOffItr = 0; l_intOffItr < CurrentFileOffsets.Count; l_intOffItr++)
+                    for (int l_intOffItr = 0; l_intOffItr < l_lstRunSizes.Count; l_intOffItr++)
                     {
                         if (m_objAppVar.m_blStopScan)
                             break;
 
-                        while (l_lngTotalSize <= p_objFile.ActualSize)
+                        long l_lngRunStart = l_lngTotalSize, l_lngRunEnd = l_lngTotalSize + l_lstRunSizes[l_intOffItr];
+                        while (l_lngTotalSize < l_lngRunEnd)
                         {
                             if (m_objAppVar.m_blStopScan)
                                 return;
 
-                            l_iRet = VMStreamObjects.GetVMReaderMgr().virtualOffToGrainPos((long)(CurrentScanningPart.PartStartOff.SectToBytes) + CurrentFileOffsets[l_intOffItr] + l_lngTotalSize, out l_intGrainOff);
+                            l_iRet = VMStreamObjects.GetVMReaderMgr().virtualOffToGrainPos((long)(CurrentScanningPart.PartStartOff.SectToBytes) + CurrentFileOffsets[l_intOffItr] + l_lngTotalSize - l_lngRunStart, out l_intGrainOff);
                             l_i64RealoffToUse = l_iRet + VMStreamObjects.GetVMReaderMgr().m_FirstGrainEntry.EntryFileOffset;
                             StreamObjects.GetBinReader().BaseStream.Position = l_i64RealoffToUse;
                             l_intTableOffRead = StreamObjects.GetBinReader().ReadUInt32();
@@ -759,15 +763,14 @@ namespace TORTEZA.VMWareReader
                             l_CompareSize = (l_intTableOffRead * 512) + VMStreamObjects.GetVMReaderMgr().m_iGrainSize;
                             if (l_CompareSize <= (long)(l_ui64Offset) + VMStreamObjects.GetVMReaderMgr().m_iGrainSize)
                             {
-                                l_CompareGrainOff = (int)(l_CompareSize - (long)(l_ui64Offset));
-                                if (0 != l_lngTotalSize)
-                                {
-                                    p_objFile.Offsets.Add((long)l_ui64Offset);
-                                }
+                                l_CompareGrainOff = (int)Math.Min(l_CompareSize - (long)(l_ui64Offset), l_lngRunEnd - l_lngTotalSize);
+                                p_objFile.Offsets.Add((long)l_ui64Offset);
                                 p_objFile.Sizes.Add(l_CompareGrainOff);
                                 l_lngTotalSize += l_CompareGrainOff;
 
                                 l_Fillsize = VMStreamObjects.GetVMReaderMgr().m_iGrainSize - l_CompareGrainOff;
+                                if (l_lngRunEnd - l_lngTotalSize < VMStreamObjects.GetVMReaderMgr().m_iGrainSize)
+                                    continue;
 
                                 StreamObjects.GetBinReader().BaseStream.Position = l_i64RealoffToUse + 4;
                                 l_SecondEntry = StreamObjects.GetBinReader().ReadUInt32();
