@@ -259,11 +259,6 @@ namespace Reader_VHD
 
     public bool DeSerialize(string p_filePath)
     {
-      Stream objReaderStream = null;
-      var objBinFormatter = new BinaryFormatter();
-      objBinFormatter.Binder = new ReaderTypeBinder();
-      IFileSystemReader objFSReader = null;
-
       try
       {
         if (string.IsNullOrEmpty(p_filePath))
@@ -280,11 +275,6 @@ namespace Reader_VHD
       {
         m_objHelper.LogError(ex);
         return false;
-      }
-      finally
-      {
-        if (objReaderStream != null)
-          objReaderStream.Close();
       }
 
       return true;
