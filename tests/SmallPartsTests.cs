@@ -166,11 +166,9 @@ namespace TORTEZA.Tests
             Assert.Equal("3", objDriveBack.m_DriveIndexOrID);
             Assert.Equal(PartType.FAT32, objDriveBack.m_objDriveType);
 
-            // As the VMDK reader fills them: the drive fields on the item's own ID.
+            // As the VMDK reader builds them: the drive fields taken from the parent drive.
             SysFileID objFile = new SysFileID(objDrive, "42");
             objFile.m_objDiskItemType = DiskItemType.File;
-            objFile.m_HDIndexOrID = "HD0";
-            objFile.m_objDriveType = PartType.FAT32;
             string strFile = objFile.IDToString();
             Assert.Equal("VMR1;0;HD0;3;11;42;", strFile);
             SysFileID objFileBack = new SysFileID().StringToID(strFile);
@@ -196,6 +194,14 @@ namespace TORTEZA.Tests
             Assert.Equal("5", objFolderBack.m_FolderIndexOrID);
             Assert.Equal(DiskItemType.Folder, objFolderBack.m_objParentID.m_objDiskItemType);
             Assert.Equal(PartType.NTFS, objFolderBack.m_objParentID.m_objDriveType);
+
+            // Built from its parent drive, a folder ID is written with the drive's fields; parsing
+            // another ID leaves the instance it is called on as it was.
+            FolderID objFromDrive = new FolderID(objDrive, "9");
+            Assert.Equal("VMR1;2;HD0;3;11;9;", objFromDrive.IDToString());
+            Assert.Equal("8", objFromDrive.StringToID("VMR2;1;HD1;8;7;6;").m_DriveIndexOrID);
+            Assert.Equal("8", objFile.StringToID("VMR2;0;HD1;8;7;43;").m_DriveIndexOrID);
+            Assert.Equal(new[] { "3", "3" }, new[] { objFromDrive.m_DriveIndexOrID, objFile.m_DriveIndexOrID });
 
             // A text that is not an ID fails on its numeric fields.
             Assert.Throws<FormatException>(() => new FolderID().StringToID("VMR1;x;HD0;3;7;5;"));

@@ -27,11 +27,15 @@ namespace TORTEZA.SysDiskItems
 		}
 
 		/// <summary>
-		/// Unlike SysFileID, no fields are copied from the parent, so the reader ID and drive index
-		/// here stay empty.
+		/// Takes the reader ID, HD index, drive index and drive type from the parent, as
+		/// IDToString writes them.
 		/// </summary>
 		public FolderID(DriveID p_objParentID, string p_FileIndexOrID)
 		{
+			m_ReaderID = p_objParentID.m_ReaderID;
+			m_HDIndexOrID = p_objParentID.m_HDIndexOrID;
+			m_DriveIndexOrID = p_objParentID.m_DriveIndexOrID;
+			m_objDriveType = p_objParentID.m_objDriveType;
 			m_objParentID = p_objParentID;
 			m_FolderIndexOrID = p_FileIndexOrID;
 		}
@@ -77,8 +81,7 @@ namespace TORTEZA.SysDiskItems
 
 				objStringToReturn.m_FolderIndexOrID = IdComponents[index++];
 
-				// Also overwrites the drive index on the instance this method is called on.
-				objStringToReturn.m_DriveIndexOrID = this.m_DriveIndexOrID = objParentDriveIDFolder.m_DriveIndexOrID; 
+				objStringToReturn.m_DriveIndexOrID = objParentDriveIDFolder.m_DriveIndexOrID; 
 
 			}
 			catch(Exception ex)

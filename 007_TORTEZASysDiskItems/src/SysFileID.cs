@@ -25,13 +25,15 @@ namespace TORTEZA.SysDiskItems
 		}
 
 		/// <summary>
-		/// Only the drive index and reader ID are copied from the parent; the HD index and drive
-		/// type stay null and zero from the base constructor.
+		/// Takes the reader ID, HD index, drive index and drive type from the parent, as
+		/// IDToString writes them.
 		/// </summary>
 		public SysFileID(DriveID p_objParentID, string p_FileIndexOrID)
 		{
 			m_DriveIndexOrID	= p_objParentID.m_DriveIndexOrID;
 			m_ReaderID			= p_objParentID.m_ReaderID;
+			m_HDIndexOrID		= p_objParentID.m_HDIndexOrID;
+			m_objDriveType		= p_objParentID.m_objDriveType;
 			m_objParentID		= p_objParentID;
 			m_FileIndexOrID		= p_FileIndexOrID;
 		}
@@ -79,9 +81,7 @@ namespace TORTEZA.SysDiskItems
 
 				objStringToReturn.m_FileIndexOrID		= IdComponents[index++];
 
-				// Also overwrites the drive index on the instance this method is called on, not
-				// just the new object.
-				objStringToReturn.m_DriveIndexOrID		= this.m_DriveIndexOrID = objParentDriveIDFile.m_DriveIndexOrID; 
+				objStringToReturn.m_DriveIndexOrID		= objParentDriveIDFile.m_DriveIndexOrID; 
 
 			}
 			catch(Exception ex)
