@@ -134,9 +134,9 @@ namespace TORTEZA.VMwareCommon
 
         public void AddFilter(FilterType p_FilterType)
         {
-            // The enum value is ORed into the mask as its plain integer, so m_filterTypes
-            // accumulates the bits of every value passed and never clears any.
-            m_filterTypes |= (uint) p_FilterType;
+            // Each filter type has its own bit in the mask, so m_filterTypes accumulates the
+            // bits of every value passed and never clears any.
+            m_filterTypes |= 1u << (int) p_FilterType;
         }
     }
 
