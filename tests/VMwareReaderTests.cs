@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using TORTEZA.FileSystemItems;
 using TORTEZA.FileSystemReader;
@@ -126,6 +127,12 @@ namespace TORTEZA.Tests
                 objSearch.To = Stamp.AddDays(2);
                 objReader.Search(objSearch);
                 Assert.Single(lstFiles);
+                // No date filter and no text: every file of the folders searched.
+                lstFiles.Clear();
+                objSearch.FilterType = DateFilterType.None;
+                objSearch.TextToSearch = "";
+                objReader.Search(objSearch);
+                Assert.Equal("NOTE.TXT", Assert.Single(lstFiles).Name);
 
                 lstFiles.Clear();
                 objReader.GetAllFiles();
@@ -138,6 +145,13 @@ namespace TORTEZA.Tests
                 Assert.True(objRestored.DeSerialize(strSaved));
                 Assert.Equal("DOCS", Assert.Single(objRestored.GetSubFolders(objRoot), f => f.Name == "DOCS").Name);
                 Assert.Equal("README.TXT", Assert.Single(objRestored.GetFiles(new[] { objReadme.FileID })).Name);
+                VMwareReader objBare = new VMwareReader();
+                Assert.True(objBare.DeSerialize(strSaved));
+                Assert.Single(objBare.GetSubFolders(objRoot), f => f.Name == "DOCS");
+                // A saved file holding a type that no scan holds is refused.
+                using (FileStream objOut = File.Create(strSaved))
+                    new BinaryFormatter().Serialize(objOut, new List<object> { new StringBuilder("x") });
+                Assert.False(objBare.DeSerialize(strSaved));
 
                 objReader.StopScan();
                 lstFiles.Clear();
@@ -189,6 +203,25 @@ namespace TORTEZA.Tests
         }
 
         [Fact]
+        public void PartitionInTheSecondSlotIsScannedFromItsOwnStart()
+        {
+            string strFolder = TestImages.Unpack("fat32-slot2-sparse.vmdk");
+            try
+            {
+                VMwareReader objReader = Open(strFolder, "fat32-slot2-sparse.vmdk", true);
+                List<SysFile> lstFiles = new List<SysFile>();
+                objReader.eFileFound += lstFiles.Add;
+                Assert.True(objReader.Scan(All()));
+                Assert.Equal("Partition1", Assert.Single(objReader.GetPartitions()).PartitionLabel);
+                Assert.Equal(Copied["BIG.BIN"], Content(lstFiles.Single(f => f.Name == "BIG.BIN")));
+            }
+            finally
+            {
+                Directory.Delete(strFolder, true);
+            }
+        }
+
+        [Fact]
         public void FactoryReaderStopsAtTheRefusedKey()
         {
             Assert.Null(new VMwareReaderFactory().CreateInstance(new StorageParams()));
@@ -201,6 +234,13 @@ namespace TORTEZA.Tests
                 Assert.Empty(objReader.FileSystemReaderLst);
                 Assert.Empty(objReader.GetPartitions());
                 Assert.False(objReader.Scan(All()));
+
+                // Given the folder, not the image, it is refused too, and finds no file again.
+                VMwareReader objByFolder = Create(strFolder, out objParams);
+                List<SysFile> lstFiles = new List<SysFile>();
+                objByFolder.eFileFound += lstFiles.Add;
+                objByFolder.GetAllFiles();
+                Assert.Empty(lstFiles);
             }
             finally
             {

@@ -8,6 +8,7 @@
 #   /MAIL.PST                         for the scan filter
 #   /DOCS/NOTE.TXT, /DOCS/SUB/DEEP.TXT  two levels of folders
 #   /GONE.TXT                         deleted (mdel), its entry left marked
+# fat32-slot2-sparse.vmdk holds the same disk with the partition in the MBR's second slot.
 # Every file's modification time is 2020-05-17 10:20:30.
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
@@ -51,6 +52,11 @@ qemu-img convert -f raw -O vpc -o subformat=dynamic disk.img fat32-dynamic.vhd
 qemu-img convert -f raw -O vmdk -o subformat=monolithicSparse disk.img fat32-sparse.vmdk
 qemu-img convert -f raw -O vmdk -o subformat=monolithicFlat disk.img fat32-flat.vmdk
 cp disk.img fat32.img
-for f in fat32.img fat32-fixed.vhd fat32-dynamic.vhd fat32-sparse.vmdk fat32-flat.vmdk fat32-flat-flat.vmdk; do
+# The same disk with its partition in the MBR's second slot, the first slot left empty.
+cp disk.img slot2.img
+dd if=disk.img of=slot2.img bs=1 skip=446 seek=462 count=16 conv=notrunc status=none
+dd if=/dev/zero of=slot2.img bs=1 seek=446 count=16 conv=notrunc status=none
+qemu-img convert -f raw -O vmdk -o subformat=monolithicSparse slot2.img fat32-slot2-sparse.vmdk
+for f in fat32.img fat32-fixed.vhd fat32-dynamic.vhd fat32-sparse.vmdk fat32-flat.vmdk fat32-flat-flat.vmdk fat32-slot2-sparse.vmdk; do
   gzip -9n < "$f" > "$here/$f.gz"
 done

@@ -12,6 +12,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace TORTEZA.VMWareReader
@@ -116,11 +117,11 @@ namespace TORTEZA.VMWareReader
         public VMwareReader()
         {
             m_objHelper = VMwareCommonStructures.VMwareHelper.GetInstance();
+            m_objAppVar = new VMwareCommonStructures.VMwareAppVariables();
             FilePath = null;
             FileSystemReaderLst = null;
             PartInfoLst = null;
             ReaderID = Guid.NewGuid().ToString();
-            m_objAppVar = null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -262,6 +263,8 @@ namespace TORTEZA.VMWareReader
             VMReaderManager l_objVmReaderMgr = (VMReaderManager)l_objDiskReader;
             if (!File.Exists(FilePath))
             {
+                if (l_objVmReaderMgr == null)
+                    return;
                 ArrayList l_objExtArr = l_objVmReaderMgr.GetVMExtents();
                 if (l_objExtArr != null && l_objExtArr.Count > 0)
                 {
@@ -358,7 +361,7 @@ namespace TORTEZA.VMWareReader
             foreach (IFileSystemReader p_objFSReader in FileSystemReaderLst)
             {
                 if (m_objAppVar.m_blStopScan) break;
-                CurrentScanningPart = (VMwareCommonStructures.PartitionInfo)PartInfoLst[l_intPartitionCount];
+                CurrentScanningPart = (VMwareCommonStructures.PartitionInfo)m_objAppVar.m_objReaderPartInfoLst[l_intPartitionCount];
                 VMwareCommonStructures.StreamObjects.SetFileSysReader(p_objFSReader);
                 if (p_objFSReader.NormalScan(p_objScanParams))
                     l_blResult = true;
@@ -385,6 +388,7 @@ namespace TORTEZA.VMWareReader
                 {
                     try
                     {
+                        l_objFiles = null;
                         foreach (IFileSystemReader p_objFSReader in FileSystemReaderLst)
                         {
                             l_objFiles = p_objFSReader.GetFolderObjects(l_objFolder.FolderID);
@@ -436,6 +440,11 @@ namespace TORTEZA.VMWareReader
                                                         m_delFileFound(l_objSysFile);
                                                 }
                                             }
+                                            else if (string.IsNullOrEmpty(p_objSearchReaderParams.TextToSearch))
+                                            {
+                                                if (m_delFileFound != null)
+                                                    m_delFileFound(l_objSysFile);
+                                            }
                                         }
                                     }
                                     else if (l_objFile != null && l_objFile.GetType() == typeof(EDBFile))
@@ -476,6 +485,11 @@ namespace TORTEZA.VMWareReader
                                                     if (m_delFileFound != null)
                                                         m_delFileFound(l_objEdbFile);
                                                 }
+                                            }
+                                            else if (string.IsNullOrEmpty(p_objSearchReaderParams.TextToSearch))
+                                            {
+                                                if (m_delFileFound != null)
+                                                    m_delFileFound(l_objEdbFile);
                                             }
                                         }
                                     }
@@ -574,7 +588,10 @@ namespace TORTEZA.VMWareReader
                             if (p_objFSReader != null)
                             {
                                 if (FileSystemReaderLst != null && !FileSystemReaderLst.Contains(p_objFSReader))
+                                {
                                     FileSystemReaderLst.Add(p_objFSReader);
+                                    m_objAppVar.m_objReaderPartInfoLst.Add(l_objPartInfo);
+                                }
                             }
                         }
                     }
@@ -645,6 +662,7 @@ namespace TORTEZA.VMWareReader
             try
             {
                 BinaryFormatter l_objBinFormatter = new BinaryFormatter();
+                l_objBinFormatter.Binder = new ScanTypeBinder();
                 if (string.IsNullOrEmpty(p_filePath))
                     return false;
                 if (!File.Exists(p_filePath))
@@ -817,6 +835,130 @@ namespace TORTEZA.VMWareReader
                 FileIDToFileObjMap.Add(p_objFile.FileID.FileNodeNumber.ToString(), p_objFile);
 
             CurrentFileOffsets.Clear();
+        }
+
+        /// <summary>
+        /// Restricts the types that may be read back from a saved scan to what a scan holds:
+        /// primitives, generic collections and this product's namespace. The partition readers'
+        /// event handlers saved with them are built again only on this product's types.
+        /// </summary>
+        private sealed class ScanTypeBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                if (typeName == "System.DelegateSerializationHolder")
+                    return typeof(HandlerHolder);
+                if (typeName == "System.DelegateSerializationHolder+DelegateEntry")
+                    return typeof(HandlerEntry);
+                if (typeName == "System.Reflection.MemberInfoSerializationHolder")
+                    return typeof(HandlerMethod);
+                Type l_objType = Type.GetType(typeName + ", " + assemblyName, false);
+                if (l_objType == null || !IsAllowedType(l_objType))
+                    throw new SerializationException("Type not allowed: " + typeName);
+                return l_objType;
+            }
+
+            internal static bool IsAllowedType(Type p_objType)
+            {
+                if (p_objType.IsArray)
+                    return IsAllowedType(p_objType.GetElementType());
+                if (p_objType.IsGenericType && !p_objType.IsGenericTypeDefinition)
+                {
+                    foreach (Type l_objArgType in p_objType.GetGenericArguments())
+                    {
+                        if (!IsAllowedType(l_objArgType))
+                            return false;
+                    }
+                    p_objType = p_objType.GetGenericTypeDefinition();
+                }
+                if (typeof(Delegate).IsAssignableFrom(p_objType))
+                    return false;
+                if (p_objType.IsPrimitive || p_objType.IsEnum || p_objType == typeof(string) || p_objType == typeof(object)
+                    || p_objType == typeof(DateTime) || p_objType == typeof(Guid))
+                    return true;
+                string l_strNamespace = p_objType.Namespace ?? string.Empty;
+                return l_strNamespace == "System.Collections.Generic" || l_strNamespace.StartsWith("TORTEZA.", StringComparison.Ordinal);
+            }
+        }
+
+        /// <summary>
+        /// Stands for a saved event handler: built again from its entries, each an instance
+        /// method of a target whose type, like the handler's, is this product's.
+        /// </summary>
+        [Serializable]
+        private sealed class HandlerHolder : ISerializable, IObjectReference
+        {
+            private readonly HandlerEntry m_objEntry;
+
+            private HandlerHolder(SerializationInfo info, StreamingContext context)
+            {
+                m_objEntry = (HandlerEntry)info.GetValue("Delegate", typeof(HandlerEntry));
+                // Each entry names the value of the holder that keeps its target.
+                for (HandlerEntry l_objEntry = m_objEntry; l_objEntry != null; l_objEntry = l_objEntry.m_objNext)
+                {
+                    if (l_objEntry.m_objTarget is string)
+                        l_objEntry.m_objTarget = info.GetValue((string)l_objEntry.m_objTarget, typeof(object));
+                }
+            }
+
+            public void GetObjectData(SerializationInfo info, StreamingContext context)
+            {
+                throw new NotSupportedException();
+            }
+
+            public object GetRealObject(StreamingContext context)
+            {
+                Delegate l_objHandler = null;
+                for (HandlerEntry l_objEntry = m_objEntry; l_objEntry != null; l_objEntry = l_objEntry.m_objNext)
+                {
+                    Type l_objType = Type.GetType(l_objEntry.m_strType + ", " + l_objEntry.m_strAssembly, false);
+                    if (l_objType == null || l_objEntry.m_objTarget == null
+                        || !l_objType.Namespace.StartsWith("TORTEZA.", StringComparison.Ordinal) || !ScanTypeBinder.IsAllowedType(l_objEntry.m_objTarget.GetType()))
+                        throw new SerializationException("Handler not allowed: " + l_objEntry.m_strType);
+                    System.Reflection.MethodInfo l_objMethod = l_objEntry.m_objTarget.GetType().GetMethod(l_objEntry.m_strMethod,
+                        System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                    l_objHandler = Delegate.Combine(l_objHandler, Delegate.CreateDelegate(l_objType, l_objEntry.m_objTarget, l_objMethod));
+                }
+                return l_objHandler;
+            }
+        }
+
+        [Serializable]
+        private sealed class HandlerEntry : ISerializable
+        {
+            internal readonly string m_strType;
+            internal readonly string m_strAssembly;
+            internal object m_objTarget;
+            internal readonly string m_strMethod;
+            internal readonly HandlerEntry m_objNext;
+
+            private HandlerEntry(SerializationInfo info, StreamingContext context)
+            {
+                m_strType = info.GetString("type");
+                m_strAssembly = info.GetString("assembly");
+                m_objTarget = info.GetValue("target", typeof(object));
+                m_strMethod = info.GetString("methodName");
+                m_objNext = (HandlerEntry)info.GetValue("delegateEntry", typeof(HandlerEntry));
+            }
+
+            public void GetObjectData(SerializationInfo info, StreamingContext context)
+            {
+                throw new NotSupportedException();
+            }
+        }
+
+        /// <summary>
+        /// Stands for a saved handler's method, which its entry names: not read.
+        /// </summary>
+        [Serializable]
+        private sealed class HandlerMethod : ISerializable
+        {
+            private HandlerMethod(SerializationInfo info, StreamingContext context) { }
+
+            public void GetObjectData(SerializationInfo info, StreamingContext context)
+            {
+                throw new NotSupportedException();
+            }
         }
 
         #endregion

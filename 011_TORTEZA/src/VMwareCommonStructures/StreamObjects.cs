@@ -27,20 +27,23 @@ namespace TORTEZA.VMwareCommonStructures
         /// </summary>
         private StreamObjects(string p_strFilePath)
         {
+            // Throws if the path has no directory separator, since the index would be negative;
+            // made first, so that no image stream is left open when it throws.
+            m_objVMStreamReader = new VMDKStreamReader.VMDKStreamReader(p_strFilePath.Substring(0, p_strFilePath.LastIndexOf(Path.DirectorySeparatorChar)));
             m_objFileStream = new FileStream(p_strFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
             m_objReader = new BinaryReader(m_objFileStream);
-            // Throws if the path has no directory separator, since the index would be negative.
-            m_objVMStreamReader = new VMDKStreamReader.VMDKStreamReader(p_strFilePath.Substring(0, p_strFilePath.LastIndexOf(Path.DirectorySeparatorChar)));
         }
         #endregion
         #region Create Instance
         /// <summary>
-        /// Always replaces the shared instance; earlier streams are not closed here, so close them
-        /// first.
+        /// Always replaces the shared instance, and closes the image stream of the one it replaces.
         /// </summary>
         internal static StreamObjects CreateInstance(string p_strFilePath)
         {
+            StreamObjects l_objOld = m_objStreamObj;
             m_objStreamObj = new StreamObjects(p_strFilePath);
+            if (l_objOld != null)
+                l_objOld.m_objReader.Close();
             return m_objStreamObj;
         }
         #endregion

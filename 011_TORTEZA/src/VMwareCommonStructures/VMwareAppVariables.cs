@@ -16,6 +16,8 @@ namespace TORTEZA.VMwareCommonStructures
         internal string m_strFilePath;
         internal List<object> m_objFileSystemReaderLst=null;
         internal List<object> m_objPartInfoLst=null;
+        // The partition each file system reader reads, in the readers' order.
+        internal List<object> m_objReaderPartInfoLst = new List<object>();
         internal PartitionInfo m_objCurrentScanningPart = new PartitionInfo();
         internal SysFile m_objFileToPreview = null;
         internal string m_strReaderID;
