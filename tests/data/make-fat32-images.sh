@@ -9,6 +9,9 @@
 #   /DOCS/NOTE.TXT, /DOCS/SUB/DEEP.TXT  two levels of folders
 #   /GONE.TXT                         deleted (mdel), its entry left marked
 # Every file's modification time is 2020-05-17 10:20:30.
+# High disk (dynamic VHD only): 4 GiB + 70 MiB, one partition of type 0x0B from sector 8388671 (past 4 GiB, 63
+# sectors into its 2 MiB block), FAT32 with 1 KiB clusters, so a cluster of BIG.BIN straddles a block's end:
+#   /README.TXT, /BIG.BIN                as above
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
 work=$(mktemp -d)
@@ -46,11 +49,20 @@ mcopy -m -i part.img MAIL.PST ::/MAIL.PST
 mdel -i part.img ::/GONE.TXT
 dd if=part.img of=disk.img bs=512 seek=2048 conv=notrunc status=none
 
+truncate -s $(( (8388671 + 143360) * 512 )) high.img
+printf 'label: dos\nstart=8388671, type=b\n' | sfdisk -q high.img
+truncate -s $(( 143360 * 512 )) high-part.img
+mkfs.vfat -F 32 -s 2 -S 512 -n TESTHIGH high-part.img > /dev/null 2>&1
+mcopy -m -i high-part.img README.TXT ::/README.TXT
+mcopy -m -i high-part.img BIG.BIN ::/BIG.BIN
+dd if=high-part.img of=high.img bs=512 seek=8388671 conv=notrunc,sparse status=none
+
 qemu-img convert -f raw -O vpc -o subformat=fixed disk.img fat32-fixed.vhd
 qemu-img convert -f raw -O vpc -o subformat=dynamic disk.img fat32-dynamic.vhd
+qemu-img convert -f raw -O vpc -o subformat=dynamic high.img fat32-high.vhd
 qemu-img convert -f raw -O vmdk -o subformat=monolithicSparse disk.img fat32-sparse.vmdk
 qemu-img convert -f raw -O vmdk -o subformat=monolithicFlat disk.img fat32-flat.vmdk
 cp disk.img fat32.img
-for f in fat32.img fat32-fixed.vhd fat32-dynamic.vhd fat32-sparse.vmdk fat32-flat.vmdk fat32-flat-flat.vmdk; do
+for f in fat32.img fat32-fixed.vhd fat32-dynamic.vhd fat32-high.vhd fat32-sparse.vmdk fat32-flat.vmdk fat32-flat-flat.vmdk; do
   gzip -9n < "$f" > "$here/$f.gz"
 done
