@@ -20,7 +20,7 @@ namespace TORTEZA.Tests
     public class VHDReaderTests : IDisposable
     {
         static readonly DateTime Stamp = new DateTime(2020, 5, 17, 10, 20, 30);
-        readonly string m_strFolder = TestImages.Unpack("fat32-fixed.vhd", "fat32-dynamic.vhd");
+        readonly string m_strFolder = TestImages.Unpack("fat32-fixed.vhd", "fat32-dynamic.vhd", "fat32-high.vhd");
         readonly List<SysFile> m_lstFiles = new List<SysFile>();
         readonly List<SysFolder> m_lstFolders = new List<SysFolder>();
 
@@ -189,6 +189,24 @@ namespace TORTEZA.Tests
             // BIG.BIN: cluster 4, then clusters 15 on (2929 whole clusters), cut where the first 2 MiB block ends.
             SysFile objBig = Found("BIG.BIN");
             Assert.Equal(new long[] { 512, 2097152 - 1701376, 2929 * 512 - (2097152 - 1701376) }, objBig.Sizes);
+        }
+
+        [Fact]
+        public void DynamicImageReadsAPartitionPast4GiBWithClustersAcrossBlockEnds()
+        {
+            // fat32-high.vhd: the partition starts at sector 8388671, 63 sectors into block 2048; 1 KiB clusters.
+            var objReader = (VHDReader)Scanned("fat32-high.vhd");
+            Assert.Equal(8388671, objReader.GetPartitions().Single().Offset);
+            var objBoot = new SysFile { ActualSize = 512, Offsets = new List<long> { objReader.ReadOffsetFromBlockAllocationTable(2048) + 63 * 512 }, Sizes = new List<long> { 512 } };
+            Assert.Equal("FAT32", Encoding.ASCII.GetString(AtOffsets("fat32-high.vhd", objBoot), 82, 5));
+
+            SysFile objBig = Found("BIG.BIN");
+            Assert.Equal(Big, AtOffsets("fat32-high.vhd", objBig));
+            byte[] btData;
+            Assert.Equal(1500000, objReader.Read(objBig.FileID, out btData, 0, 1500000));
+            Assert.Equal(Big, btData);
+            Assert.Equal(32, objReader.Read(Found("README.TXT").FileID, out btData, 0, 32));
+            Assert.Equal("Hello from the FAT32 test disk.\n", Encoding.ASCII.GetString(btData));
         }
 
         [Fact]

@@ -130,7 +130,8 @@ namespace Reader_VHD
 
         if (m_objAppVar.m_fileType == VHDAppVariables.VHDtype.Dynamic)
         {
-          StreamObjects.GetFileStm().Position = m_objAppVar.m_LBATOffset + p_lngPartitionOffset*512;
+          StreamObjects.GetFileStm().Position =
+            ReadOffsetFromBlockAllocationTable(getDataOffset((uint) p_lngPartitionOffset, m_objAppVar.m_BlockSizeInSectors));
           StreamObjects.GetFileStm().Read(btPartitionBootBlock, 0, 512);
         }
       }
@@ -355,7 +356,7 @@ namespace Reader_VHD
     {
       var iSize = 0;
       var uiSector = 0U;
-      DATAOFFSET objdataOffset;
+      var objdataOffset = new DATAOFFSET();
       var iNoOfBytes = 0;
       btBuffer = null;
       try
@@ -367,7 +368,7 @@ namespace Reader_VHD
           iSize = StreamObjects.GetBinReader().Read(btBuffer, 0, (int) lngSize);
         }
 
-        if ((lngOffset < StreamObjects.GetFileStm().Length) &&
+        if ((lngOffset < BitConverter.ToUInt32(m_objAppVar.m_MaxTableEntries, 0)*(long) m_objAppVar.m_BlockSizeInSectors*512) &&
             (m_objAppVar.m_fileType == VHDAppVariables.VHDtype.Dynamic) &&
             (m_objAppVar.m_objPartition.FileSystemType == FileSystemType.NTFS))
         {
@@ -376,21 +377,28 @@ namespace Reader_VHD
 
           objdataOffset = getDataOffset(uiSector, m_objAppVar.m_BlockSizeInSectors);
           lngOffset = ReadOffsetFromBlockAllocationTable(objdataOffset);
-          iNoOfBytes = (int) lngSize;
+          iNoOfBytes = (int) Math.Min(lngSize, (m_objAppVar.m_BlockSizeInSectors - objdataOffset.m_uiSectorInBlock)*512L);
           iSize = ReadData(out btBuffer, ref lngOffset, ref iNoOfBytes);
         }
 
-        if ((lngOffset < StreamObjects.GetFileStm().Length) &&
+        if ((lngOffset < BitConverter.ToUInt32(m_objAppVar.m_MaxTableEntries, 0)*(long) m_objAppVar.m_BlockSizeInSectors*512) &&
             (m_objAppVar.m_fileType == VHDAppVariables.VHDtype.Dynamic) &&
             (m_objAppVar.m_objPartition.FileSystemType == FileSystemType.FAT32))
         {
-          uiSector = (uint) lngOffset;
-          uiSector = uiSector/512;
+          uiSector = (uint) (lngOffset/512);
 
           objdataOffset = getDataOffset(uiSector, m_objAppVar.m_BlockSizeInSectors);
           lngOffset = ReadOffsetFromBlockAllocationTable(objdataOffset) + lngOffset%512;
-          iNoOfBytes = (int) lngSize;
+          iNoOfBytes = (int) Math.Min(lngSize, (m_objAppVar.m_BlockSizeInSectors - objdataOffset.m_uiSectorInBlock)*512L - lngOffset%512);
           iSize = ReadData(out btBuffer, ref lngOffset, ref iNoOfBytes);
+        }
+
+        if ((iSize > 0) && (iSize == iNoOfBytes) && (iSize < lngSize))
+        {
+          byte[] btRest;
+          iSize += m_objFileSystemReader_eGetBufferEvent(out btRest,
+                                                         (objdataOffset.m_uiBlockNumber + 1L)*m_objAppVar.m_BlockSizeInSectors*512, lngSize - iSize);
+          btBuffer = btBuffer.Concat(btRest).ToArray();
         }
       }
       catch (Exception ex)
@@ -461,8 +469,7 @@ namespace Reader_VHD
 
               while (lngFileSize > 0)
               {
-                uiSector = (uint) lngFileRawOffset;
-                uiSector = uiSector/512;
+                uiSector = (uint) (lngFileRawOffset/512);
 
                 objdataOffset = getDataOffset(uiSector, m_objAppVar.m_BlockSizeInSectors);
 
@@ -696,8 +703,8 @@ namespace Reader_VHD
 
         if (m_objAppVar.m_fileType == VHDAppVariables.VHDtype.Dynamic)
         {
-          StreamObjects.GetBinReader().BaseStream.Position = m_objAppVar.m_LBATOffset +
-                                                             m_objAppVar.m_Partitions[0].Offset*512;
+          StreamObjects.GetBinReader().BaseStream.Position =
+            ReadOffsetFromBlockAllocationTable(getDataOffset((uint) m_objAppVar.m_Partitions[0].Offset, m_objAppVar.m_BlockSizeInSectors));
           StreamObjects.GetBinReader().Read(btBootSectorBlock, 0, 512);
         }
       }
@@ -731,14 +738,14 @@ namespace Reader_VHD
       var btMaxTableEntries = new byte[4];
       var uiMaxTableEntries = 0U;
 
-      btTableOffset[7] = m_objAppVar.m_TableOffset[0];
-      btTableOffset[6] = m_objAppVar.m_TableOffset[1];
-      btTableOffset[5] = m_objAppVar.m_TableOffset[2];
-      btTableOffset[4] = m_objAppVar.m_TableOffset[3];
-      btTableOffset[3] = m_objAppVar.m_TableOffset[4];
-      btTableOffset[2] = m_objAppVar.m_TableOffset[5];
-      btTableOffset[1] = m_objAppVar.m_TableOffset[6];
-      btTableOffset[0] = m_objAppVar.m_TableOffset[7];
+      btTableOffset[0] = m_objAppVar.m_TableOffset[0];
+      btTableOffset[1] = m_objAppVar.m_TableOffset[1];
+      btTableOffset[2] = m_objAppVar.m_TableOffset[2];
+      btTableOffset[3] = m_objAppVar.m_TableOffset[3];
+      btTableOffset[4] = m_objAppVar.m_TableOffset[4];
+      btTableOffset[5] = m_objAppVar.m_TableOffset[5];
+      btTableOffset[6] = m_objAppVar.m_TableOffset[6];
+      btTableOffset[7] = m_objAppVar.m_TableOffset[7];
 
       try
       {
@@ -750,10 +757,10 @@ namespace Reader_VHD
         return -1;
       }
 
-      btMaxTableEntries[3] = m_objAppVar.m_MaxTableEntries[0];
-      btMaxTableEntries[2] = m_objAppVar.m_MaxTableEntries[1];
-      btMaxTableEntries[1] = m_objAppVar.m_MaxTableEntries[2];
-      btMaxTableEntries[0] = m_objAppVar.m_MaxTableEntries[3];
+      btMaxTableEntries[0] = m_objAppVar.m_MaxTableEntries[0];
+      btMaxTableEntries[1] = m_objAppVar.m_MaxTableEntries[1];
+      btMaxTableEntries[2] = m_objAppVar.m_MaxTableEntries[2];
+      btMaxTableEntries[3] = m_objAppVar.m_MaxTableEntries[3];
 
       try
       {
