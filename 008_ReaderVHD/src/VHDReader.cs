@@ -427,7 +427,7 @@ namespace Reader_VHD
         if (eFileFound != null)
         {
           if (m_objAppVar.m_blScanning && (m_objAppVar.m_fileType == VHDAppVariables.VHDtype.Dynamic) &&
-              (m_objAppVar.m_Partitions[0].FileSystemType == FileSystemType.NTFS))
+              (m_objAppVar.m_objPartition.FileSystemType == FileSystemType.NTFS))
           {
             var j = 0;
             for (var i = 0; i < objFile.Offsets.Count; i++)
@@ -459,7 +459,7 @@ namespace Reader_VHD
             eFileFound(objFile);
           }
           else if (m_objAppVar.m_blScanning && (m_objAppVar.m_fileType == VHDAppVariables.VHDtype.Dynamic) &&
-                   (m_objAppVar.m_Partitions[0].FileSystemType == FileSystemType.FAT32))
+                   (m_objAppVar.m_objPartition.FileSystemType == FileSystemType.FAT32))
           {
             var j = 0;
             for (var i = 0; i < objFile.Offsets.Count; i++)
@@ -596,7 +596,7 @@ namespace Reader_VHD
       StreamObjects.GetBinReader().BaseStream.Seek(p_dataOffset.m_uiBlockNumber*4, SeekOrigin.Current);
 
       btLittleEndian = BigEndToLittleEnd(StreamObjects.GetBinReader().ReadBytes(4));
-      iTargetMemAddr = BitConverter.ToInt32(btLittleEndian, 0)*512 + 512;
+      iTargetMemAddr = BitConverter.ToInt32(btLittleEndian, 0)*512L + 512;
 
       iTargetMemAddr += p_dataOffset.m_uiSectorInBlock*512;
       return iTargetMemAddr;
@@ -787,7 +787,7 @@ namespace Reader_VHD
           btTargetMemoryAddr[1] = btRetBuffer[2];
           btTargetMemoryAddr[0] = btRetBuffer[3];
 
-          iMaxTableEntries = BitConverter.ToUInt32(btTargetMemoryAddr, 0)*512 + 512;
+          iMaxTableEntries = BitConverter.ToUInt32(btTargetMemoryAddr, 0)*512L + 512;
         }
       }
       catch (Exception ex)
