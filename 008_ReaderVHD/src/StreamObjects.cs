@@ -43,8 +43,11 @@ namespace Reader_VHD
         internal static StreamObjects CreateInstance(String p_strFilePath)
         {
             // Each call replaces the shared instance, so the static getters always act on the most
-            // recently opened image, and the earlier stream is left open.
+            // recently opened image, and the earlier stream is closed.
+            StreamObjects objOld = m_objStreamObj;
             m_objStreamObj = new StreamObjects(p_strFilePath);
+            if (objOld != null)
+                objOld.m_objReader.Close();
             return m_objStreamObj;
         }
 

@@ -187,7 +187,7 @@ namespace Reader_VHD
     public PartitionInfo[] GetPartitions()
     {
       var listPartitions = new List<PartitionInfo>();
-      PartitionInfo[] arrPartitions = null;
+      var arrPartitions = new PartitionInfo[0];
       PartitionInfo partitionInfo = null;
       var partitionIndex = 1;
       try
