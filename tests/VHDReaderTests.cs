@@ -241,7 +241,8 @@ namespace TORTEZA.Tests
             // Without a date filter only the name counts, whatever the dates.
             Assert.Equal(new[] { "A long file name for the test.txt" },
                 Searched(objReader, DateFilterType.None, DateTime.MinValue, DateTime.MinValue, "LONG FILE", objRoot));
-            Assert.Empty(Searched(objReader, DateFilterType.None, DateTime.MinValue, DateTime.MaxValue, "", objRoot));
+            Assert.Equal(new[] { "?ONE.TXT", "A long file name for the test.txt", "BIG.BIN", "MAIL.PST", "README.TXT" },
+                Sorted(Searched(objReader, DateFilterType.None, DateTime.MinValue, DateTime.MaxValue, "", objRoot)));
             // With one, the name must match too, and no name takes every file in the range.
             Assert.Equal(new[] { "NOTE.TXT" }, Searched(objReader, DateFilterType.Modified, Stamp, Stamp, "note", objRoot, objDocs));
             Assert.Empty(Searched(objReader, DateFilterType.Modified, Stamp.AddYears(1), DateTime.MaxValue, "note", objDocs));

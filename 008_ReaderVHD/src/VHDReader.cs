@@ -541,6 +541,8 @@ namespace Reader_VHD
                   if (!string.IsNullOrEmpty(objFileToAdd.Name) && !string.IsNullOrEmpty(p_objSearchParams.TextToSearch) &&
                       objFileToAdd.Name.ToLower().Contains(p_objSearchParams.TextToSearch.ToLower()) && eFileFound != null)
                     eFileFound(objFileToAdd);
+                  else if (string.IsNullOrEmpty(p_objSearchParams.TextToSearch) && eFileFound != null)
+                    eFileFound(objFileToAdd);
                   continue;
                 }
 
