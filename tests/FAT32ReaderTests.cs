@@ -10,12 +10,13 @@ using Xunit;
 namespace TORTEZA.Tests
 {
     /// <summary>
-    /// The FAT32 disk of tests/data/make-fat32-images.sh (raw, partition at sector 2048), unpacked once.
+    /// The FAT32 disks of tests/data/make-fat32-images.sh (fat32.img: raw, partition at sector 2048;
+    /// fat32-1k.img: a bare volume of 1024-byte sectors), unpacked once.
     /// </summary>
     public sealed class FAT32Disk : IDisposable
     {
         internal const long PartitionOffset = 2048L * 512;
-        internal readonly string Folder = TestImages.Unpack("fat32.img");
+        internal readonly string Folder = TestImages.Unpack("fat32.img", "fat32-1k.img");
         internal string ImagePath { get { return Path.Combine(Folder, "fat32.img"); } }
 
         public void Dispose()
@@ -27,7 +28,8 @@ namespace TORTEZA.Tests
     public class FAT32ReaderTests : IClassFixture<FAT32Disk>, IDisposable
     {
         static readonly DateTime Stamp = new DateTime(2020, 5, 17, 10, 20, 30);
-        readonly FileStream m_objImage;
+        FileStream m_objImage;
+        long m_lngPartition = FAT32Disk.PartitionOffset;
         readonly string m_strFolder;
         readonly List<SysFile> m_lstFiles = new List<SysFile>();
         readonly List<SysFolder> m_lstFolders = new List<SysFolder>();
@@ -41,6 +43,14 @@ namespace TORTEZA.Tests
         public void Dispose()
         {
             m_objImage.Dispose();
+        }
+
+        /// <summary>Reads fat32-1k.img from here on: a bare volume of 1024-byte sectors.</summary>
+        void UseOneKDisk()
+        {
+            m_objImage.Dispose();
+            m_objImage = File.OpenRead(Path.Combine(m_strFolder, "fat32-1k.img"));
+            m_lngPartition = 0;
         }
 
         /// <summary>The caller's eGetBufferEvent: reads the image at a disk offset.</summary>
@@ -59,7 +69,7 @@ namespace TORTEZA.Tests
         byte[] BootSector()
         {
             byte[] btBoot;
-            GetBuffer(out btBoot, FAT32Disk.PartitionOffset, 512);
+            GetBuffer(out btBoot, m_lngPartition, 512);
             return btBoot;
         }
 
@@ -68,7 +78,7 @@ namespace TORTEZA.Tests
             IFileSystemReader objReader = new FAT32ReaderFactory().CreateInstance(new FileSystemReaderParams
             {
                 BootSectorBlock = BootSector(),
-                PartitionStartOffset = FAT32Disk.PartitionOffset,
+                PartitionStartOffset = m_lngPartition,
                 PartitionName = "P1",
                 ReaderID = "R1"
             });
@@ -202,6 +212,26 @@ namespace TORTEZA.Tests
             Assert.All(btData, b => Assert.Equal((byte)'g', b));
         }
 
+        [Fact]
+        public void DirectoriesPastTheirFirstClusterKeepEveryEntryAndItsLongNameUnderTheirFolder()
+        {
+            UseOneKDisk();
+            IFileSystemReader objReader = Scanned(new SCAN_FILTER { ALL = true });
+            Assert.Equal(new[] { "README.TXT" }.Concat(Enumerable.Range(1, 8).Select(i => "Root file with a long name " + i)),
+                Names(objReader.GetRootDirectoryFiles()));
+            Assert.Equal(Enumerable.Range(1, 24).Select(i => "Many long named file " + i.ToString("00") + ".txt"),
+                Names(objReader.GetFolderObjects(m_lstFolders.Single(f => f.Name == "MANY").FolderID)));
+        }
+
+        [Fact]
+        public void ChainEndingInAnotherEndMarkIsOneRun()
+        {
+            UseOneKDisk();
+            Scanned(new SCAN_FILTER { ALL = true });
+            Assert.Single(Found("README.TXT").Offsets);
+            Assert.Equal(new[] { 32L }, Found("README.TXT").Sizes);
+        }
+
         #endregion
 
         #region The scan filter
@@ -217,6 +247,17 @@ namespace TORTEZA.Tests
             m_lstFiles.Clear();
             objReader.GetAllFiles();
             Assert.Equal(new[] { "MAIL.PST" }, m_lstFiles.Select(f => f.Name));
+        }
+
+        [Fact]
+        public void AllFilesAgainUnderAllHoldNamesWithoutExtension()
+        {
+            UseOneKDisk();
+            IFileSystemReader objReader = Scanned(new SCAN_FILTER { ALL = true });
+            string[] strScanned = Names(m_lstFiles);
+            m_lstFiles.Clear();
+            objReader.GetAllFiles();
+            Assert.Equal(strScanned, Names(m_lstFiles));
         }
 
         [Fact]
@@ -242,6 +283,29 @@ namespace TORTEZA.Tests
             byte[] btData;
             Assert.Equal(p_intSize, objReader.Read(Found("BIG.BIN").FileID, out btData, p_lngOffset, p_intSize));
             Assert.Equal(Enumerable.Range(0, p_intSize).Select(i => BigByte(p_lngOffset + i)), btData);
+        }
+
+        [Fact]
+        public void ReadPastTheChainEndStopsWhereTheDiskGivesNoMore()
+        {
+            IFileSystemReader objReader = Scanned(new SCAN_FILTER { ALL = true });
+            int intCalls = 0;
+            objReader.eGetBufferEvent -= GetBuffer;
+            // A read that never ends is cut off here; Read catches the throw.
+            objReader.eGetBufferEvent += (out byte[] b, long o, long s) => { if (++intCalls > 1000) throw new InvalidOperationException(); return GetBuffer(out b, o, s); };
+            byte[] btData;
+            Assert.Equal(512, objReader.Read(Found("README.TXT").FileID, out btData, 0, 2000));
+            Assert.InRange(intCalls, 1, 1000);
+        }
+
+        [Fact]
+        public void VolumeWithLargerSectorsIsScannedAndRead()
+        {
+            UseOneKDisk();
+            IFileSystemReader objReader = Scanned(new SCAN_FILTER { ALL = true });
+            byte[] btData;
+            Assert.Equal(32, objReader.Read(Found("README.TXT").FileID, out btData, 0, 32));
+            Assert.Equal("Hello from the FAT32 test disk.\n", System.Text.Encoding.ASCII.GetString(btData));
         }
 
         [Fact]

@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Makes the FAT32 test disk and its VHD and VMDK forms, gzip'd beside this script.
+# Makes the FAT32 test disks and the first one's VHD and VMDK forms, gzip'd beside this script.
 # Needs Debian's fdisk (sfdisk), dosfstools, mtools, qemu-utils and perl.
 # Disk: 40 MiB (FAT32 needs 65525 clusters), MBR, one partition of type 0x0B from sector 2048, FAT32 with 512-byte clusters:
 #   /README.TXT                       small file
@@ -9,6 +9,10 @@
 #   /DOCS/NOTE.TXT, /DOCS/SUB/DEEP.TXT  two levels of folders
 #   /GONE.TXT                         deleted (mdel), its entry left marked
 # Every file's modification time is 2020-05-17 10:20:30.
+# Second disk, fat32-1k.img: a bare FAT32 volume (no partition table), 1024-byte sectors, one per cluster:
+#   /README.TXT                        as above; its chain ends in 0x0FFFFFF8 (the end mark mkfs.fat gives the root)
+#   /Root file with a long name 1..8   long names without extension: the root runs into a second cluster
+#   /MANY/Many long named file 01..24.txt  a folder four clusters long
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
 work=$(mktemp -d)
@@ -50,7 +54,19 @@ qemu-img convert -f raw -O vpc -o subformat=fixed disk.img fat32-fixed.vhd
 qemu-img convert -f raw -O vpc -o subformat=dynamic disk.img fat32-dynamic.vhd
 qemu-img convert -f raw -O vmdk -o subformat=monolithicSparse disk.img fat32-sparse.vmdk
 qemu-img convert -f raw -O vmdk -o subformat=monolithicFlat disk.img fat32-flat.vmdk
+truncate -s 66M fat32-1k.img
+mkfs.vfat -F 32 -s 1 -S 1024 -n TEST1K fat32-1k.img > /dev/null 2>&1
+mcopy -m -i fat32-1k.img README.TXT ::/README.TXT
+mmd -i fat32-1k.img ::/MANY
+for i in 1 2 3 4 5 6 7 8; do mcopy -m -i fat32-1k.img NOTE.TXT "::/Root file with a long name $i"; done
+for i in $(seq -w 1 24); do mcopy -m -i fat32-1k.img NOTE.TXT "::/MANY/Many long named file $i.txt"; done
+# README.TXT lies in cluster 3: its entry in both FATs becomes 0x0FFFFFF8.
+res=$(od -An -tu2 -j14 -N2 fat32-1k.img); spf=$(od -An -tu4 -j36 -N4 fat32-1k.img)
+for n in 0 1; do
+  printf '\xf8\xff\xff\x0f' | dd of=fat32-1k.img bs=1 seek=$(( (res + n * spf) * 1024 + 3 * 4 )) conv=notrunc status=none
+done
+
 cp disk.img fat32.img
-for f in fat32.img fat32-fixed.vhd fat32-dynamic.vhd fat32-sparse.vmdk fat32-flat.vmdk fat32-flat-flat.vmdk; do
+for f in fat32-1k.img fat32.img fat32-fixed.vhd fat32-dynamic.vhd fat32-sparse.vmdk fat32-flat.vmdk fat32-flat-flat.vmdk; do
   gzip -9n < "$f" > "$here/$f.gz"
 done
