@@ -1729,10 +1729,10 @@ namespace TORTEZA.FAT32Reader
                         // cluster.
                         this.BytesPerCluster = (this.BytesPerSector) * this.SectorsPerCluster;
                         // RootDirOffset is the byte offset of the first data cluster (cluster 2),
-                        // computed as reserved sectors plus all FAT copies, multiplied by a fixed
-                        // 512 rather than BytesPerSector. Example: 32 reserved sectors, 2 FATs of
-                        // 1000 sectors each gives (32 + 2000) * 512 = 1040384.
-                        this.RootDirOffset = ((NoOfReservedSectors + (NoOfFATs * SectorsPerFAT)) * 512);
+                        // computed as reserved sectors plus all FAT copies, multiplied by
+                        // BytesPerSector. Example: 32 reserved sectors, 2 FATs of 1000 sectors
+                        // each and 512-byte sectors give (32 + 2000) * 512 = 1040384.
+                        this.RootDirOffset = ((NoOfReservedSectors + (NoOfFATs * SectorsPerFAT)) * BytesPerSector);
                     }
                 }
             }
