@@ -863,7 +863,7 @@ namespace TORTEZA.FAT32Reader
             return BitConverter.ToUInt32(bClusterFAT32Entry, 0);
         }
 
-        private bool ReadNode(long p_lngOffset, long p_lngOffsetForRootDirectory, ref uint p_uintStartClusterNumber, long p_lngOldParentID)
+        private bool ReadNode(long p_lngOffset, long p_lngOffsetForRootDirectory, ref uint p_uintStartClusterNumber, long p_lngOldParentID, string p_strLongFileName)
         {
 
             bool blResult = false;
@@ -880,8 +880,9 @@ namespace TORTEZA.FAT32Reader
             EDBFile objEDBFile = null;
             SysFolder objFolder = null;
             FAT32CommonStructures.FAT32FolderID objFolderID = null;
-            bool blisLongName = false;
-            string strLongFileName = null;
+            // A long name begun at the end of the cluster before goes on in this one.
+            bool blisLongName = !string.IsNullOrEmpty(p_strLongFileName);
+            string strLongFileName = p_strLongFileName;
             string strFileName = null;
             int intParentClusterNo = (int)p_uintStartClusterNumber;
 
@@ -964,8 +965,8 @@ namespace TORTEZA.FAT32Reader
                     }
 
                     // For the "." entry, the cluster in the entry is this directory's own cluster.
-                    // It becomes intParentClusterNo, which is used for the files and long names
-                    // that follow in this cluster.
+                    // It becomes intParentClusterNo, which gives the offsets of the entries that
+                    // follow in this cluster and the next cluster of the directory.
                     if (objFATShortEntry.FileName[0] == 0x2E && objFATShortEntry.FileName[1] != 0x2E)// fpr rootfolder( fileName = '.')
                     {
                         if (this.CalculateFolderInfo(out objFolder, intOffset + 0x0020, (int)p_lngOffsetForRootDirectory, objFATShortEntry, ".", intParentClusterNo))
@@ -1120,8 +1121,9 @@ namespace TORTEZA.FAT32Reader
                                     // FileNodeNumber is the entry's offset inside the current
                                     // cluster plus RootDirOffset plus the byte offset of the
                                     // parent cluster. Note that RootDirOffset is added twice. This
-                                    // value is the key in FileIDToFileObjMap.
-                                    if (this.CalculateFileInfo(out objFile, objFATShortEntry, p_lngOffsetForRootDirectory, intOffset + p_lngOffsetForRootDirectory + ((intParentClusterNo - 2L) * BytesPerCluster), strFileName, intParentClusterNo) && objFile != null)
+                                    // value is the key in FileIDToFileObjMap. The parent is the
+                                    // directory's first cluster, taken from p_lngOldParentID.
+                                    if (this.CalculateFileInfo(out objFile, objFATShortEntry, p_lngOffsetForRootDirectory, intOffset + p_lngOffsetForRootDirectory + ((intParentClusterNo - 2L) * BytesPerCluster), strFileName, (int)((p_lngOldParentID * BytesPerSector - RootDirOffset) / BytesPerCluster + 2)) && objFile != null)
                                     {
                                         if (!ScanFilter.ALL)
                                         {
@@ -1243,10 +1245,10 @@ namespace TORTEZA.FAT32Reader
                             // recursion returns.
                             DataExceedInNextCluster = true;
                             // The continuation cluster is read recursively with the same root and
-                            // parent id. The outer loop keeps going with intOffset past
-                            // BytesPerCluster, which ends it because intReadActualBytes is only
-                            // one cluster.
-                            ReadNode(lonClusterOffset, p_lngOffsetForRootDirectory, ref uintClusterNumber, p_lngOldParentID);
+                            // parent id and the long name still pending. The outer loop keeps
+                            // going with intOffset past BytesPerCluster, which ends it because
+                            // intReadActualBytes is only one cluster.
+                            ReadNode(lonClusterOffset, p_lngOffsetForRootDirectory, ref uintClusterNumber, p_lngOldParentID, strLongFileName);
                         }
                     }
                 }
@@ -2071,7 +2073,7 @@ namespace TORTEZA.FAT32Reader
                 return true;
             }
 
-            blResult = ReadNode(p_lngOffset, this.RootDirOffset, ref uintStartClusterNumber, lngOldParentID);
+            blResult = ReadNode(p_lngOffset, this.RootDirOffset, ref uintStartClusterNumber, lngOldParentID, null);
 
             return blResult;
         }
