@@ -546,8 +546,9 @@ namespace TORTEZA.FAT32Reader
                     {
                         intReadSize = this.BytesPerCluster;
                         // A read that runs past the end of its cluster goes cluster by cluster
-                        // and appends each piece. It stops only when the total equals p_intSize,
-                        // so a short read from the callback keeps the loop going.
+                        // and appends each piece. It stops when the total equals p_intSize, or
+                        // when the callback gives fewer bytes than asked (past the chain's or the
+                        // device's end).
                         while (intReadBytes != p_intSize)
                         {
                             intReadSize = (int)Math.Min(p_intSize - intReadBytes, this.BytesPerCluster - p_lngOffset);
@@ -584,6 +585,10 @@ namespace TORTEZA.FAT32Reader
 
                             intReadBytes += intActiualReadBytes;
                             p_lngOffset = 0;
+                            if (intActiualReadBytes < intReadSize)
+                            {
+                                break;
+                            }
                         }
 
                     }
