@@ -863,9 +863,8 @@ namespace TORTEZA.FAT32Reader
                 this.m_objHelper.LogError(exp);
             }
             // If the read fails, the buffer stays all zeros and this returns 0. Callers treat 0 as
-            // the end of a chain. The full 32-bit value is returned without masking the upper four
-            // bits.
-            return BitConverter.ToUInt32(bClusterFAT32Entry, 0);
+            // the end of a chain. The upper four bits are reserved and masked off.
+            return BitConverter.ToUInt32(bClusterFAT32Entry, 0) & 0x0FFFFFFF;
         }
 
         private bool ReadNode(long p_lngOffset, long p_lngOffsetForRootDirectory, ref uint p_uintStartClusterNumber, long p_lngOldParentID, string p_strLongFileName)
@@ -1583,9 +1582,9 @@ namespace TORTEZA.FAT32Reader
                     ulong ulClusterValue = CalculateNextClusterNumberFromFAT(ref uiStartCluster);
 
 
-                    // The chain ends on the end-of-chain value, on 0 (also returned when a read
-                    // fails), or on a cluster that points to itself.
-                    if (ulClusterValue == 0x0FFFFFFF || ulClusterValue == 0 || uiStartCluster == ulClusterValue) //To handle infinite loop
+                    // The chain ends on an end-of-chain value (0x0FFFFFF8 to 0x0FFFFFFF), on 0
+                    // (also returned when a read fails), or on a cluster that points to itself.
+                    if (ulClusterValue >= 0x0FFFFFF8 || ulClusterValue == 0 || uiStartCluster == ulClusterValue) //To handle infinite loop
                     {
                         break;
                     }
