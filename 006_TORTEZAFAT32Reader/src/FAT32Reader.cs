@@ -678,7 +678,8 @@ namespace TORTEZA.FAT32Reader
                         {
                             strExt = objFile.Name.Substring(objFile.Name.LastIndexOf("."));
                         }
-                        if (!string.IsNullOrEmpty(strExt))
+                        // Under ALL a name without an extension is raised too, as the scan raises it.
+                        if (!string.IsNullOrEmpty(strExt) || ScanFilter.ALL)
                         {
                             if (ScanFilter.ALL)
                             {
