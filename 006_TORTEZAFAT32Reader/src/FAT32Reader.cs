@@ -1060,6 +1060,7 @@ namespace TORTEZA.FAT32Reader
                                     strLongFileName += ".";
                                     strLongFileName += Encoding.ASCII.GetString(this.StringToByteArray(BitConverter.ToString(objFATShortEntry.FileExtension, 0, 3).Replace("-", "")));
                                     strFileName = strLongFileName;
+                                    strLongFileName = "";
                                 }
                                 else
                                 {
@@ -1117,9 +1118,13 @@ namespace TORTEZA.FAT32Reader
                                     }
                                     else
                                     {
+                                        // A blank extension adds no ".".
                                         strFileName = Encoding.ASCII.GetString(this.StringToByteArray(BitConverter.ToString(objFATShortEntry.FileName, 0, 8).Replace("-", "")));
                                         strFileName = strFileName.Trim();
-                                        strFileName += ".";
+                                        if ((objFATShortEntry.FileExtension[0] != 0x20) || (objFATShortEntry.FileExtension[1] != 0x20) || (objFATShortEntry.FileExtension[2] != 0x20))
+                                        {
+                                            strFileName += ".";
+                                        }
                                         strFileName += Encoding.ASCII.GetString(this.StringToByteArray(BitConverter.ToString(objFATShortEntry.FileExtension, 0, 3).Replace("-", "")));
                                     }
                                     strFileName = strFileName.Trim();
@@ -1253,7 +1258,7 @@ namespace TORTEZA.FAT32Reader
                             // parent id and the long name still pending. The outer loop keeps
                             // going with intOffset past BytesPerCluster, which ends it because
                             // intReadActualBytes is only one cluster.
-                            ReadNode(lonClusterOffset, p_lngOffsetForRootDirectory, ref uintClusterNumber, p_lngOldParentID, strLongFileName);
+                            ReadNode(lonClusterOffset, p_lngOffsetForRootDirectory, ref uintClusterNumber, p_lngOldParentID, blisLongName ? strLongFileName : null);
                         }
                     }
                 }
@@ -1536,9 +1541,9 @@ namespace TORTEZA.FAT32Reader
                 }
                 else
                 {
-                    // Size on disk is rounded up to whole clusters. An exact multiple still gets
-                    // one extra cluster: 8192 bytes with 4096-byte clusters gives 12288.
-                    p_objFile.SizeOnDisk = ((long)p_objShrotFileEntry.SizeOfFile / BytesPerCluster) * BytesPerCluster + BytesPerCluster;
+                    // Size on disk is rounded up to whole clusters: 8192 bytes with 4096-byte
+                    // clusters gives 8192, 8193 gives 12288.
+                    p_objFile.SizeOnDisk = (((long)p_objShrotFileEntry.SizeOfFile + BytesPerCluster - 1) / BytesPerCluster) * BytesPerCluster;
                 }
 
                 if (p_objFile.Offsets == null)
