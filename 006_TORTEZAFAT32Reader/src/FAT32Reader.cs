@@ -546,8 +546,9 @@ namespace TORTEZA.FAT32Reader
                     {
                         intReadSize = this.BytesPerCluster;
                         // A read that runs past the end of its cluster goes cluster by cluster
-                        // and appends each piece. It stops only when the total equals p_intSize,
-                        // so a short read from the callback keeps the loop going.
+                        // and appends each piece. It stops when the total equals p_intSize, or
+                        // when the callback gives fewer bytes than asked (past the chain's or the
+                        // device's end).
                         while (intReadBytes != p_intSize)
                         {
                             intReadSize = (int)Math.Min(p_intSize - intReadBytes, this.BytesPerCluster - p_lngOffset);
@@ -584,6 +585,10 @@ namespace TORTEZA.FAT32Reader
 
                             intReadBytes += intActiualReadBytes;
                             p_lngOffset = 0;
+                            if (intActiualReadBytes < intReadSize)
+                            {
+                                break;
+                            }
                         }
 
                     }
@@ -673,7 +678,8 @@ namespace TORTEZA.FAT32Reader
                         {
                             strExt = objFile.Name.Substring(objFile.Name.LastIndexOf("."));
                         }
-                        if (!string.IsNullOrEmpty(strExt))
+                        // Under ALL a name without an extension is raised too, as the scan raises it.
+                        if (!string.IsNullOrEmpty(strExt) || ScanFilter.ALL)
                         {
                             if (ScanFilter.ALL)
                             {
@@ -858,12 +864,11 @@ namespace TORTEZA.FAT32Reader
                 this.m_objHelper.LogError(exp);
             }
             // If the read fails, the buffer stays all zeros and this returns 0. Callers treat 0 as
-            // the end of a chain. The full 32-bit value is returned without masking the upper four
-            // bits.
-            return BitConverter.ToUInt32(bClusterFAT32Entry, 0);
+            // the end of a chain. The upper four bits are reserved and masked off.
+            return BitConverter.ToUInt32(bClusterFAT32Entry, 0) & 0x0FFFFFFF;
         }
 
-        private bool ReadNode(long p_lngOffset, long p_lngOffsetForRootDirectory, ref uint p_uintStartClusterNumber, long p_lngOldParentID)
+        private bool ReadNode(long p_lngOffset, long p_lngOffsetForRootDirectory, ref uint p_uintStartClusterNumber, long p_lngOldParentID, string p_strLongFileName)
         {
 
             bool blResult = false;
@@ -880,8 +885,9 @@ namespace TORTEZA.FAT32Reader
             EDBFile objEDBFile = null;
             SysFolder objFolder = null;
             FAT32CommonStructures.FAT32FolderID objFolderID = null;
-            bool blisLongName = false;
-            string strLongFileName = null;
+            // A long name begun at the end of the cluster before goes on in this one.
+            bool blisLongName = !string.IsNullOrEmpty(p_strLongFileName);
+            string strLongFileName = p_strLongFileName;
             string strFileName = null;
             int intParentClusterNo = (int)p_uintStartClusterNumber;
 
@@ -964,8 +970,8 @@ namespace TORTEZA.FAT32Reader
                     }
 
                     // For the "." entry, the cluster in the entry is this directory's own cluster.
-                    // It becomes intParentClusterNo, which is used for the files and long names
-                    // that follow in this cluster.
+                    // It becomes intParentClusterNo, which gives the offsets of the entries that
+                    // follow in this cluster and the next cluster of the directory.
                     if (objFATShortEntry.FileName[0] == 0x2E && objFATShortEntry.FileName[1] != 0x2E)// fpr rootfolder( fileName = '.')
                     {
                         if (this.CalculateFolderInfo(out objFolder, intOffset + 0x0020, (int)p_lngOffsetForRootDirectory, objFATShortEntry, ".", intParentClusterNo))
@@ -1054,6 +1060,7 @@ namespace TORTEZA.FAT32Reader
                                     strLongFileName += ".";
                                     strLongFileName += Encoding.ASCII.GetString(this.StringToByteArray(BitConverter.ToString(objFATShortEntry.FileExtension, 0, 3).Replace("-", "")));
                                     strFileName = strLongFileName;
+                                    strLongFileName = "";
                                 }
                                 else
                                 {
@@ -1111,17 +1118,22 @@ namespace TORTEZA.FAT32Reader
                                     }
                                     else
                                     {
+                                        // A blank extension adds no ".".
                                         strFileName = Encoding.ASCII.GetString(this.StringToByteArray(BitConverter.ToString(objFATShortEntry.FileName, 0, 8).Replace("-", "")));
                                         strFileName = strFileName.Trim();
-                                        strFileName += ".";
+                                        if ((objFATShortEntry.FileExtension[0] != 0x20) || (objFATShortEntry.FileExtension[1] != 0x20) || (objFATShortEntry.FileExtension[2] != 0x20))
+                                        {
+                                            strFileName += ".";
+                                        }
                                         strFileName += Encoding.ASCII.GetString(this.StringToByteArray(BitConverter.ToString(objFATShortEntry.FileExtension, 0, 3).Replace("-", "")));
                                     }
                                     strFileName = strFileName.Trim();
                                     // FileNodeNumber is the entry's offset inside the current
                                     // cluster plus RootDirOffset plus the byte offset of the
                                     // parent cluster. Note that RootDirOffset is added twice. This
-                                    // value is the key in FileIDToFileObjMap.
-                                    if (this.CalculateFileInfo(out objFile, objFATShortEntry, p_lngOffsetForRootDirectory, intOffset + p_lngOffsetForRootDirectory + ((intParentClusterNo - 2L) * BytesPerCluster), strFileName, intParentClusterNo) && objFile != null)
+                                    // value is the key in FileIDToFileObjMap. The parent is the
+                                    // directory's first cluster, taken from p_lngOldParentID.
+                                    if (this.CalculateFileInfo(out objFile, objFATShortEntry, p_lngOffsetForRootDirectory, intOffset + p_lngOffsetForRootDirectory + ((intParentClusterNo - 2L) * BytesPerCluster), strFileName, (int)((p_lngOldParentID * BytesPerSector - RootDirOffset) / BytesPerCluster + 2)) && objFile != null)
                                     {
                                         if (!ScanFilter.ALL)
                                         {
@@ -1243,10 +1255,10 @@ namespace TORTEZA.FAT32Reader
                             // recursion returns.
                             DataExceedInNextCluster = true;
                             // The continuation cluster is read recursively with the same root and
-                            // parent id. The outer loop keeps going with intOffset past
-                            // BytesPerCluster, which ends it because intReadActualBytes is only
-                            // one cluster.
-                            ReadNode(lonClusterOffset, p_lngOffsetForRootDirectory, ref uintClusterNumber, p_lngOldParentID);
+                            // parent id and the long name still pending. The outer loop keeps
+                            // going with intOffset past BytesPerCluster, which ends it because
+                            // intReadActualBytes is only one cluster.
+                            ReadNode(lonClusterOffset, p_lngOffsetForRootDirectory, ref uintClusterNumber, p_lngOldParentID, blisLongName ? strLongFileName : null);
                         }
                     }
                 }
@@ -1529,9 +1541,9 @@ namespace TORTEZA.FAT32Reader
                 }
                 else
                 {
-                    // Size on disk is rounded up to whole clusters. An exact multiple still gets
-                    // one extra cluster: 8192 bytes with 4096-byte clusters gives 12288.
-                    p_objFile.SizeOnDisk = ((long)p_objShrotFileEntry.SizeOfFile / BytesPerCluster) * BytesPerCluster + BytesPerCluster;
+                    // Size on disk is rounded up to whole clusters: 8192 bytes with 4096-byte
+                    // clusters gives 8192, 8193 gives 12288.
+                    p_objFile.SizeOnDisk = (((long)p_objShrotFileEntry.SizeOfFile + BytesPerCluster - 1) / BytesPerCluster) * BytesPerCluster;
                 }
 
                 if (p_objFile.Offsets == null)
@@ -1576,9 +1588,9 @@ namespace TORTEZA.FAT32Reader
                     ulong ulClusterValue = CalculateNextClusterNumberFromFAT(ref uiStartCluster);
 
 
-                    // The chain ends on the end-of-chain value, on 0 (also returned when a read
-                    // fails), or on a cluster that points to itself.
-                    if (ulClusterValue == 0x0FFFFFFF || ulClusterValue == 0 || uiStartCluster == ulClusterValue) //To handle infinite loop
+                    // The chain ends on an end-of-chain value (0x0FFFFFF8 to 0x0FFFFFFF), on 0
+                    // (also returned when a read fails), or on a cluster that points to itself.
+                    if (ulClusterValue >= 0x0FFFFFF8 || ulClusterValue == 0 || uiStartCluster == ulClusterValue) //To handle infinite loop
                     {
                         break;
                     }
@@ -1729,10 +1741,10 @@ namespace TORTEZA.FAT32Reader
                         // cluster.
                         this.BytesPerCluster = (this.BytesPerSector) * this.SectorsPerCluster;
                         // RootDirOffset is the byte offset of the first data cluster (cluster 2),
-                        // computed as reserved sectors plus all FAT copies, multiplied by a fixed
-                        // 512 rather than BytesPerSector. Example: 32 reserved sectors, 2 FATs of
-                        // 1000 sectors each gives (32 + 2000) * 512 = 1040384.
-                        this.RootDirOffset = ((NoOfReservedSectors + (NoOfFATs * SectorsPerFAT)) * 512);
+                        // computed as reserved sectors plus all FAT copies, multiplied by
+                        // BytesPerSector. Example: 32 reserved sectors, 2 FATs of 1000 sectors
+                        // each and 512-byte sectors give (32 + 2000) * 512 = 1040384.
+                        this.RootDirOffset = ((NoOfReservedSectors + (NoOfFATs * SectorsPerFAT)) * BytesPerSector);
                     }
                 }
             }
@@ -2071,7 +2083,7 @@ namespace TORTEZA.FAT32Reader
                 return true;
             }
 
-            blResult = ReadNode(p_lngOffset, this.RootDirOffset, ref uintStartClusterNumber, lngOldParentID);
+            blResult = ReadNode(p_lngOffset, this.RootDirOffset, ref uintStartClusterNumber, lngOldParentID, null);
 
             return blResult;
         }
