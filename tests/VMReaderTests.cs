@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using TORTEZA.DiskReader;
 using TORTEZA.SysDiskItems;
@@ -204,6 +205,31 @@ namespace TORTEZA.Tests
             Assert.Equal(1u, objRestored.GetAllDrives());
             Assert.Equal("Partition 0", Assert.Single(objRestoredEvents.m_Drives).DriveLetter);
             Assert.Equal(objReader.GetReaderGuid(), objRestored.GetReaderGuid());
+        }
+
+        [Fact]
+        public void DeSerialize_RestoresAScanSavedTwice_RefusesATypeNoScanHolds()
+        {
+            DiskInfoParams objInfo;
+            VMReaderManager objReader = Open(s_strFlat, out objInfo);
+            Assert.True(objReader.ScanDisk(new ScanParams { m_RecoveryMode = RecoveryMode.Normal }));
+            string strSaved = Path.Combine(objInfo.m_VMFolderPath, "scan.dat");
+            Assert.True(objReader.Serialize(strSaved));
+            Assert.True(objReader.Serialize(strSaved));
+            VMReaderManager objRestored = new MonolithicFlat();
+            Assert.True(objRestored.DeSerialize(new DeserializeParams("monolithicFlat", objInfo.m_VMFolderPath, strSaved)));
+            Assert.Equal(objReader.GetReaderGuid(), objRestored.GetReaderGuid());
+
+            // The same sequence, with the extent list holding a type no scan writes.
+            using (FileStream objOut = File.Create(strSaved))
+            {
+                BinaryFormatter objFormatter = new BinaryFormatter();
+                foreach (object objPart in new object[] { false, 0, 0L, Guid.NewGuid(), new GrainTableEntry(), new ArrayList { new Version(1, 0) } })
+                {
+                    objFormatter.Serialize(objOut, objPart);
+                }
+            }
+            Assert.False(new MonolithicFlat().DeSerialize(new DeserializeParams("monolithicFlat", objInfo.m_VMFolderPath, strSaved)));
         }
 
         [Fact]

@@ -7,6 +7,7 @@ using TORTEZA.DiskReader;
 using TORTEZA.SysDiskItems;
 using Logger;
 using TORTEZA.VMwareCommon;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.CompilerServices;
 namespace TORTEZA.VMReader
@@ -2346,6 +2347,7 @@ namespace TORTEZA.VMReader
             {
                 fileStrm = new FileStream(p_strDeSerialiseParams.m_SerailizedFilePath, FileMode.Open, FileAccess.Read);
                 formatter = new BinaryFormatter();
+                formatter.Binder = new SavedScanBinder();
                 m_StopFlag = (bool)formatter.Deserialize(fileStrm);
 
                 int iItemCnt =(int)formatter.Deserialize(fileStrm);
@@ -2924,5 +2926,49 @@ namespace TORTEZA.VMReader
     
 
         #endregion ExternalMethods
+
+        /// <summary>
+        /// Binds only the types a saved scan holds (what Serialize writes), so a replaced or
+        /// altered scan file cannot bring any other type in.
+        /// </summary>
+        private sealed class SavedScanBinder : SerializationBinder
+        {
+            private static readonly Type[] s_arrScanTypes = { typeof(string), typeof(object), typeof(Guid), typeof(DateTime),
+                typeof(ArrayList), typeof(Dictionary<,>), typeof(Dictionary<,>.Enumerator), typeof(KeyValuePair<,>),
+                EqualityComparer<int>.Default.GetType().GetGenericTypeDefinition(),
+                typeof(LeafNodeDictionary<,>), typeof(PrinoVexDictEnum<,>), typeof(VMDrive), typeof(VMFile), typeof(SectorType),
+                typeof(GrainTableEntry), typeof(VMExtent), typeof(Access), typeof(ExtentType),
+                typeof(DriveID), typeof(SysFileID), typeof(DiskItemType), typeof(PartType) };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type objType = Type.GetType(typeName + ", " + assemblyName, false);
+                if (null == objType || !isScanType(objType))
+                {
+                    throw new SerializationException("Type not held by a saved scan: " + typeName);
+                }
+                return objType;
+            }
+
+            private static bool isScanType(Type p_objType)
+            {
+                if (p_objType.IsArray)
+                {
+                    return isScanType(p_objType.GetElementType());
+                }
+                if (p_objType.IsGenericType)
+                {
+                    foreach (Type objArgType in p_objType.GetGenericArguments())
+                    {
+                        if (!isScanType(objArgType))
+                        {
+                            return false;
+                        }
+                    }
+                    p_objType = p_objType.GetGenericTypeDefinition();
+                }
+                return p_objType.IsPrimitive || Array.IndexOf(s_arrScanTypes, p_objType) >= 0;
+            }
+        }
     }
 }

@@ -210,6 +210,7 @@ namespace TORTEZA.VMReader
 					num2 = this.m_iTotalCount / this.m_iBufDictSize + 1;
 				}
 				p_binForm.Serialize(p_fileStream, num2);
+				this.m_SysIEnum.Reset();
 				while (this.m_SysIEnum.MoveNext())
 				{
 					dictionary.Add(this.m_SysIEnum.m_CurrentElement.Key, this.m_SysIEnum.m_CurrentElement.Value);
