@@ -2293,9 +2293,9 @@ namespace TORTEZA.VMReader
                     PartDetails.driveType = binReader.ReadByte();
                     memStrm.Position = memStrm.Position + 3;
                     PartDetails.PartStartOff.Sectors = binReader.ReadUInt32();
+                    PartDetails.PartSize.Sectors = binReader.ReadUInt32();
                     if (0 != PartDetails.PartStartOff.Sectors)
                     {
-                        PartDetails.PartSize.Sectors = binReader.ReadUInt32();
                         arrPtDets.Add(PartDetails);
                     }
                 }
