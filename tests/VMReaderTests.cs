@@ -23,6 +23,7 @@ namespace TORTEZA.Tests
         static readonly string[] s_strSparse = { "ntfs-sparse.vmdk" };
         static readonly string[] s_strFlat = { "ntfs-flat.vmdk", "ntfs-flat-flat.vmdk" };
         static readonly string[] s_strTwoGb = { "ntfs-2gb.vmdk", "ntfs-2gb-f001.vmdk" };
+        static readonly string[] s_strSlot2 = { "ntfs-slot2.vmdk" };
         const string BIG = "BIG.BIN";
         const string LONGNAME = "A long file name for the NTFS test.txt";
 
@@ -230,6 +231,18 @@ namespace TORTEZA.Tests
                 }
             }
             Assert.False(new MonolithicFlat().DeSerialize(new DeserializeParams("monolithicFlat", objInfo.m_VMFolderPath, strSaved)));
+        }
+
+        [Fact]
+        public void ScanDisk_TakesThePartitionInTheMBRsSecondSlot_UnwrittenGrainsReadAsZeros()
+        {
+            Events objEvents;
+            Scan(s_strSlot2, RecoveryMode.Normal, out objEvents);
+            Assert.Equal(PartType.NTFS, Assert.Single(objEvents.m_Drives).FileSystem);
+            Assert.Equal(new[] { "NOTE.TXT", "ZERO.BIN" }, objEvents.m_Files.Keys.OrderBy(k => k, StringComparer.Ordinal));
+            Assert.Equal("In the second slot.\n", Encoding.ASCII.GetString(objEvents.m_Files["NOTE.TXT"].Read(0, 100)));
+            Assert.Equal(new byte[262144], ReadAll(objEvents.m_Files["ZERO.BIN"], 65536));
+            Assert.Equal(new byte[65536], objEvents.m_Files["ZERO.BIN"].Read(1000, 65536));
         }
 
         [Fact]

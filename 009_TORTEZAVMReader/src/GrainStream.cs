@@ -252,10 +252,11 @@ namespace TORTEZA.VMReader
                             
                             long fileOffset = (long)parsedEntry.valueAtEntry.SectToBytes + iRemainder;
 
-                            // The request fits inside this grain.
+                            // The request fits inside this grain. A grain never written has entry
+                            // zero and is not in the file: its bytes stay zero.
                             if (grainEndOff >= fileOffset + Size)
                             {
-                                if (getBuffer(fileOffset, Size, 0, ref p_byteArrBuf))
+                                if (0 == parsedEntry.valueAtEntry.Sectors || getBuffer(fileOffset, Size, 0, ref p_byteArrBuf))
                                 {
                                     iRetVal = 1;
                                 }
@@ -268,7 +269,7 @@ namespace TORTEZA.VMReader
 
 
                                 int byteArrOffset = 0;
-                                if (getBuffer(fileOffset,fileOffCurGrainRead,byteArrOffset,ref p_byteArrBuf))
+                                if (0 == parsedEntry.valueAtEntry.Sectors || getBuffer(fileOffset,fileOffCurGrainRead,byteArrOffset,ref p_byteArrBuf))
                                 {
                                     byteArrOffset += fileOffCurGrainRead;
 
@@ -283,7 +284,7 @@ namespace TORTEZA.VMReader
                                     // The next grain's entry sits 4 bytes after the current one.
                                     // Only two grains are covered, so Size must not exceed one
                                     // grain.
-                                    if (getBuffer((long)nextGrainEntry.valueAtEntry.SectToBytes, iReadFromNextGrain,
+                                    if (0 == nextGrainEntry.valueAtEntry.Sectors || getBuffer((long)nextGrainEntry.valueAtEntry.SectToBytes, iReadFromNextGrain,
                                         byteArrOffset, ref p_byteArrBuf))
                                     {
                                         iRetVal = 1;

@@ -15,6 +15,10 @@
 # Outputs: ntfs-sparse.vmdk (monolithicSparse), ntfs-flat.vmdk + ntfs-flat-flat.vmdk
 # (monolithicFlat), ntfs-2gb.vmdk + ntfs-2gb-f001.vmdk (twoGbMaxExtentFlat). Unpack each kind
 # into its own folder: with several .vmdk in one folder the reader takes the smallest as descriptor.
+# A second disk, ntfs-slot2.vmdk (monolithicSparse): 4 MiB, the MBR's first slot empty and the
+# partition (type 0x07, from sector 2048) in its second, NTFS holding
+#   /NOTE.TXT                               small file
+#   /ZERO.BIN                               262144 zero bytes: qemu-img leaves their grains unallocated
 set -euo pipefail
 export TZ=UTC
 here=$(cd "$(dirname "$0")" && pwd)
@@ -50,6 +54,17 @@ dd if=part.img of=disk.img bs=512 seek=2048 conv=notrunc status=none
 qemu-img convert -f raw -O vmdk -o subformat=monolithicSparse disk.img ntfs-sparse.vmdk
 qemu-img convert -f raw -O vmdk -o subformat=monolithicFlat disk.img ntfs-flat.vmdk
 qemu-img convert -f raw -O vmdk -o subformat=twoGbMaxExtentFlat disk.img ntfs-2gb.vmdk
-for f in ntfs-sparse.vmdk ntfs-flat.vmdk ntfs-flat-flat.vmdk ntfs-2gb.vmdk ntfs-2gb-f001.vmdk; do
+
+truncate -s 4M slot2.img
+printf 'label: dos\nslot2.img2 : start=2048, type=7\n' | sfdisk -q slot2.img
+truncate -s $(( (8192 - 2048) * 512 )) slot2-part.img
+mkntfs -Q -F -q -p 2048 -H 255 -S 63 -L SLOT2 slot2-part.img 2> /dev/null
+ntfs-3g slot2-part.img "$mnt"
+printf 'In the second slot.\n' > "$mnt/NOTE.TXT"
+head -c 262144 /dev/zero > "$mnt/ZERO.BIN"
+umount "$mnt"
+dd if=slot2-part.img of=slot2.img bs=512 seek=2048 conv=notrunc status=none
+qemu-img convert -f raw -O vmdk -o subformat=monolithicSparse slot2.img ntfs-slot2.vmdk
+for f in ntfs-sparse.vmdk ntfs-flat.vmdk ntfs-flat-flat.vmdk ntfs-2gb.vmdk ntfs-2gb-f001.vmdk ntfs-slot2.vmdk; do
   gzip -9n < "$f" > "$here/$f.gz"
 done
