@@ -101,7 +101,10 @@ namespace TORTEZA.VMReader
                         long lMftClustOffset = (long)((long)vmDrive.m_lMFTClusterNo *
                             vmDrive.ClusterSize);
 
-                        int iGPosMTF = this.virtualOffToGrainPos(lMftClustOffset, out iRemainder);
+                        // The MFT is counted from the partition's place inside its grain, and
+                        // getMFTOffset adds the MFT's own place inside its grain.
+                        int iGPosMTF = this.virtualOffToGrainPos(lMftClustOffset + vmDrive.m_iPartPosRem, out iRemainder);
+                        vmDrive.m_iPartPosRem = iRemainder;
                         m_fileStream.Position = vmDrive.m_lPartGPos + iGPosMTF;
 
                         //////pick up GrainEntry of MFT                      
@@ -124,6 +127,10 @@ namespace TORTEZA.VMReader
                     }
 
 
+                }
+                else
+                {
+                    return bRetVal;
                 }
 
                 raiseDriveCompletionEvent(vmDrive.m_objDriveID);

@@ -794,6 +794,7 @@ namespace TORTEZA.VMReader
                 {
                     case VMDKType.monolithicFlat:
                     case VMDKType.monoithicSparse:
+                    case VMDKType.twoGbMaxExtentSparse:
                         lock (m_objStreamLocks[0])
                         {
                             if (null != m_fileStream && m_fileStream.Length >= (p_lFileOffset + p_iSize))
@@ -2919,6 +2920,7 @@ namespace TORTEZA.VMReader
                 case VMDKType.monolithicFlat:
                     return getBuffer(0, 512, out p_btBuffer);
                 case VMDKType.monoithicSparse:
+                case VMDKType.twoGbMaxExtentSparse:
                     return getBuffer(m_FirstGrainEntry.valueAtEntry.SectToBytes, 512, out p_btBuffer);
             }
             return false;
