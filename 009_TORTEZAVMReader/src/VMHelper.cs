@@ -117,9 +117,10 @@ namespace TORTEZA.VMReader
 
 				extent.FileName = getDoubleQuottedString(extInfo);
 			
-				if(ExtentType.SPARSE == extent.extType)
+				if(ExtentType.FLAT == extent.extType)
 				{
-					// Only sparse extents take an offset, from the last field when it has one.
+					// Only flat extents take an offset, from the last field; a sparse line ends at its
+					// file name.
 					long.TryParse(splitInfo[splitInfo.Length - 1], out extent.Offset);
 				}
 			

@@ -2112,7 +2112,7 @@ namespace TORTEZA.VMReader
                             break;
                     }
                     extent.FileName = getDoubleQuottedString(extInfo);
-                    if (ExtentType.SPARSE == extent.extType)
+                    if (ExtentType.FLAT == extent.extType)
                     {
                         extent.Offset = long.Parse(extents[extents.Length - 1]);
                     }
