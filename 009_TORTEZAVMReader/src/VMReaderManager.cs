@@ -1603,7 +1603,8 @@ namespace TORTEZA.VMReader
                     }
                     else
                     {
-                        memStrm.Position += offset + (objAttributeListEntry.bytOffSetToName * 2);
+                        // A named entry ends after its name, rounded up to 8 bytes.
+                        memStrm.Position = offset + ((objAttributeListEntry.bytOffSetToName + objAttributeListEntry.bytNameLen * 2 + 7) & ~7);
                     }
                 }
             }
