@@ -246,6 +246,19 @@ namespace TORTEZA.Tests
         }
 
         [Fact]
+        public void DictEnum_GoesOnPastAnEmptyDictionary()
+        {
+            Dictionary<int, int>[] arrDicts = { new Dictionary<int, int> { { 1, 1 } }, new Dictionary<int, int>(), new Dictionary<int, int> { { 3, 3 } }, null };
+            PrinoVexDictEnum<int, int> objEnum = new PrinoVexDictEnum<int, int>(arrDicts);
+            List<int> lstKeys = new List<int>();
+            while (objEnum.MoveNext())
+            {
+                lstKeys.Add(objEnum.m_CurrentElement.Key);
+            }
+            Assert.Equal(new[] { 1, 3 }, lstKeys);
+        }
+
+        [Fact]
         public void ScanDisk_DeletedModeAlsoRaisesTheDeletedFileAndItsContent()
         {
             Events objNormal, objDeleted;

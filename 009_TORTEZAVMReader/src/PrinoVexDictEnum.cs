@@ -88,8 +88,9 @@ namespace TORTEZA.VMReader
 
                 retVal = m_IEnum.MoveNext();
 
-                // When the current dictionary is exhausted, moves on to the next non-null one.
-                if (!retVal && ((m_DictArrList.Length - m_iCurrentdict) > 1)
+                // When the current dictionary is exhausted, moves on to the next non-null one,
+                // past any that are empty.
+                while (!retVal && ((m_DictArrList.Length - m_iCurrentdict) > 1)
                     && (m_DictArrList[(m_iCurrentdict + 1)] != null))
                 {
                     m_IEnum = (m_DictArrList[m_iCurrentdict=m_iCurrentdict + 1]).GetEnumerator();
