@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using TORTEZA.DiskReader;
@@ -147,6 +148,17 @@ namespace TORTEZA.Tests
             VMReaderFactory objFactory = new VMReaderFactory();
             Assert.Null(objFactory.CreateInstance(new InstanceParams(Path.GetTempPath(), strFolder, DiskType.VMDK, "not-the-key")));
             Assert.Null(objFactory.CreateInstance(new InstanceParams(Path.GetTempPath(), strFolder, DiskType.VMDK, null)));
+        }
+
+        [Fact]
+        public void Factory_ReadsASingleDiskFileAndClosesIt()
+        {
+            string strFolder = TestImages.Unpack(s_strSparse);
+            object[] arrArgs = { new DiskInfoParams(strFolder), null };
+            MethodInfo objGetType = typeof(VMReaderFactory).GetMethod("getVMDiskType", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.True((bool)objGetType.Invoke(new VMReaderFactory(), arrArgs));
+            Assert.Equal("monolithicSparse", ((DiskInfoParams)arrArgs[0]).createType);
+            new FileStream(Path.Combine(strFolder, s_strSparse[0]), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
         }
 
         [Theory]

@@ -98,6 +98,8 @@ namespace TORTEZA.VMReader
 		private bool getVMDiskType(ref DiskInfoParams p_infoParams, out SparseExtentHeader header)
 		{
 			bool blnSuccess = false;
+			FileStream readFileStream = null;
+			BinaryReader binReader = null;
 
 			header = new SparseExtentHeader();
 
@@ -112,9 +114,6 @@ namespace TORTEZA.VMReader
 				{
 					//This is a monoltic type disk.
 					FileInfo vmdkSingleExtent = vmdkFiles[0];
-
-                    FileStream readFileStream = null;
-					BinaryReader binReader = null;
 
 					if(true == getStream(vmdkSingleExtent.FullName, out readFileStream, out binReader))
 					{
@@ -205,6 +204,14 @@ namespace TORTEZA.VMReader
 			catch(Exception x)
 			{
 				m_objLogFile.LogError("VMReaderFactory","getVMDiskType",x);
+			}
+			finally
+			{
+				// The single disk file is only read here; the reader opens its own streams.
+				if(null != readFileStream)
+				{
+					readFileStream.Close();
+				}
 			}
 
 			return blnSuccess;
