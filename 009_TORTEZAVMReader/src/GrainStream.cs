@@ -102,8 +102,8 @@ namespace TORTEZA.VMReader
 
            
         /// <summary>
-        /// The value read is the grain's start in sectors. A failed read is logged and an entry
-        /// with default values is returned.
+        /// The value read is the grain's start in sectors. A failed read is logged and thrown on,
+        /// so read fails instead of taking an entry of zero.
         /// </summary>
         GrainTableEntry readGTEntry(int index,long lGrainEntryOff)
         {
@@ -121,6 +121,7 @@ namespace TORTEZA.VMReader
             catch (Exception e)
             {
                 m_objLogFile.LogError("GrainStream", "readGTEntry", e);                
+                throw;
             }
 
             return GTEntry;

@@ -228,7 +228,7 @@ namespace TORTEZA.VMReader
            
             try
             {
-                rdParams = new ReadParams(false, (p_PathArgs.m_ParentInodeNo * 1024), 1024, 0, mftFile.m_arrStartOffsets,
+                rdParams = new ReadParams(false, (p_PathArgs.m_ParentInodeNo * 1024L), 1024, 0, mftFile.m_arrStartOffsets,
                     mftFile.m_arrAllocClusters, mftFile.m_objFileID);
                 bytArrReadFile = Read(rdParams);
                 if (null != bytArrReadFile && bytArrReadFile.Length > 0)
@@ -584,7 +584,7 @@ namespace TORTEZA.VMReader
                     {
                         IDParser parser = new IDParser(p_objReadParams.sysFileID.m_FileIndexOrID);
                         int iInodeNo = parser.m_iInodeNo;
-                        long lPos = (1024 * iInodeNo);
+                        long lPos = (1024L * iInodeNo);
                         lPos += p_VmDrive.m_PartStartOffset.SectToBytes;
                         if (p_objReadParams.IsResident)
                         {
@@ -623,7 +623,7 @@ namespace TORTEZA.VMReader
                     {
                         IDParser parser = new IDParser(p_objReadParams.sysFileID.m_FileIndexOrID);
                         int iInodeNo = parser.m_iInodeNo;
-                        long lPos = (1024 * iInodeNo);
+                        long lPos = (1024L * iInodeNo);
 
                         lPos += p_VmDrive.m_PartStartOffset.SectToBytes;
                         if (p_objReadParams.IsResident)
@@ -1140,7 +1140,7 @@ namespace TORTEZA.VMReader
             VMFile mftFile = getMFTFile(p_objDiskParams.m_objVMDrive);
             try
             {
-                rdParams = new ReadParams(false, p_objDiskParams.m_iInode * 1024, 1024, 0,
+                rdParams = new ReadParams(false, p_objDiskParams.m_iInode * 1024L, 1024, 0,
                     mftFile.m_arrStartOffsets, mftFile.m_arrAllocClusters, mftFile.m_objFileID);
                 bytArrReadFile = Read(rdParams);
             }
@@ -2717,6 +2717,8 @@ namespace TORTEZA.VMReader
             uint uiItemCnt = 0;
             try
             {
+                // A search counts its progress from zero, also after a scan that reached 100.
+                m_iPrevPercentage = 0;
                 foreach (KeyValuePair<String, VMDrive> item in m_dictAllDrives)
                 {
                     if (m_StopFlag)
