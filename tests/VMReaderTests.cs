@@ -3,6 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using TORTEZA.DiskReader;
 using TORTEZA.SysDiskItems;
@@ -22,6 +24,7 @@ namespace TORTEZA.Tests
         static readonly string[] s_strSparse = { "ntfs-sparse.vmdk" };
         static readonly string[] s_strFlat = { "ntfs-flat.vmdk", "ntfs-flat-flat.vmdk" };
         static readonly string[] s_strTwoGb = { "ntfs-2gb.vmdk", "ntfs-2gb-f001.vmdk" };
+        static readonly string[] s_strSlot2 = { "ntfs-slot2.vmdk" };
         const string BIG = "BIG.BIN";
         const string LONGNAME = "A long file name for the NTFS test.txt";
 
@@ -147,6 +150,17 @@ namespace TORTEZA.Tests
             Assert.Null(objFactory.CreateInstance(new InstanceParams(Path.GetTempPath(), strFolder, DiskType.VMDK, null)));
         }
 
+        [Fact]
+        public void Factory_ReadsASingleDiskFileAndClosesIt()
+        {
+            string strFolder = TestImages.Unpack(s_strSparse);
+            object[] arrArgs = { new DiskInfoParams(strFolder), null };
+            MethodInfo objGetType = typeof(VMReaderFactory).GetMethod("getVMDiskType", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.True((bool)objGetType.Invoke(new VMReaderFactory(), arrArgs));
+            Assert.Equal("monolithicSparse", ((DiskInfoParams)arrArgs[0]).createType);
+            new FileStream(Path.Combine(strFolder, s_strSparse[0]), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+        }
+
         [Theory]
         [MemberData(nameof(Kinds))]
         public void Job8_ScanBrowseSearchReadSaveAndRestore(string[] p_strNames, string p_strType)
@@ -204,6 +218,56 @@ namespace TORTEZA.Tests
             Assert.Equal(1u, objRestored.GetAllDrives());
             Assert.Equal("Partition 0", Assert.Single(objRestoredEvents.m_Drives).DriveLetter);
             Assert.Equal(objReader.GetReaderGuid(), objRestored.GetReaderGuid());
+        }
+
+        [Fact]
+        public void DeSerialize_RestoresAScanSavedTwice_RefusesATypeNoScanHolds()
+        {
+            DiskInfoParams objInfo;
+            VMReaderManager objReader = Open(s_strFlat, out objInfo);
+            Assert.True(objReader.ScanDisk(new ScanParams { m_RecoveryMode = RecoveryMode.Normal }));
+            string strSaved = Path.Combine(objInfo.m_VMFolderPath, "scan.dat");
+            Assert.True(objReader.Serialize(strSaved));
+            Assert.True(objReader.Serialize(strSaved));
+            VMReaderManager objRestored = new MonolithicFlat();
+            Assert.True(objRestored.DeSerialize(new DeserializeParams("monolithicFlat", objInfo.m_VMFolderPath, strSaved)));
+            Assert.Equal(objReader.GetReaderGuid(), objRestored.GetReaderGuid());
+
+            // The same sequence, with the extent list holding a type no scan writes.
+            using (FileStream objOut = File.Create(strSaved))
+            {
+                BinaryFormatter objFormatter = new BinaryFormatter();
+                foreach (object objPart in new object[] { false, 0, 0L, Guid.NewGuid(), new GrainTableEntry(), new ArrayList { new Version(1, 0) } })
+                {
+                    objFormatter.Serialize(objOut, objPart);
+                }
+            }
+            Assert.False(new MonolithicFlat().DeSerialize(new DeserializeParams("monolithicFlat", objInfo.m_VMFolderPath, strSaved)));
+        }
+
+        [Fact]
+        public void ScanDisk_TakesThePartitionInTheMBRsSecondSlot_UnwrittenGrainsReadAsZeros()
+        {
+            Events objEvents;
+            Scan(s_strSlot2, RecoveryMode.Normal, out objEvents);
+            Assert.Equal(PartType.NTFS, Assert.Single(objEvents.m_Drives).FileSystem);
+            Assert.Equal(new[] { "NOTE.TXT", "ZERO.BIN" }, objEvents.m_Files.Keys.OrderBy(k => k, StringComparer.Ordinal));
+            Assert.Equal("In the second slot.\n", Encoding.ASCII.GetString(objEvents.m_Files["NOTE.TXT"].Read(0, 100)));
+            Assert.Equal(new byte[262144], ReadAll(objEvents.m_Files["ZERO.BIN"], 65536));
+            Assert.Equal(new byte[65536], objEvents.m_Files["ZERO.BIN"].Read(1000, 65536));
+        }
+
+        [Fact]
+        public void DictEnum_GoesOnPastAnEmptyDictionary()
+        {
+            Dictionary<int, int>[] arrDicts = { new Dictionary<int, int> { { 1, 1 } }, new Dictionary<int, int>(), new Dictionary<int, int> { { 3, 3 } }, null };
+            PrinoVexDictEnum<int, int> objEnum = new PrinoVexDictEnum<int, int>(arrDicts);
+            List<int> lstKeys = new List<int>();
+            while (objEnum.MoveNext())
+            {
+                lstKeys.Add(objEnum.m_CurrentElement.Key);
+            }
+            Assert.Equal(new[] { 1, 3 }, lstKeys);
         }
 
         [Fact]

@@ -7,6 +7,7 @@ using TORTEZA.DiskReader;
 using TORTEZA.SysDiskItems;
 using Logger;
 using TORTEZA.VMwareCommon;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.CompilerServices;
 namespace TORTEZA.VMReader
@@ -227,7 +228,7 @@ namespace TORTEZA.VMReader
            
             try
             {
-                rdParams = new ReadParams(false, (p_PathArgs.m_ParentInodeNo * 1024), 1024, 0, mftFile.m_arrStartOffsets,
+                rdParams = new ReadParams(false, (p_PathArgs.m_ParentInodeNo * 1024L), 1024, 0, mftFile.m_arrStartOffsets,
                     mftFile.m_arrAllocClusters, mftFile.m_objFileID);
                 bytArrReadFile = Read(rdParams);
                 if (null != bytArrReadFile && bytArrReadFile.Length > 0)
@@ -583,7 +584,7 @@ namespace TORTEZA.VMReader
                     {
                         IDParser parser = new IDParser(p_objReadParams.sysFileID.m_FileIndexOrID);
                         int iInodeNo = parser.m_iInodeNo;
-                        long lPos = (1024 * iInodeNo);
+                        long lPos = (1024L * iInodeNo);
                         lPos += p_VmDrive.m_PartStartOffset.SectToBytes;
                         if (p_objReadParams.IsResident)
                         {
@@ -622,7 +623,7 @@ namespace TORTEZA.VMReader
                     {
                         IDParser parser = new IDParser(p_objReadParams.sysFileID.m_FileIndexOrID);
                         int iInodeNo = parser.m_iInodeNo;
-                        long lPos = (1024 * iInodeNo);
+                        long lPos = (1024L * iInodeNo);
 
                         lPos += p_VmDrive.m_PartStartOffset.SectToBytes;
                         if (p_objReadParams.IsResident)
@@ -793,6 +794,7 @@ namespace TORTEZA.VMReader
                 {
                     case VMDKType.monolithicFlat:
                     case VMDKType.monoithicSparse:
+                    case VMDKType.twoGbMaxExtentSparse:
                         lock (m_objStreamLocks[0])
                         {
                             if (null != m_fileStream && m_fileStream.Length >= (p_lFileOffset + p_iSize))
@@ -1138,7 +1140,7 @@ namespace TORTEZA.VMReader
             VMFile mftFile = getMFTFile(p_objDiskParams.m_objVMDrive);
             try
             {
-                rdParams = new ReadParams(false, p_objDiskParams.m_iInode * 1024, 1024, 0,
+                rdParams = new ReadParams(false, p_objDiskParams.m_iInode * 1024L, 1024, 0,
                     mftFile.m_arrStartOffsets, mftFile.m_arrAllocClusters, mftFile.m_objFileID);
                 bytArrReadFile = Read(rdParams);
             }
@@ -1601,7 +1603,8 @@ namespace TORTEZA.VMReader
                     }
                     else
                     {
-                        memStrm.Position += offset + (objAttributeListEntry.bytOffSetToName * 2);
+                        // A named entry ends after its name, rounded up to 8 bytes.
+                        memStrm.Position = offset + ((objAttributeListEntry.bytOffSetToName + objAttributeListEntry.bytNameLen * 2 + 7) & ~7);
                     }
                 }
             }
@@ -2110,7 +2113,7 @@ namespace TORTEZA.VMReader
                             break;
                     }
                     extent.FileName = getDoubleQuottedString(extInfo);
-                    if (ExtentType.SPARSE == extent.extType)
+                    if (ExtentType.FLAT == extent.extType)
                     {
                         extent.Offset = long.Parse(extents[extents.Length - 1]);
                     }
@@ -2292,9 +2295,9 @@ namespace TORTEZA.VMReader
                     PartDetails.driveType = binReader.ReadByte();
                     memStrm.Position = memStrm.Position + 3;
                     PartDetails.PartStartOff.Sectors = binReader.ReadUInt32();
+                    PartDetails.PartSize.Sectors = binReader.ReadUInt32();
                     if (0 != PartDetails.PartStartOff.Sectors)
                     {
-                        PartDetails.PartSize.Sectors = binReader.ReadUInt32();
                         arrPtDets.Add(PartDetails);
                     }
                 }
@@ -2346,6 +2349,7 @@ namespace TORTEZA.VMReader
             {
                 fileStrm = new FileStream(p_strDeSerialiseParams.m_SerailizedFilePath, FileMode.Open, FileAccess.Read);
                 formatter = new BinaryFormatter();
+                formatter.Binder = new SavedScanBinder();
                 m_StopFlag = (bool)formatter.Deserialize(fileStrm);
 
                 int iItemCnt =(int)formatter.Deserialize(fileStrm);
@@ -2713,6 +2717,8 @@ namespace TORTEZA.VMReader
             uint uiItemCnt = 0;
             try
             {
+                // A search counts its progress from zero, also after a scan that reached 100.
+                m_iPrevPercentage = 0;
                 foreach (KeyValuePair<String, VMDrive> item in m_dictAllDrives)
                 {
                     if (m_StopFlag)
@@ -2917,6 +2923,7 @@ namespace TORTEZA.VMReader
                 case VMDKType.monolithicFlat:
                     return getBuffer(0, 512, out p_btBuffer);
                 case VMDKType.monoithicSparse:
+                case VMDKType.twoGbMaxExtentSparse:
                     return getBuffer(m_FirstGrainEntry.valueAtEntry.SectToBytes, 512, out p_btBuffer);
             }
             return false;
@@ -2924,5 +2931,49 @@ namespace TORTEZA.VMReader
     
 
         #endregion ExternalMethods
+
+        /// <summary>
+        /// Binds only the types a saved scan holds (what Serialize writes), so a replaced or
+        /// altered scan file cannot bring any other type in.
+        /// </summary>
+        private sealed class SavedScanBinder : SerializationBinder
+        {
+            private static readonly Type[] s_arrScanTypes = { typeof(string), typeof(object), typeof(Guid), typeof(DateTime),
+                typeof(ArrayList), typeof(Dictionary<,>), typeof(Dictionary<,>.Enumerator), typeof(KeyValuePair<,>),
+                EqualityComparer<int>.Default.GetType().GetGenericTypeDefinition(),
+                typeof(LeafNodeDictionary<,>), typeof(PrinoVexDictEnum<,>), typeof(VMDrive), typeof(VMFile), typeof(SectorType),
+                typeof(GrainTableEntry), typeof(VMExtent), typeof(Access), typeof(ExtentType),
+                typeof(DriveID), typeof(SysFileID), typeof(DiskItemType), typeof(PartType) };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type objType = Type.GetType(typeName + ", " + assemblyName, false);
+                if (null == objType || !isScanType(objType))
+                {
+                    throw new SerializationException("Type not held by a saved scan: " + typeName);
+                }
+                return objType;
+            }
+
+            private static bool isScanType(Type p_objType)
+            {
+                if (p_objType.IsArray)
+                {
+                    return isScanType(p_objType.GetElementType());
+                }
+                if (p_objType.IsGenericType)
+                {
+                    foreach (Type objArgType in p_objType.GetGenericArguments())
+                    {
+                        if (!isScanType(objArgType))
+                        {
+                            return false;
+                        }
+                    }
+                    p_objType = p_objType.GetGenericTypeDefinition();
+                }
+                return p_objType.IsPrimitive || Array.IndexOf(s_arrScanTypes, p_objType) >= 0;
+            }
+        }
     }
 }
