@@ -308,6 +308,14 @@ namespace TORTEZA.Tests
             Assert.Equal(5u, objReader.SearchItems(Search(null, DateFilterType.Modified, new DateTime(2020, 5, 16), new DateTime(2020, 5, 19), objRoot)));
         }
 
+        [Fact]
+        public void SearchFilter_GivesEachFilterTypeItsOwnBit()
+        {
+            uint[] arrMasks = Enum.GetValues(typeof(FilterType)).Cast<FilterType>()
+                .Select(t => { Filter objFilter = new Filter(); objFilter.AddFilter(t); return objFilter.m_filterTypes; }).ToArray();
+            Assert.Equal(new uint[] { 1, 2, 4, 8, 16 }, arrMasks);
+        }
+
         [Theory]
         [MemberData(nameof(Kinds))]
         public void VMFileRead_FollowsTheDataRunsAndStopsAtTheFileEnd(string[] p_strNames, string p_strType)
