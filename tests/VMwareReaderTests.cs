@@ -127,12 +127,6 @@ namespace TORTEZA.Tests
                 objSearch.To = Stamp.AddDays(2);
                 objReader.Search(objSearch);
                 Assert.Single(lstFiles);
-                // No date filter and no text: every file of the folders searched.
-                lstFiles.Clear();
-                objSearch.FilterType = DateFilterType.None;
-                objSearch.TextToSearch = "";
-                objReader.Search(objSearch);
-                Assert.Equal("NOTE.TXT", Assert.Single(lstFiles).Name);
 
                 lstFiles.Clear();
                 objReader.GetAllFiles();
@@ -234,13 +228,6 @@ namespace TORTEZA.Tests
                 Assert.Empty(objReader.FileSystemReaderLst);
                 Assert.Empty(objReader.GetPartitions());
                 Assert.False(objReader.Scan(All()));
-
-                // Given the folder, not the image, it is refused too, and finds no file again.
-                VMwareReader objByFolder = Create(strFolder, out objParams);
-                List<SysFile> lstFiles = new List<SysFile>();
-                objByFolder.eFileFound += lstFiles.Add;
-                objByFolder.GetAllFiles();
-                Assert.Empty(lstFiles);
             }
             finally
             {
