@@ -58,8 +58,8 @@ namespace ICSWriter
         {
             // A StackFrame built with no arguments describes the current method, so the names
             // passed on are this constructor's own, not the thrower's.
-            MethodBase objTest = new System.Diagnostics.StackFrame().GetMethod();
-            Trace.TraceUse(true, Trace.BindCause(objTest.DeclaringType.Assembly.GetName().Name, objTest.DeclaringType.FullName, objTest.Name));
+            MethodBase objMethod = new System.Diagnostics.StackFrame().GetMethod();
+            Trace.TraceUse(true, Trace.BindCause(objMethod.DeclaringType.Assembly.GetName().Name, objMethod.DeclaringType.FullName, objMethod.Name));
 
 
             // ErrorCode stays 0 here, so a code of 0 marks a free-text message. The base Exception
@@ -73,8 +73,8 @@ namespace ICSWriter
         /// <param name="p_objErrorCode">P_obj error code.</param>
         internal ICSWriterException(ICSErrorCode p_objErrorCode)
         {
-            MethodBase objTest = new System.Diagnostics.StackFrame().GetMethod();
-            Trace.TraceUse(true, Trace.BindCause(objTest.DeclaringType.Assembly.GetName().Name, objTest.DeclaringType.FullName, objTest.Name));
+            MethodBase objMethod = new System.Diagnostics.StackFrame().GetMethod();
+            Trace.TraceUse(true, Trace.BindCause(objMethod.DeclaringType.Assembly.GetName().Name, objMethod.DeclaringType.FullName, objMethod.Name));
 
 
             // The stored code is always the enum value just matched, so ErrorCode and
