@@ -2340,14 +2340,14 @@ namespace TORTEZA.VMReader
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool DeSerialize(DeserializeParams p_strDeSerialiseParams)
+        public bool DeSerialize(DeserializeParams p_objDeserializeParams)
         {
             FileStream fileStrm = null;
             BinaryFormatter formatter = null;
             bool isDeSrlzSucc = false;
             try
             {
-                fileStrm = new FileStream(p_strDeSerialiseParams.m_SerailizedFilePath, FileMode.Open, FileAccess.Read);
+                fileStrm = new FileStream(p_objDeserializeParams.m_SerailizedFilePath, FileMode.Open, FileAccess.Read);
                 formatter = new BinaryFormatter();
                 formatter.Binder = new SavedScanBinder();
                 m_StopFlag = (bool)formatter.Deserialize(fileStrm);

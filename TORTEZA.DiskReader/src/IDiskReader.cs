@@ -26,7 +26,7 @@ namespace TORTEZA.DiskReader
         event FileFound eFileFound;
         event FolderFound eFolderFound;
         event UpdatePercentage eGetPercentage;
-        bool DeSerialize(DeserializeParams p_strDeSerialiseParams);
+        bool DeSerialize(DeserializeParams p_objDeserializeParams);
         /// <summary>
         /// The uint results of the Get and Search methods are counts; the items themselves arrive
         /// through the matching Found events.
