@@ -11,7 +11,7 @@ using Xunit;
 namespace TORTEZA.Tests
 {
     /// <summary>
-    /// Job 10: folders and items exported into a mailbox (the stand-in of stubs/ADExchangeManager,
+    /// Folders and items exported into a mailbox (the stand-in of stubs/ADExchangeManager,
     /// kept under the writer's temp path as &lt;server&gt;/&lt;account&gt;/folders/items).
     /// </summary>
     public class ExchangeWriterTests : IDisposable
@@ -57,7 +57,7 @@ namespace TORTEZA.Tests
         }
 
         [Fact]
-        public void Job10_FoldersAndItemsAreExportedIntoTheMailbox()
+        public void FoldersAndItemsAreExportedIntoTheMailbox()
         {
             IMailboxWriter objWriter = Logon();
             Folder objInbox = NewFolder("", "Inbox");
