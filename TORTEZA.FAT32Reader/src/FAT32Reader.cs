@@ -653,8 +653,7 @@ namespace TORTEZA.FAT32Reader
 
         public bool FormattedScan(FSReaderScanParams p_objScanParams)
         {
-            bool blResult = false;
-            return blResult;
+            return false;
         }
 
         /// <summary>

@@ -10,11 +10,7 @@ namespace TORTEZA.FAT32Reader {
 	public class FAT32ReaderFactory : IFileSystemReaderFactory {
 		[MethodImplAttribute(MethodImplOptions.NoInlining)]
 		public override IFileSystemReader CreateInstance(FileSystemReaderParams p_objFileSystemReaderParams) {
-			IFileSystemReader o = null;
-            FAT32Reader y = null;
-            y = new FAT32Reader(p_objFileSystemReaderParams);
-            o = y;
-			return o;
+			return new FAT32Reader(p_objFileSystemReaderParams);
 		}
 
 		[MethodImplAttribute(MethodImplOptions.NoInlining)]
