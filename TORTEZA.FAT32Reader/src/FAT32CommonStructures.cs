@@ -27,11 +27,11 @@ namespace TORTEZA.FAT32Reader
             public ushort LastAccessDate;
             /// <summary>High word of the start cluster.</summary>
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2)]
-            public byte[] HighBit;
+            public byte[] StartClusterHigh;
             public ushort ModifyTime;
             public ushort ModifyDate;
             /// <summary>Low word of the start cluster.</summary>
-            public ushort Location;
+            public ushort StartClusterLow;
             public uint SizeOfFile;
         }
 
@@ -49,7 +49,7 @@ namespace TORTEZA.FAT32Reader
             public byte Checksum;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 12)]
             public byte[] FileNameSecondPart;
-            public ushort Location;
+            public ushort StartClusterLow;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 4)]
             public byte[] FileNameThirdPart;
         }

@@ -447,7 +447,7 @@ namespace TORTEZA.FAT32Reader
         {
             int intReadBytes = 0;
 
-            long lngTobeAccesedSector = 0;
+            long lngEntryOffset = 0;
             byte[] btData = null;
             int intActiualReadBytes = 0;
             MemoryStream objStream = null;
@@ -467,13 +467,13 @@ namespace TORTEZA.FAT32Reader
             try
             {
 
-                lngTobeAccesedSector = p_objFileID.FileNodeNumber;// Ex: lngTobeAccesedSector = 3200
+                lngEntryOffset = p_objFileID.FileNodeNumber;// Ex: lngEntryOffset = 3200
 
                 if (m_delGetBuffer != null)
                 {
                     // The FileNodeNumber from CalculateFileInfo is used as the byte offset of the
                     // 32-byte directory entry. The start cluster is read back from it.
-                    intActiualReadBytes = m_delGetBuffer(out btData, ((lngTobeAccesedSector + this.PartitionOffset)), 32);
+                    intActiualReadBytes = m_delGetBuffer(out btData, ((lngEntryOffset + this.PartitionOffset)), 32);
                 }
 
                 if (intActiualReadBytes > 0)
@@ -795,9 +795,9 @@ namespace TORTEZA.FAT32Reader
         /// </summary>
         /// <param name="p_FATEntryBuffer">To store FAT Entries in FAT Table.</param>
         /// <param name="p_uiStartIndexForClusterNumber"></param>
-        /// <param name="p_iCLUSTERSIZE"></param>
+        /// <param name="p_intReadSize"></param>
         /// <returns>to return readdata</returns>
-        private bool ReadClusterEntryFromFATTable(out byte[] p_FATEntryBuffer, ref uint p_uiStartIndexForClusterNumber, int p_iCLUSTERSIZE)
+        private bool ReadClusterEntryFromFATTable(out byte[] p_FATEntryBuffer, ref uint p_uiStartIndexForClusterNumber, int p_intReadSize)
         {
             long llOffset = 0;
             bool blResult = false;
@@ -817,7 +817,7 @@ namespace TORTEZA.FAT32Reader
             {
                 // A nonzero byte count from the callback counts as success. A zero count means the
                 // read failed.
-                if (Convert.ToBoolean(m_delGetBuffer(out p_FATEntryBuffer, llOffset + this.PartitionOffset, p_iCLUSTERSIZE)))
+                if (Convert.ToBoolean(m_delGetBuffer(out p_FATEntryBuffer, llOffset + this.PartitionOffset, p_intReadSize)))
                 {
                     blResult = true;
                 }
@@ -842,11 +842,11 @@ namespace TORTEZA.FAT32Reader
             // FAT. Example: cluster 5 gives index 20.
             uint uiStartIndexForClusterNumber = p_startClusterNumber * 4;
             byte[] bClusterFAT32Entry = new byte[4];
-            int iSectorSize = bClusterFAT32Entry.Length;
+            int intEntrySize = bClusterFAT32Entry.Length;
 
             try
             {
-                if (this.ReadClusterEntryFromFATTable(out bReadBuffer, ref uiStartIndexForClusterNumber, iSectorSize))
+                if (this.ReadClusterEntryFromFATTable(out bReadBuffer, ref uiStartIndexForClusterNumber, intEntrySize))
                 {
                     bClusterFAT32Entry[0] = bReadBuffer[0];
                     bClusterFAT32Entry[1] = bReadBuffer[1];
@@ -867,7 +867,7 @@ namespace TORTEZA.FAT32Reader
             return BitConverter.ToUInt32(bClusterFAT32Entry, 0) & 0x0FFFFFFF;
         }
 
-        private bool ReadNode(long p_lngOffset, long p_lngOffsetForRootDirectory, ref uint p_uintStartClusterNumber, long p_lngOldParentID, string p_strLongFileName)
+        private bool ReadNode(long p_lngOffset, long p_lngOffsetForRootDirectory, ref uint p_uintStartClusterNumber, long p_lngParentFolderID, string p_strLongFileName)
         {
 
             bool blResult = false;
@@ -898,9 +898,9 @@ namespace TORTEZA.FAT32Reader
                 }
 
                 // A caller passing 0 gets the directory's own sector number as the parent id.
-                if (p_lngOldParentID == 0)
+                if (p_lngParentFolderID == 0)
                 {
-                    p_lngOldParentID = p_lngOffset / this.BytesPerSector;
+                    p_lngParentFolderID = p_lngOffset / this.BytesPerSector;
                 }
 
                 intReadActualBytes = m_delGetBuffer(out btDataBuffer, p_lngOffset + PartitionOffset, BytesPerCluster);
@@ -962,8 +962,8 @@ namespace TORTEZA.FAT32Reader
 
                     // An entry with zero attributes, zero start cluster, zero high bytes and zero
                     // size marks the end of the directory, so the scan stops here.
-                    if (objFATShortEntry.FileAttributes == 0x00 && objFATShortEntry.Location == 0x00 && objFATShortEntry.HighBit[0] == 0x00
-                        && objFATShortEntry.HighBit[1] == 0x00 && objFATShortEntry.SizeOfFile == 0x00)
+                    if (objFATShortEntry.FileAttributes == 0x00 && objFATShortEntry.StartClusterLow == 0x00 && objFATShortEntry.StartClusterHigh[0] == 0x00
+                        && objFATShortEntry.StartClusterHigh[1] == 0x00 && objFATShortEntry.SizeOfFile == 0x00)
                     {
                         break;
                     }
@@ -1069,7 +1069,7 @@ namespace TORTEZA.FAT32Reader
                                 }
                             }
 
-                            if (this.CalculateFolderInfo(out objFolder, (int)(p_lngOffsetForRootDirectory + intOffset + 0x0020), (int)p_lngOffsetForRootDirectory, objFATShortEntry, strFileName, p_lngOldParentID))
+                            if (this.CalculateFolderInfo(out objFolder, (int)(p_lngOffsetForRootDirectory + intOffset + 0x0020), (int)p_lngOffsetForRootDirectory, objFATShortEntry, strFileName, p_lngParentFolderID))
                             {
                                 this.AddObjectInCollection(objFolder);
 
@@ -1131,8 +1131,8 @@ namespace TORTEZA.FAT32Reader
                                     // cluster plus RootDirOffset plus the byte offset of the
                                     // parent cluster. Note that RootDirOffset is added twice. This
                                     // value is the key in FileIDToFileObjMap. The parent is the
-                                    // directory's first cluster, taken from p_lngOldParentID.
-                                    if (this.CalculateFileInfo(out objFile, objFATShortEntry, p_lngOffsetForRootDirectory, intOffset + p_lngOffsetForRootDirectory + ((intParentClusterNo - 2L) * BytesPerCluster), strFileName, (int)((p_lngOldParentID * BytesPerSector - RootDirOffset) / BytesPerCluster + 2)) && objFile != null)
+                                    // directory's first cluster, taken from p_lngParentFolderID.
+                                    if (this.CalculateFileInfo(out objFile, objFATShortEntry, p_lngOffsetForRootDirectory, intOffset + p_lngOffsetForRootDirectory + ((intParentClusterNo - 2L) * BytesPerCluster), strFileName, (int)((p_lngParentFolderID * BytesPerSector - RootDirOffset) / BytesPerCluster + 2)) && objFile != null)
                                     {
                                         if (!ScanFilter.ALL)
                                         {
@@ -1257,7 +1257,7 @@ namespace TORTEZA.FAT32Reader
                             // parent id and the long name still pending. The outer loop keeps
                             // going with intOffset past BytesPerCluster, which ends it because
                             // intReadActualBytes is only one cluster.
-                            ReadNode(lonClusterOffset, p_lngOffsetForRootDirectory, ref uintClusterNumber, p_lngOldParentID, blisLongName ? strLongFileName : null);
+                            ReadNode(lonClusterOffset, p_lngOffsetForRootDirectory, ref uintClusterNumber, p_lngParentFolderID, blisLongName ? strLongFileName : null);
                         }
                     }
                 }
@@ -1321,9 +1321,9 @@ namespace TORTEZA.FAT32Reader
             return uiClusterValue;
         }
 
-        internal bool CalculateFolderInfo(out SysFolder p_objFolder, int p_intOffset, int p_offsetforRootDirectory, FAT32CommonStructures.FATShortEntry p_objShortFileEntry, string p_strFolderName, long p_lngParentClustorNo)
+        internal bool CalculateFolderInfo(out SysFolder p_objFolder, int p_intOffset, int p_offsetforRootDirectory, FAT32CommonStructures.FATShortEntry p_objShortFileEntry, string p_strFolderName, long p_lngParentFolderID)
         {
-            string strNodeNumber = string.Empty;
+            string strStartCluster = string.Empty;
             FAT32CommonStructures.FAT32FolderID objFolderID = null;
             bool blResult = false;
             object objGenerics = null;
@@ -1335,20 +1335,20 @@ namespace TORTEZA.FAT32Reader
 
                 // The high word of the start cluster is merged only when it is nonzero.
                 // FAT16-style entries keep just the low 16 bits.
-                if (p_objShortFileEntry.HighBit[0] != 0x00 || p_objShortFileEntry.HighBit[1] != 0x00)
+                if (p_objShortFileEntry.StartClusterHigh[0] != 0x00 || p_objShortFileEntry.StartClusterHigh[1] != 0x00)
                 {
-                    strNodeNumber = this.AddHigherByteToStartCluster(p_objShortFileEntry.HighBit, p_objShortFileEntry.Location).ToString();
+                    strStartCluster = this.AddHigherByteToStartCluster(p_objShortFileEntry.StartClusterHigh, p_objShortFileEntry.StartClusterLow).ToString();
                 }
                 else
                 {
-                    strNodeNumber = Convert.ToUInt32(p_objShortFileEntry.Location).ToString();
+                    strStartCluster = Convert.ToUInt32(p_objShortFileEntry.StartClusterLow).ToString();
                 }
 
                 objFolderID = new FAT32CommonStructures.FAT32FolderID();
-                objFolderID.ClusterNo = Convert.ToInt32(strNodeNumber);
+                objFolderID.ClusterNo = Convert.ToInt32(strStartCluster);
                 // Cluster 0 is what ".." uses for the root. The folder then gets the root's sector
                 // number as both its parent and its own node number.
-                if (strNodeNumber.Equals("0")) //Set For Root Folder
+                if (strStartCluster.Equals("0")) //Set For Root Folder
                 {
                     p_objFolder.ParentFolderID = Convert.ToInt32(p_offsetforRootDirectory / BytesPerSector);
                     objFolderID.FolderNodeNumber = Convert.ToUInt32(p_offsetforRootDirectory / BytesPerSector);
@@ -1356,9 +1356,9 @@ namespace TORTEZA.FAT32Reader
                 else if (this.DataExceedInNextCluster == false) //Set For Other Folder In Root Directory i.e. Level 1Child
                 {
 
-                    if (p_lngParentClustorNo != 0)
+                    if (p_lngParentFolderID != 0)
                     {
-                        p_objFolder.ParentFolderID = p_lngParentClustorNo;
+                        p_objFolder.ParentFolderID = p_lngParentFolderID;
                     }
                     else
                     {
@@ -1369,13 +1369,13 @@ namespace TORTEZA.FAT32Reader
                     // * SectorsPerCluster. Example: root at sector 4064, cluster 5, 8 sectors per
                     // cluster gives 4064 + 24 = 4088.
                     objFolderID.FolderNodeNumber = Convert.ToUInt32(p_offsetforRootDirectory / BytesPerSector)
-                        + ((Convert.ToUInt32(strNodeNumber) - 2) * SectorsPerCluster);
+                        + ((Convert.ToUInt32(strStartCluster) - 2) * SectorsPerCluster);
                 }
                 else //Set For Folder In Child Node i.e Level 2Child,Level 3Child oand So on
                 {
-                    p_objFolder.ParentFolderID = p_lngParentClustorNo;
+                    p_objFolder.ParentFolderID = p_lngParentFolderID;
                     objFolderID.FolderNodeNumber = Convert.ToUInt32(p_offsetforRootDirectory / BytesPerSector)
-                    + ((Convert.ToUInt32(strNodeNumber) - 2) * SectorsPerCluster);
+                    + ((Convert.ToUInt32(strStartCluster) - 2) * SectorsPerCluster);
                 }
 
                 // A first name byte of 0xE5 marks a deleted entry.
@@ -1495,13 +1495,13 @@ namespace TORTEZA.FAT32Reader
             {
                 p_objFile = new SysFile();
                 objFileID = new FileID();
-                if (p_objShrotFileEntry.HighBit[0] != 0x00 || p_objShrotFileEntry.HighBit[1] != 0x00)
+                if (p_objShrotFileEntry.StartClusterHigh[0] != 0x00 || p_objShrotFileEntry.StartClusterHigh[1] != 0x00)
                 {
-                    uiStartCluster = AddHigherByteToStartCluster(p_objShrotFileEntry.HighBit, p_objShrotFileEntry.Location);
+                    uiStartCluster = AddHigherByteToStartCluster(p_objShrotFileEntry.StartClusterHigh, p_objShrotFileEntry.StartClusterLow);
                 }
                 else
                 {
-                    uiStartCluster = Convert.ToUInt32(p_objShrotFileEntry.Location);
+                    uiStartCluster = Convert.ToUInt32(p_objShrotFileEntry.StartClusterLow);
                 }
 
                 p_strFileName = this.RemoveInvalidChars(p_strFileName);
@@ -2070,11 +2070,11 @@ namespace TORTEZA.FAT32Reader
         {
             bool blResult = false;
             uint uintStartClusterNumber = 0;
-            long lngOldParentID = 0;
+            long lngParentFolderID = 0;
 
             // The root starts at cluster 2; a subfolder's "." entry gives its own cluster.
             uintStartClusterNumber = 2;
-            lngOldParentID = p_lngOffset / this.BytesPerSector;
+            lngParentFolderID = p_lngOffset / this.BytesPerSector;
 
             // An already-visited directory is reported as success so the scan keeps going.
             if (!this.MarkOffsetVisited(p_lngOffset))
@@ -2082,7 +2082,7 @@ namespace TORTEZA.FAT32Reader
                 return true;
             }
 
-            blResult = ReadNode(p_lngOffset, this.RootDirOffset, ref uintStartClusterNumber, lngOldParentID, null);
+            blResult = ReadNode(p_lngOffset, this.RootDirOffset, ref uintStartClusterNumber, lngParentFolderID, null);
 
             return blResult;
         }
