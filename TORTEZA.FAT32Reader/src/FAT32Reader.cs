@@ -498,7 +498,7 @@ namespace TORTEZA.FAT32Reader
                     else
                     {
                         uint uiClusterNo = 0;
-                        uiClusterNo = (uint)usLow;
+                        uiClusterNo = usLow;
                         uint uiHighPart = Convert.ToUInt32(usHigh);
                         uiHighPart <<= 0x10;
                         uiClusterNo |= uiHighPart;
@@ -537,7 +537,7 @@ namespace TORTEZA.FAT32Reader
                     {
                         if (m_delGetBuffer != null)
                         {
-                            intActiualReadBytes = m_delGetBuffer(out p_btBuffer, (lngDataAreaOffset + p_lngOffset) + PartitionOffset, ((long)p_intSize));
+                            intActiualReadBytes = m_delGetBuffer(out p_btBuffer, (lngDataAreaOffset + p_lngOffset) + PartitionOffset, p_intSize);
                         }
 
                         intReadBytes = intActiualReadBytes;
@@ -568,7 +568,7 @@ namespace TORTEZA.FAT32Reader
 
                             if (m_delGetBuffer != null)
                             {
-                                intActiualReadBytes = m_delGetBuffer(out buffer, lngDataAreaOffset + p_lngOffset + PartitionOffset, ((long)intReadSize));
+                                intActiualReadBytes = m_delGetBuffer(out buffer, lngDataAreaOffset + p_lngOffset + PartitionOffset, intReadSize);
                             }
 
                             if (p_btBuffer == null)
@@ -805,7 +805,7 @@ namespace TORTEZA.FAT32Reader
             try
             {
                 // Only the first FAT copy is read. It starts right after the reserved sectors.
-                llOffset = (long)NoOfReservedSectors * (long)BytesPerSector;
+                llOffset = (long)NoOfReservedSectors * BytesPerSector;
                 llOffset += p_uiStartIndexForClusterNumber;
             }
             catch (Exception exp)
@@ -978,7 +978,7 @@ namespace TORTEZA.FAT32Reader
                             this.AddObjectInCollection(objFolder);
                         }
                         // objFolder is null if CalculateFolderInfo failed, and the cast then
-                        // throws. The catch at 1168 ends this node.
+                        // throws. The catch below ends this node.
                         objFolderID = (FAT32CommonStructures.FAT32FolderID)objFolder.FolderID;
                         intParentClusterNo = objFolderID.ClusterNo;
                         intOffset += 0x0020;
@@ -1250,7 +1250,7 @@ namespace TORTEZA.FAT32Reader
                             }
                             // This flag makes CalculateFolderInfo treat folders found in the
                             // continuation cluster as deeper children. The flag is reset to false
-                            // after the loop at 1164, so the outer call also clears it once the
+                            // after the loop below, so the outer call also clears it once the
                             // recursion returns.
                             DataExceedInNextCluster = true;
                             // The continuation cluster is read recursively with the same root and
@@ -1350,7 +1350,7 @@ namespace TORTEZA.FAT32Reader
                 // number as both its parent and its own node number.
                 if (strStartCluster.Equals("0")) //Set For Root Folder
                 {
-                    p_objFolder.ParentFolderID = Convert.ToInt32(p_offsetforRootDirectory / BytesPerSector);
+                    p_objFolder.ParentFolderID = p_offsetforRootDirectory / BytesPerSector;
                     objFolderID.FolderNodeNumber = Convert.ToUInt32(p_offsetforRootDirectory / BytesPerSector);
                 }
                 else if (this.DataExceedInNextCluster == false) //Set For Other Folder In Root Directory i.e. Level 1Child
@@ -1362,7 +1362,7 @@ namespace TORTEZA.FAT32Reader
                     }
                     else
                     {
-                        p_objFolder.ParentFolderID = Convert.ToInt32(p_offsetforRootDirectory / BytesPerSector);
+                        p_objFolder.ParentFolderID = p_offsetforRootDirectory / BytesPerSector;
                     }
 
                     // The node number is the folder's first sector: root sector plus (cluster - 2)
@@ -1392,7 +1392,7 @@ namespace TORTEZA.FAT32Reader
 
                 p_objFolder.FolderID = objFolderID;
                 p_objFolder.Name = p_strFolderName;
-                p_objFolder.LastAccess = this.GetDateTime(p_objShortFileEntry.LastAccessDate, (uint)0);
+                p_objFolder.LastAccess = this.GetDateTime(p_objShortFileEntry.LastAccessDate, 0);
                 p_objFolder.Created = this.GetDateTime(p_objShortFileEntry.CreateDate, p_objShortFileEntry.CreateTime);
                 p_objFolder.Modified = this.GetDateTime(p_objShortFileEntry.ModifyDate, p_objShortFileEntry.ModifyTime);
 
@@ -1528,15 +1528,15 @@ namespace TORTEZA.FAT32Reader
                 }
 
                 p_objFile.Name = p_strFileName;
-                p_objFile.LastAccess = this.GetDateTime(p_objShrotFileEntry.LastAccessDate, (uint)0);
+                p_objFile.LastAccess = this.GetDateTime(p_objShrotFileEntry.LastAccessDate, 0);
                 p_objFile.Modified = this.GetDateTime(p_objShrotFileEntry.ModifyDate, p_objShrotFileEntry.ModifyTime);
                 p_objFile.Created = this.GetDateTime(p_objShrotFileEntry.CreateDate, p_objShrotFileEntry.CreateTime);
 
-                p_objFile.ActualSize = (long)p_objShrotFileEntry.SizeOfFile;
+                p_objFile.ActualSize = p_objShrotFileEntry.SizeOfFile;
 
                 if (p_objShrotFileEntry.SizeOfFile == 0)
                 {
-                    p_objFile.SizeOnDisk = (long)p_objShrotFileEntry.SizeOfFile;
+                    p_objFile.SizeOnDisk = p_objShrotFileEntry.SizeOfFile;
                 }
                 else
                 {
@@ -1560,7 +1560,7 @@ namespace TORTEZA.FAT32Reader
                 // The cluster offset is absolute on the device: data area start plus the partition
                 // offset. The callback may map it to a different offset, and a result of 0 or less
                 // keeps the computed one.
-                llClusterOffset = (Convert.ToInt64((uiStartCluster - 2) * this.BytesPerCluster + this.RootDirOffset)) + PartitionOffset;
+                llClusterOffset = ((uiStartCluster - 2) * this.BytesPerCluster + this.RootDirOffset) + PartitionOffset;
 
                 if (m_delGetActualOffset != null)
                 {
@@ -1578,7 +1578,7 @@ namespace TORTEZA.FAT32Reader
 
                 while (true)
                 {
-                    if (lngDataLen >= (long)p_objShrotFileEntry.SizeOfFile)
+                    if (lngDataLen >= p_objShrotFileEntry.SizeOfFile)
                     {
                         break;
                     }
@@ -1597,7 +1597,7 @@ namespace TORTEZA.FAT32Reader
                     // the size of the run that just ended is recorded.
                     if (Convert.ToBoolean(ulClusterValue) && ((ulClusterValue - ulNextCluster) != 1))
                     {
-                        llClusterOffset = (Convert.ToInt64(((long)ulClusterValue - 2) * this.BytesPerCluster + this.RootDirOffset)) + PartitionOffset;
+                        llClusterOffset = (((long)ulClusterValue - 2) * this.BytesPerCluster + this.RootDirOffset) + PartitionOffset;
                         if (m_delGetActualOffset != null)
                         {
                             llActualOffset = m_delGetActualOffset(llClusterOffset);
@@ -1632,7 +1632,7 @@ namespace TORTEZA.FAT32Reader
                 }
                 else
                 {
-                    p_objFile.Sizes.Add((long)p_objShrotFileEntry.SizeOfFile);
+                    p_objFile.Sizes.Add(p_objShrotFileEntry.SizeOfFile);
                 }
 
                 p_objFile.FileID = objFileID;
@@ -1693,7 +1693,7 @@ namespace TORTEZA.FAT32Reader
 
             // FolderNodeNumber is a sector number, so it is turned back into a byte offset inside
             // the partition.
-            lngOffset = Convert.ToInt64(objFolderID.FolderNodeNumber * this.BytesPerSector);
+            lngOffset = objFolderID.FolderNodeNumber * this.BytesPerSector;
             this.ReadDirEntry(lngOffset);
             blResult = true;
             return blResult;
