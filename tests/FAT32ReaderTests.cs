@@ -115,10 +115,10 @@ namespace TORTEZA.Tests
 
         static readonly string[] RootFiles = { "A long file name for the test.txt", "BIG.BIN", "MAIL.PST", "README.TXT" };
 
-        #region Job 6
+        #region Scan, browse, read, save, restore and stop
 
         [Fact]
-        public void Job6_ScanBrowseReadSaveRestoreAndStop()
+        public void ScanBrowseReadSaveRestoreAndStop()
         {
             IFileSystemReader objReader = Scanned(new SCAN_FILTER { ALL = true });
 
@@ -146,7 +146,7 @@ namespace TORTEZA.Tests
             Assert.Equal((81920L - 2048) * 512, objInfo.TotalSpace);
             Assert.Equal(FAT32Disk.PartitionOffset, objInfo.Offset);
 
-            string strSaved = Path.Combine(m_strFolder, "job6.scan");
+            string strSaved = Path.Combine(m_strFolder, "scan.bin");
             Assert.True(objReader.Serialize(strSaved));
             IFileSystemReader objRestored = new FAT32ReaderFactory().CreateInstance(new FileSystemReaderParams { BootSectorBlock = BootSector() });
             Assert.True(objRestored.DeSerialize(strSaved));
