@@ -14,12 +14,12 @@ using Msg = TORTEZA.SysMessagingItems;
 namespace TORTEZA.Tests
 {
     /// <summary>
-    /// Jobs 1 to 5: the ICS writer error, the messaging records, the navigation tag, SysButton
+    /// The ICS writer error, the messaging records, the navigation tag, SysButton
     /// and the disk item identifiers.
     /// </summary>
     public class SmallPartsTests
     {
-        #region Job 1: ICSWriterException
+        #region ICSWriterException
 
         sealed class RecordingListener : TraceListener
         {
@@ -65,7 +65,7 @@ namespace TORTEZA.Tests
 
         #endregion
 
-        #region Job 2: messaging records
+        #region Messaging records
 
         [Fact]
         public void MessagingFolder_AndDistListEntry_AreCopiedWholeByBinaryFormatter()
@@ -105,7 +105,7 @@ namespace TORTEZA.Tests
 
         #endregion
 
-        #region Job 3: NavigationInfoAttribute
+        #region NavigationInfoAttribute
 
         [NavigationInfo("Mailboxes", "Explorer")]
         class TaggedView { }
@@ -127,7 +127,7 @@ namespace TORTEZA.Tests
 
         #endregion
 
-        #region Job 4: SysButton
+        #region SysButton
 
         [Fact]
         public void SysButton_OnAForm_ClicksLikeAButton()
@@ -151,7 +151,7 @@ namespace TORTEZA.Tests
 
         #endregion
 
-        #region Job 5: disk item identifiers, Clone, attributes
+        #region Disk item identifiers, Clone, attributes
 
         [Fact]
         public void DiskIDs_AreWrittenAsText_AndParsedBack()
