@@ -521,11 +521,11 @@ namespace Reader_VHD
       {
         objFoldersToSearch = p_objSearchParams.FoldersToSearch;
 
-        foreach (SysFolder objFolderID in objFoldersToSearch)
+        foreach (SysFolder objFolder in objFoldersToSearch)
         {
           for (var i = 0; i < m_objAppVar.m_Partitions.Length; i++)
           {
-            arrObjects = StreamObjects.GetFileSysReader(i).GetFolderObjects(objFolderID.FolderID);
+            arrObjects = StreamObjects.GetFileSysReader(i).GetFolderObjects(objFolder.FolderID);
 
             if ((arrObjects != null) && (arrObjects.Length > 0))
             {
@@ -584,24 +584,24 @@ namespace Reader_VHD
 
     #region WORKING CODE
 
-    private int GetBlockSizeInBytes()
+    private int GetBlockSizeInSectors()
     {
       return BitConverter.ToInt32(m_objAppVar.m_BlockSize, 0)/512;
     }
 
     private long ReadOffsetFromBlockAllocationTable(DATAOFFSET p_dataOffset)
     {
-      long iTargetMemAddr = 0;
+      long lngOffset = 0;
       var btLittleEndian = new byte[4];
 
       StreamObjects.GetBinReader().BaseStream.Seek(m_objAppVar.m_BATStartOffset, SeekOrigin.Begin);
       StreamObjects.GetBinReader().BaseStream.Seek(p_dataOffset.m_uiBlockNumber*4, SeekOrigin.Current);
 
       btLittleEndian = BigEndToLittleEnd(StreamObjects.GetBinReader().ReadBytes(4));
-      iTargetMemAddr = BitConverter.ToInt32(btLittleEndian, 0)*512L + 512;
+      lngOffset = BitConverter.ToInt32(btLittleEndian, 0)*512L + 512;
 
-      iTargetMemAddr += p_dataOffset.m_uiSectorInBlock*512;
-      return iTargetMemAddr;
+      lngOffset += p_dataOffset.m_uiSectorInBlock*512;
+      return lngOffset;
     }
 
     private byte[] BigEndToLittleEnd(byte[] p_bytArr)
@@ -630,15 +630,15 @@ namespace Reader_VHD
       }
     }
 
-    private DATAOFFSET getDataOffset(uint p_uiRawSectorNo, int p_blockSizeInbytes)
+    private DATAOFFSET getDataOffset(uint p_uiRawSectorNo, int p_intBlockSizeInSectors)
     {
       DATAOFFSET objdataOffset;
       objdataOffset = new DATAOFFSET();
 
       try
       {
-        objdataOffset.m_uiBlockNumber = (uint) Math.Floor((decimal) (p_uiRawSectorNo/p_blockSizeInbytes));
-        objdataOffset.m_uiSectorInBlock = p_uiRawSectorNo%(uint) p_blockSizeInbytes;
+        objdataOffset.m_uiBlockNumber = (uint) Math.Floor((decimal) (p_uiRawSectorNo/p_intBlockSizeInSectors));
+        objdataOffset.m_uiSectorInBlock = p_uiRawSectorNo%(uint) p_intBlockSizeInSectors;
       }
       catch (Exception ex)
       {
@@ -736,7 +736,7 @@ namespace Reader_VHD
       var iSize = 512;
       var iSizeRead = 0;
       var btTableOffset = new byte[8];
-      long iMaxTableEntries = -1;
+      long lngOffset = -1;
       var btMaxTableEntries = new byte[4];
       var uiMaxTableEntries = 0U;
 
@@ -751,7 +751,7 @@ namespace Reader_VHD
 
       try
       {
-        iMaxTableEntries = BitConverter.ToInt64(btTableOffset, 0);
+        lngOffset = BitConverter.ToInt64(btTableOffset, 0);
       }
       catch (Exception ex)
       {
@@ -777,11 +777,11 @@ namespace Reader_VHD
       if (p_uiBATIndex > uiMaxTableEntries)
         return -1;
       p_uiBATIndex *= 4;
-      iMaxTableEntries += Convert.ToInt64(p_uiBATIndex);
+      lngOffset += Convert.ToInt64(p_uiBATIndex);
 
       try
       {
-        iSizeRead = ReadData(out btRetBuffer, ref iMaxTableEntries, ref iSize);
+        iSizeRead = ReadData(out btRetBuffer, ref lngOffset, ref iSize);
         if (iSizeRead > 0)
         {
           btTargetMemoryAddr[3] = btRetBuffer[0];
@@ -789,7 +789,7 @@ namespace Reader_VHD
           btTargetMemoryAddr[1] = btRetBuffer[2];
           btTargetMemoryAddr[0] = btRetBuffer[3];
 
-          iMaxTableEntries = BitConverter.ToUInt32(btTargetMemoryAddr, 0)*512L + 512;
+          lngOffset = BitConverter.ToUInt32(btTargetMemoryAddr, 0)*512L + 512;
         }
       }
       catch (Exception ex)
@@ -798,7 +798,7 @@ namespace Reader_VHD
         return -1;
       }
 
-      return iMaxTableEntries;
+      return lngOffset;
     }
 
     private sealed class ReaderTypeBinder : SerializationBinder
