@@ -26,7 +26,7 @@ namespace Reader_VHD
         internal int m_BlockSizeInSectors;
         internal byte[] m_DataOffset = new byte[8];
         internal byte[] m_MaxTableEntries = new byte[4];
-        internal VHDAppVariables.VHDtype m_fileType;
+        internal VHDtype m_fileType;
         internal int m_BATStartOffset;
         internal long m_LBATOffset;
         internal PartitionInfo[] m_Partitions;

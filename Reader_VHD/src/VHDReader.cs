@@ -193,7 +193,6 @@ namespace Reader_VHD
       try
       {
         listPartitions = new List<PartitionInfo>();
-        var filepos = StreamObjects.GetFileStm().Position;
         StreamObjects.GetFileStm().Seek(0, SeekOrigin.Begin);
         GetMBR();
         StreamObjects.GetBinReader().BaseStream.Seek(-66, SeekOrigin.Current);
@@ -210,8 +209,8 @@ namespace Reader_VHD
 
           partitionInfo.PartitionLabel = "Parttion" + partitionIndex++;
           StreamObjects.GetBinReader().BaseStream.Seek(3, SeekOrigin.Current);
-          partitionInfo.Offset = Convert.ToInt64((StreamObjects.GetBinReader().ReadInt32()));
-          partitionInfo.TotalSpace = Convert.ToInt64((StreamObjects.GetBinReader().ReadInt32()));
+          partitionInfo.Offset = StreamObjects.GetBinReader().ReadInt32();
+          partitionInfo.TotalSpace = StreamObjects.GetBinReader().ReadInt32();
           if (partitionInfo.Offset > 0)
             listPartitions.Add(partitionInfo);
         }
@@ -299,10 +298,7 @@ namespace Reader_VHD
 
     public int Read(out byte[] p_btBuffer, long p_lngOffset, int p_intSize)
     {
-      var intBytesRead = 0;
-      p_btBuffer = null;
-      intBytesRead = Read(FileToPreview.FileID, out p_btBuffer, p_lngOffset, p_intSize);
-      return intBytesRead;
+      return Read(FileToPreview.FileID, out p_btBuffer, p_lngOffset, p_intSize);
     }
 
     public int Read(FileID p_objFileID, out byte[] p_btBuffer, long p_lngOffset, int p_intSize)
@@ -619,9 +615,9 @@ namespace Reader_VHD
         StreamObjects.GetBinReader().BaseStream.Seek(-452, SeekOrigin.End);
         type = StreamObjects.GetBinReader().ReadBytes(4);
         Array.Reverse(type);
-        if (BitConverter.ToInt32(type, 0) == 2)
+        if (BitConverter.ToInt32(type, 0) == (int) VHDAppVariables.VHDtype.Fixed)
           m_objAppVar.m_fileType = VHDAppVariables.VHDtype.Fixed;
-        if (BitConverter.ToInt32(type, 0) == 3)
+        if (BitConverter.ToInt32(type, 0) == (int) VHDAppVariables.VHDtype.Dynamic)
           m_objAppVar.m_fileType = VHDAppVariables.VHDtype.Dynamic;
       }
       catch (Exception ex)
@@ -720,13 +716,10 @@ namespace Reader_VHD
 
     public int ReadData(out byte[] p_bytDataBuffer, ref long p_lOffset, ref int p_iSize)
     {
-      int iSize;
-
       StreamObjects.GetBinReader().BaseStream.Position = p_lOffset;
       p_bytDataBuffer = StreamObjects.GetBinReader().ReadBytes(p_iSize);
-      iSize = p_bytDataBuffer.Length;
 
-      return iSize;
+      return p_bytDataBuffer.Length;
     }
 
     public long ReadOffsetFromBlockAllocationTable(uint p_uiBATIndex)
@@ -777,7 +770,7 @@ namespace Reader_VHD
       if (p_uiBATIndex > uiMaxTableEntries)
         return -1;
       p_uiBATIndex *= 4;
-      lngOffset += Convert.ToInt64(p_uiBATIndex);
+      lngOffset += p_uiBATIndex;
 
       try
       {

@@ -19,7 +19,6 @@ namespace Reader_VHD
         public override IStorageReader CreateInstance(StorageParams p_objStorageParams)
         {
         
-            IStorageReader vhdReader = null;
             VHDReader objVHDReader = null;
 
             // A null params object, null reader params or an empty drive path gives null rather
@@ -31,8 +30,7 @@ namespace Reader_VHD
             }
             // The concrete reader is handed back through the IStorageReader interface, and a
             // skipped creation is returned as null.
-            vhdReader = objVHDReader;
-            return vhdReader;
+            return objVHDReader;
         }
 
         /// <summary>
@@ -43,12 +41,7 @@ namespace Reader_VHD
         /// <returns>Returns object of IStorageReader</returns>
         private VHDReader GenerateInstance(StorageParams objStorParam)
         {
-            VHDReader objVHDReader = null;
-
-            //Added for create instance VHDReader
-            objVHDReader = new VHDReader(objStorParam.FileSystemReaderParams);
-
-            return objVHDReader;
+            return new VHDReader(objStorParam.FileSystemReaderParams);
         }
     }
 }
