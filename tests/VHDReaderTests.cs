@@ -13,7 +13,7 @@ using Xunit;
 namespace TORTEZA.Tests
 {
     /// <summary>
-    /// Job 7: the FAT32 disk of tests/data/make-fat32-images.sh as fixed and dynamic VHD (qemu-img),
+    /// The FAT32 disk of tests/data/make-fat32-images.sh as fixed and dynamic VHD (qemu-img),
     /// driven through VHDReaderFactory and IStorageReader. The reader keeps its image in a static,
     /// so every test here opens one image at a time.
     /// </summary>
@@ -97,7 +97,7 @@ namespace TORTEZA.Tests
 
         static readonly byte[] Big = Enumerable.Range(0, 1500000).Select(i => (byte)((i * 7L + 3) % 251)).ToArray();
 
-        #region Job 7
+        #region Open, scan, browse, read, search and restore
 
         [Theory]
         [InlineData("fat32-fixed.vhd")]
