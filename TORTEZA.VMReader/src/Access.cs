@@ -1,0 +1,11 @@
+using System;
+
+namespace TORTEZA.VMReader
+{
+	internal enum Access
+	{
+		RW,
+		RDONLY,
+		NOACCESS
+	}
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace TORTEZA.VMReader
+{
+	internal enum ExtentType
+	{
+		FLAT,
+		SPARSE
+	}
+}

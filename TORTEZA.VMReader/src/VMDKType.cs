@@ -1,0 +1,13 @@
+using System;
+
+namespace TORTEZA.VMReader
+{
+	internal enum VMDKType
+	{
+		None,
+		twoGbMaxExtentSparse,
+		twoGbMaxExtentFlat,
+		monolithicFlat,
+		monoithicSparse
+	}
+}
