@@ -112,9 +112,9 @@ namespace TORTEZA.VMReader
 			try
 			{
 				this.m_iTotalCount = 0;
-				int num = (int)p_binForm.Deserialize(p_fileStream);
+				int iChunkCnt = (int)p_binForm.Deserialize(p_fileStream);
 				System.Collections.Generic.Dictionary<TKey, TValue> dictionary = new System.Collections.Generic.Dictionary<TKey, TValue>();
-				for (int i = 0; i < num; i++)
+				for (int i = 0; i < iChunkCnt; i++)
 				{
 					dictionary = (System.Collections.Generic.Dictionary<TKey, TValue>)p_binForm.Deserialize(p_fileStream);
 					foreach (System.Collections.Generic.KeyValuePair<TKey, TValue> keyValuePair in dictionary)
@@ -181,17 +181,17 @@ namespace TORTEZA.VMReader
 			try
 			{
 				System.Collections.Generic.Dictionary<TKey, TValue> dictionary = new System.Collections.Generic.Dictionary<TKey, TValue>();
-				int num = this.m_iTotalCount % this.m_iBufDictSize;
-				int num2 = 0;
-				if (num == 0)
+				int iRemainder = this.m_iTotalCount % this.m_iBufDictSize;
+				int iChunkCnt = 0;
+				if (iRemainder == 0)
 				{
-					num2 = this.m_iTotalCount / this.m_iBufDictSize;
+					iChunkCnt = this.m_iTotalCount / this.m_iBufDictSize;
 				}
 				else
 				{
-					num2 = this.m_iTotalCount / this.m_iBufDictSize + 1;
+					iChunkCnt = this.m_iTotalCount / this.m_iBufDictSize + 1;
 				}
-				p_binForm.Serialize(p_fileStream, num2);
+				p_binForm.Serialize(p_fileStream, iChunkCnt);
 				this.m_SysIEnum.Reset();
 				while (this.m_SysIEnum.MoveNext())
 				{
@@ -218,7 +218,7 @@ namespace TORTEZA.VMReader
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public bool TryGetValue(TKey key, out TValue value)
 		{
-			bool flag = false;
+			bool bFound = false;
 			value = default(TValue);
 			try
 			{
@@ -230,18 +230,18 @@ namespace TORTEZA.VMReader
 					{
 						if (this.m_DictArrList[i] == null)
 						{
-							return flag;
+							return bFound;
 						}
 						if (this.m_DictArrList[i].Count > 0)
 						{
-							flag = this.m_DictArrList[i].TryGetValue(key, out value);
-							if (flag)
+							bFound = this.m_DictArrList[i].TryGetValue(key, out value);
+							if (bFound)
 							{
-								return flag;
+								return bFound;
 							}
 						}
 					}
-					return flag;
+					return bFound;
 				}
 				finally
 				{

@@ -78,29 +78,29 @@ namespace TORTEZA.VMReader
 			bool result = false;
 			try
 			{
-				byte[] array = null;
+				byte[] readBuffer = null;
 				var vmdrive = this.InitDriveVars(ref partInfo);
 				vmdrive.m_lPartGPos = (long)partInfo.PartStartOff.SectToBytes;
-				if (!this.getBuffer(vmdrive.m_lPartGPos, 512, out array))
+				if (!this.getBuffer(vmdrive.m_lPartGPos, 512, out readBuffer))
 				{
 					return result;
 				}
-				var input = new System.IO.MemoryStream(array);
-				var reader = new System.IO.BinaryReader(input);
-				var flag = false;
+				var pReadStream = new System.IO.MemoryStream(readBuffer);
+				var bReader = new System.IO.BinaryReader(pReadStream);
+				var bIsDriveSupported = false;
 				if (partInfo.driveType == 7)
 				{
-					flag = this.SetDriveID(vmdrive, flag);
-					input.Position = 11L;
-					vmdrive.BytesPerSector = reader.ReadInt16();
-					vmdrive.SectorsPerCluster = reader.ReadByte();
-					input.Position = 48L;
-					vmdrive.m_lMFTClusterNo = reader.ReadInt64();
+					bIsDriveSupported = this.SetDriveID(vmdrive, bIsDriveSupported);
+					pReadStream.Position = 11L;
+					vmdrive.BytesPerSector = bReader.ReadInt16();
+					vmdrive.SectorsPerCluster = bReader.ReadByte();
+					pReadStream.Position = 48L;
+					vmdrive.m_lMFTClusterNo = bReader.ReadInt64();
 					this.raiseDriveFoundEvent(vmdrive);
 					this.m_dictAllDrives.Add(vmdrive.driveID.m_DriveIndexOrID, vmdrive);
 					this.readNTFSPartition(vmdrive);
 				}
-				if (!flag)
+				if (!bIsDriveSupported)
 				{
 					VMReaderManager.m_objLogFile.LogError("TwoGBMaxExtentFlat", "readPartBootSect", "Partition Type is not Supported");
 					return result;
@@ -122,10 +122,10 @@ namespace TORTEZA.VMReader
 			try
 			{
 				this.initStreams();
-				byte[] array;
-				if (this.getBuffer(0L, 512, out array))
+				byte[] objBuffer;
+				if (this.getBuffer(0L, 512, out objBuffer))
 				{
-					result = this.readMBR(array);
+					result = this.readMBR(objBuffer);
 				}
 			}
 			catch (System.Exception exception)

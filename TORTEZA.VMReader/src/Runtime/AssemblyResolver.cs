@@ -11,7 +11,7 @@ namespace TORTEZA.VMReader.Runtime
 			{
 				AssemblyResolver.s_registered = true;
 				System.AppDomain currentDomain = System.AppDomain.CurrentDomain;
-				currentDomain.AssemblyResolve += new System.ResolveEventHandler(AssemblyResolver.eNGOqtEMfs);
+				currentDomain.AssemblyResolve += new System.ResolveEventHandler(AssemblyResolver.OnAssemblyResolve);
 			}
 		}
 
@@ -35,7 +35,7 @@ namespace TORTEZA.VMReader.Runtime
 		/// <summary>
 		/// Answers an AssemblyResolve request with the assembly held in s_assemblies under its short name.
 		/// </summary>
-		private static System.Reflection.Assembly eNGOqtEMfs(object sender, System.ResolveEventArgs args)
+		private static System.Reflection.Assembly OnAssemblyResolve(object sender, System.ResolveEventArgs args)
 		{
 			return (System.Reflection.Assembly)AssemblyResolver.s_assemblies[AssemblyResolver.GetShortName(args.Name)];
 		}
