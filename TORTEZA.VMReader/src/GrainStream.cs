@@ -39,7 +39,7 @@ namespace TORTEZA.VMReader
         {
             m_VMDiskType = p_VMDkType;
             init(infoParams);
-            m_lGDOffset = (long)infoParams.m_SparseHeader.rgdOffset.SectToBytes;
+            m_lGDOffset = infoParams.m_SparseHeader.rgdOffset.SectToBytes;
             m_iGrainSize = (int)infoParams.m_SparseHeader.grainSize.SectToBytes;
         }
 
@@ -239,7 +239,7 @@ namespace TORTEZA.VMReader
                             if (!m_bfirstGEntryInit)
                             {
                                 GrainTableEntry GDEntry = this.readGTEntry(index, m_lGDOffset);
-                                m_FirstGrainEntry = readGTEntry(index, (long)GDEntry.valueAtEntry.SectToBytes);
+                                m_FirstGrainEntry = readGTEntry(index, GDEntry.valueAtEntry.SectToBytes);
                                 m_bfirstGEntryInit = true;
                             }
 
@@ -248,10 +248,10 @@ namespace TORTEZA.VMReader
                             long addlOffEntry = m_FirstGrainEntry.EntryFileOffset + iGrainPos;
                             GrainTableEntry parsedEntry = readGTEntry(index, addlOffEntry);
 
-                            long grainEndOff = (long)parsedEntry.valueAtEntry.SectToBytes + m_iGrainSize;
+                            long grainEndOff = parsedEntry.valueAtEntry.SectToBytes + m_iGrainSize;
                             
                             
-                            long fileOffset = (long)parsedEntry.valueAtEntry.SectToBytes + iRemainder;
+                            long fileOffset = parsedEntry.valueAtEntry.SectToBytes + iRemainder;
 
                             // The request fits inside this grain. A grain never written has entry
                             // zero and is not in the file: its bytes stay zero.
@@ -285,7 +285,7 @@ namespace TORTEZA.VMReader
                                     // The next grain's entry sits 4 bytes after the current one.
                                     // Only two grains are covered, so Size must not exceed one
                                     // grain.
-                                    if (0 == nextGrainEntry.valueAtEntry.Sectors || getBuffer((long)nextGrainEntry.valueAtEntry.SectToBytes, iReadFromNextGrain,
+                                    if (0 == nextGrainEntry.valueAtEntry.Sectors || getBuffer(nextGrainEntry.valueAtEntry.SectToBytes, iReadFromNextGrain,
                                         byteArrOffset, ref p_byteArrBuf))
                                     {
                                         iRetVal = 1;

@@ -37,7 +37,7 @@ namespace TORTEZA.VMReader
 
 			try
 			{
-				ItemParams itmParams = GetItemByID( ((DriveID)p_objFileID).m_DriveIndexOrID, p_objFileID.m_FileIndexOrID );
+				ItemParams itmParams = GetItemByID( p_objFileID.m_DriveIndexOrID, p_objFileID.m_FileIndexOrID );
 
 				if( null != itmParams && null != itmParams.m_objGenericItem )
 				{
@@ -59,7 +59,7 @@ namespace TORTEZA.VMReader
 
 			try
 			{
-				ItemParams itmParams = GetItemByID( ((DriveID)p_objFolderID).m_DriveIndexOrID, p_objFolderID.m_FolderIndexOrID );
+				ItemParams itmParams = GetItemByID( p_objFolderID.m_DriveIndexOrID, p_objFolderID.m_FolderIndexOrID );
 
 				if( null != itmParams && null != itmParams.m_objGenericItem )
 				{
@@ -107,7 +107,7 @@ namespace TORTEZA.VMReader
 		
 				VMDrive curPartition = InitDriveVars(ref partInfo);
 				//For Mono Flat, there is no need to go through the Partition Information
-				curPartition.m_lPartGPos = (long)partInfo.PartStartOff.SectToBytes;
+				curPartition.m_lPartGPos = partInfo.PartStartOff.SectToBytes;
 
 				if(false == getBuffer(curPartition.m_lPartGPos, 512, out readBuffer ))
 				{		

@@ -28,7 +28,7 @@ namespace TORTEZA.VMReader
 			init(infoParams);
             // The grain directory offset and grain size are stored in bytes; a grain of 128
             // sectors gives 65536 bytes.
-            m_lGDOffset = (long)infoParams.m_SparseHeader.rgdOffset.SectToBytes;
+            m_lGDOffset = infoParams.m_SparseHeader.rgdOffset.SectToBytes;
 						
 			m_iGrainSize = (int) infoParams.m_SparseHeader.grainSize.SectToBytes;
 		}
@@ -44,7 +44,7 @@ namespace TORTEZA.VMReader
 
 			try
 			{
-				ItemParams itmParams = GetItemByID( ((DriveID)p_objFileID).m_DriveIndexOrID, p_objFileID.m_FileIndexOrID );
+				ItemParams itmParams = GetItemByID( p_objFileID.m_DriveIndexOrID, p_objFileID.m_FileIndexOrID );
 
 				if( null != itmParams && null != itmParams.m_objGenericItem )
 				{
@@ -66,7 +66,7 @@ namespace TORTEZA.VMReader
 
 			try
 			{
-				ItemParams itmParams = GetItemByID( ((DriveID)p_objFolderID).m_DriveIndexOrID, p_objFolderID.m_FolderIndexOrID );
+				ItemParams itmParams = GetItemByID( p_objFolderID.m_DriveIndexOrID, p_objFolderID.m_FolderIndexOrID );
 
 				if( null != itmParams && null != itmParams.m_objGenericItem )
 				{
@@ -133,7 +133,7 @@ namespace TORTEZA.VMReader
 				int iRemainder = 0;
 				// The partition start is turned into a grain table position plus the byte
 				// remainder inside that grain.
-				int iGtEntry = this.virtualOffToGrainPos((long)partInfo.PartStartOff.SectToBytes, out iRemainder ); 
+				int iGtEntry = this.virtualOffToGrainPos(partInfo.PartStartOff.SectToBytes, out iRemainder ); 
 	
 				curPartition.m_lPartGPos = m_fileStream.Position = m_FirstGrainEntry.EntryFileOffset + iGtEntry;
 				curPartition.m_iPartPosRem = iRemainder;
@@ -146,7 +146,7 @@ namespace TORTEZA.VMReader
 				GrainTableEntry gte1 = readGTEntry();
 					
 				//NTFS
-				if( false == this.getBuffer((long)gte1.valueAtEntry.SectToBytes + iRemainder, 512, out readBuffer ) )
+				if( false == this.getBuffer(gte1.valueAtEntry.SectToBytes + iRemainder, 512, out readBuffer ) )
 				{		
 					return retVal;
 				}
@@ -226,7 +226,7 @@ namespace TORTEZA.VMReader
 				//Initialize File streams, based on the disk Type.
 				initStreams();
 				 //For Monolithic Sparse Disk, reading data which is in the first grain(512 bytes).
-				if(getBuffer((long)m_FirstGrainEntry.valueAtEntry.SectToBytes, 512, out objBuffer))
+				if(getBuffer(m_FirstGrainEntry.valueAtEntry.SectToBytes, 512, out objBuffer))
 				{
 					//Read MBR to get partitions
 					blnSuccess = readMBR(objBuffer);

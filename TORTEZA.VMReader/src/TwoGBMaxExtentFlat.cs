@@ -25,7 +25,7 @@ namespace TORTEZA.VMReader
 			TORTEZA.SysDiskItems.SysFile result = null;
 			try
 			{
-				var itemByID = this.GetItemByID(((TORTEZA.SysDiskItems.DriveID)p_objFileID).m_DriveIndexOrID, p_objFileID.m_FileIndexOrID);
+				var itemByID = this.GetItemByID(p_objFileID.m_DriveIndexOrID, p_objFileID.m_FileIndexOrID);
 				if (itemByID != null && itemByID.m_objGenericItem != null)
 				{
 					result = (TORTEZA.SysDiskItems.SysFile)itemByID.m_objGenericItem;
@@ -44,7 +44,7 @@ namespace TORTEZA.VMReader
 			TORTEZA.SysDiskItems.Folder result = null;
 			try
 			{
-				var itemByID = this.GetItemByID(((TORTEZA.SysDiskItems.DriveID)p_objFolderID).m_DriveIndexOrID, p_objFolderID.m_FolderIndexOrID);
+				var itemByID = this.GetItemByID(p_objFolderID.m_DriveIndexOrID, p_objFolderID.m_FolderIndexOrID);
 				if (itemByID != null && itemByID.m_objGenericItem != null)
 				{
 					result = (TORTEZA.SysDiskItems.Folder)itemByID.m_objGenericItem;
@@ -80,7 +80,7 @@ namespace TORTEZA.VMReader
 			{
 				byte[] readBuffer = null;
 				var vmdrive = this.InitDriveVars(ref partInfo);
-				vmdrive.m_lPartGPos = (long)partInfo.PartStartOff.SectToBytes;
+				vmdrive.m_lPartGPos = partInfo.PartStartOff.SectToBytes;
 				if (!this.getBuffer(vmdrive.m_lPartGPos, 512, out readBuffer))
 				{
 					return result;
@@ -88,7 +88,7 @@ namespace TORTEZA.VMReader
 				var pReadStream = new System.IO.MemoryStream(readBuffer);
 				var bReader = new System.IO.BinaryReader(pReadStream);
 				var bIsDriveSupported = false;
-				if (partInfo.driveType == 7)
+				if (partInfo.driveType == (int)TORTEZA.SysDiskItems.PartType.NTFS)
 				{
 					bIsDriveSupported = this.SetDriveID(vmdrive, bIsDriveSupported);
 					pReadStream.Position = 11L;

@@ -62,7 +62,7 @@ namespace TORTEZA.VMReader
 
                 // The virtual offset of the partition start becomes a grain table position
                 // relative to the first grain table entry.
-                int iGPos = virtualOffToGrainPos((long)partInfo.PartStartOff.SectToBytes,
+                int iGPos = virtualOffToGrainPos(partInfo.PartStartOff.SectToBytes,
                     out iRemainder);
 
                 ////boot is stored in 1st grain
@@ -75,7 +75,7 @@ namespace TORTEZA.VMReader
                 GrainTableEntry GEntry = readGTEntry();
 
                 // Reads one 512-byte sector, the boot sector, from inside the grain.
-                if (getBuffer((long)GEntry.valueAtEntry.SectToBytes + iRemainder,
+                if (getBuffer(GEntry.valueAtEntry.SectToBytes + iRemainder,
                     512, out bytBootRecBuf))
                 {
                     MemoryStream objBootMemStream = new MemoryStream(bytBootRecBuf);
@@ -98,7 +98,7 @@ namespace TORTEZA.VMReader
                         vmDrive.m_lMFTClusterNo = objBinReader.ReadInt64();
 
                         // For example, cluster 786432 times 4096 bytes gives 3221225472.
-                        long lMftClustOffset = (long)((long)vmDrive.m_lMFTClusterNo *
+                        long lMftClustOffset = (vmDrive.m_lMFTClusterNo *
                             vmDrive.ClusterSize);
 
                         // The MFT is counted from the partition's place inside its grain, and

@@ -2199,10 +2199,10 @@ namespace TORTEZA.VMReader
                         SectorType grainTableOffset;
                         grainTableOffset = new SectorType();
                         grainTableOffset.Sectors = m_ExtentBReaders[iExtentIndex].ReadUInt32();
-                        m_ExtentStreams[iExtentIndex].Position = (long) grainTableOffset.SectToBytes;
+                        m_ExtentStreams[iExtentIndex].Position = grainTableOffset.SectToBytes;
                         m_FirstGrainEntry.EntryFileOffset = m_ExtentStreams[iExtentIndex].Position;
                         m_FirstGrainEntry.valueAtEntry.Sectors = m_ExtentBReaders[iExtentIndex].ReadUInt32();
-                        m_ExtentStreams[iExtentIndex].Position = (long)m_FirstGrainEntry.valueAtEntry.SectToBytes;
+                        m_ExtentStreams[iExtentIndex].Position = m_FirstGrainEntry.valueAtEntry.SectToBytes;
 
                         m_ExtentBReaders[iExtentIndex].ReadUInt64();
                         break;
