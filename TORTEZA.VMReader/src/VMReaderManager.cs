@@ -1282,7 +1282,7 @@ namespace TORTEZA.VMReader
                                 switch (attribType)
                                 {
                                     // 0x20 = 32
-                                    case 32:
+                                    case (uint)ATTRIBUTES.ATTR_LIST:
                                         memStrm.Position += 16;
                                         byte[] byteAttribList = null;
                                         Dictionary<uint,ArrayList> dictInodeToAttribTypList;
@@ -1294,7 +1294,7 @@ namespace TORTEZA.VMReader
                                         }
                                         break;
                                     // 0x10
-                                    case 16:
+                                    case (uint)ATTRIBUTES.STANDARD_INFO:
                                         if (!stanInfoAttrRead)
                                         {
                                             memStrm.Position += 16;
@@ -1306,7 +1306,7 @@ namespace TORTEZA.VMReader
                                         break;
 
                                     // 0x30 = 48
-                                    case 48:
+                                    case (uint)ATTRIBUTES.FILE_NAME:
                                         memStrm.Position += 16;
                                         bool isFnAttrRead = false;
                                         ATTR_FILENAME attrFileName;
@@ -1320,7 +1320,7 @@ namespace TORTEZA.VMReader
                                         break;
 
                                     // 0x80 = 128
-                                    case 128:
+                                    case (uint)ATTRIBUTES.DATA:
                                         if (!dataAttrRead)
                                         {
                                             readNTFSDataAttribute(ref objActualObject, memStrm, binReader, attribType, attribLength, p_VmDrive.ClusterSize);
@@ -1463,13 +1463,13 @@ namespace TORTEZA.VMReader
                         {
                             switch (attribListEntry)
                             {
-                                case 16:
+                                case (uint)ATTRIBUTES.STANDARD_INFO:
                                     copyStanInfoAttrib(ref p_objActualObject, objVMFile);
                                     break;
-                                case 48:
+                                case (uint)ATTRIBUTES.FILE_NAME:
                                     copyFileNameAttrib(ref p_objActualObject, objVMFile);
                                     break;
-                                case 128:
+                                case (uint)ATTRIBUTES.DATA:
                                     copyDataAttrib(ref p_objActualObject, objVMFile);
                                     break;
                             }
