@@ -175,9 +175,9 @@ namespace TORTEZA.VMReader
 
 					// For example, MFT cluster 4 with 8 sectors of 512 bytes gives byte offset 4 *
 					// 4096 = 16384.
-					long lMFTSeekOffeset = curPartition.m_lMFTClusterNo * curPartition.ClusterSize;
+					long lMFTSeekOffset = curPartition.m_lMFTClusterNo * curPartition.ClusterSize;
 					int iRemainder1 = 0;
-					int iGtEntry1 = this.virtualOffToGrainPos(lMFTSeekOffeset + iRemainder, out iRemainder1 );
+					int iGtEntry1 = this.virtualOffToGrainPos(lMFTSeekOffset + iRemainder, out iRemainder1 );
 					// getMFTOffset adds this to the grain: the MFT's own place inside its grain.
 					curPartition.m_iPartPosRem = iRemainder1;
 

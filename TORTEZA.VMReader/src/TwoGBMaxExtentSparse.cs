@@ -103,9 +103,9 @@ namespace TORTEZA.VMReader
 
                         // The MFT is counted from the partition's place inside its grain, and
                         // getMFTOffset adds the MFT's own place inside its grain.
-                        int iGPosMTF = this.virtualOffToGrainPos(lMftClustOffset + vmDrive.m_iPartPosRem, out iRemainder);
+                        int iGPosMFT = this.virtualOffToGrainPos(lMftClustOffset + vmDrive.m_iPartPosRem, out iRemainder);
                         vmDrive.m_iPartPosRem = iRemainder;
-                        m_fileStream.Position = vmDrive.m_lPartGPos + iGPosMTF;
+                        m_fileStream.Position = vmDrive.m_lPartGPos + iGPosMFT;
 
                         //////pick up GrainEntry of MFT                      
                         vmDrive.m_MFTGTEntry = readGTEntry();

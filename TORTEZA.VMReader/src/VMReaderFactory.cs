@@ -172,27 +172,25 @@ namespace TORTEZA.VMReader
 				}
 				else
 				{
-                    long lLargestFileSize = 0;
-					string largestExtentName = string.Empty;
+                    long lSmallestFileSize = 0;
+					string descriptorFileName = string.Empty;
 
-					lLargestFileSize = vmdkFiles[0].Length;
-					largestExtentName = vmdkFiles[0].FullName;
+					lSmallestFileSize = vmdkFiles[0].Length;
+					descriptorFileName = vmdkFiles[0].FullName;
 
 					foreach(FileInfo oExtentInfo in vmdkFiles)	// For each VMDK Files
 					{
-						// Despite the names, this keeps the smallest file, taken as the
-						// descriptor.
-						if(lLargestFileSize > oExtentInfo.Length)	// Keep the smallest file, the descriptor
+						if(lSmallestFileSize > oExtentInfo.Length)	// Keep the smallest file, the descriptor
 						{
-							lLargestFileSize = oExtentInfo.Length;
-							largestExtentName = oExtentInfo.FullName;
+							lSmallestFileSize = oExtentInfo.Length;
+							descriptorFileName = oExtentInfo.FullName;
 						}
 					}
 
 					//Read all the lines to find which is Flat Type
-					if(largestExtentName != string.Empty)
+					if(descriptorFileName != string.Empty)
 					{					
-						descFilelines = File.ReadAllLines(largestExtentName);
+						descFilelines = File.ReadAllLines(descriptorFileName);
 						blnSuccess = processDescLines(p_infoParams, descFilelines);
 					}
 					else

@@ -405,7 +405,7 @@ namespace TORTEZA.VMReader
                         {
                             objVMfile = (VMFile)currGenericItem;
 
-                            if (isSibling(objVMfile.m_arrAncestors, p_arrRelFldInodes))
+                            if (isUnderSelectedFolders(objVMfile.m_arrAncestors, p_arrRelFldInodes))
                             {
                                 bool isMatchFound = false;
                                 if (!String.IsNullOrEmpty(p_objSrchParams.m_SearchText)
@@ -468,14 +468,14 @@ namespace TORTEZA.VMReader
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool isSibling(ArrayList p_arrAncestors, ArrayList p_arrRelatedFldInodes)
+        private bool isUnderSelectedFolders(ArrayList p_arrAncestors, ArrayList p_arrRelatedFldInodes)
         {
-            bool isSibling = false;
+            bool isUnder = false;
             try
             {
                 if (null == p_arrRelatedFldInodes || p_arrRelatedFldInodes.Count == 0)
                 {
-                    isSibling = true;
+                    isUnder = true;
                 }
                 else
                 {
@@ -483,7 +483,7 @@ namespace TORTEZA.VMReader
                     {
                         if (p_arrRelatedFldInodes.Contains(ancInode))
                         {
-                            isSibling = true;
+                            isUnder = true;
                             break;
                         }
                     }
@@ -493,7 +493,7 @@ namespace TORTEZA.VMReader
             {
                 m_objLogFile.LogError("VMReaderManager", "isSibling", ex);
             }
-            return isSibling;
+            return isUnder;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -658,7 +658,7 @@ namespace TORTEZA.VMReader
                 {
                     int iStrmPosition = 0; int index = 0;
                     long fileOffset = p_objReadParams.lOffset;
-                    long hardLink = p_objReadParams.lOffset + p_objReadParams.Size;
+                    long readEnd = p_objReadParams.lOffset + p_objReadParams.Size;
                     long clusterSize = 0;
                     bytArrBuf = new byte[p_objReadParams.Size];
                     byte[] temBuffer = null;
@@ -666,14 +666,14 @@ namespace TORTEZA.VMReader
                     {
                         temBuffer = null;
                         clusterSize = (long)p_objReadParams.m_arrAllocClusters[index];
-                        if (fileOffset <= clusterSize && hardLink <= clusterSize)
+                        if (fileOffset <= clusterSize && readEnd <= clusterSize)
                         {
                             temBuffer = getBlkFrmDataRun(objDrive.m_PartStartOffset.SectToBytes,
                                 (long)p_objReadParams.m_arrStartOffsets[index], fileOffset, p_objReadParams.Size - iStrmPosition);
                             System.Array.Copy(temBuffer, 0, bytArrBuf, iStrmPosition, temBuffer.Length);
                             iStrmPosition += temBuffer.Length;
                         }
-                        else if (fileOffset < clusterSize && hardLink > clusterSize)
+                        else if (fileOffset < clusterSize && readEnd > clusterSize)
                         {
                             int iSize = (int)(clusterSize - fileOffset);
                             temBuffer = getBlkFrmDataRun(objDrive.m_PartStartOffset.SectToBytes,
@@ -682,7 +682,7 @@ namespace TORTEZA.VMReader
                             iStrmPosition += temBuffer.Length;
                         }
                         fileOffset -= clusterSize;
-                        hardLink -= clusterSize;
+                        readEnd -= clusterSize;
                         // Once a run has been read into, the next run is read from its start.
                         fileOffset = Math.Max(fileOffset, 0);
                         index++;
@@ -1915,7 +1915,7 @@ namespace TORTEZA.VMReader
             byte[] bytArrReadFile = null;
             try
             {
-                long lMftPos = long.Parse(p_VmDrive.driveID.m_DriveIndexOrID);
+                long lDriveIndex = long.Parse(p_VmDrive.driveID.m_DriveIndexOrID);
                 mftFile = getMFTFile(p_VmDrive);
                 p_VmDrive.m_objMFTFile = mftFile;
                 Int64 mftPos = 1024;
@@ -1934,7 +1934,7 @@ namespace TORTEZA.VMReader
 
                     mftPos += 1024;
 
-                    calPercentage(mftPos, mftSize, lMftPos);
+                    calPercentage(mftPos, mftSize, lDriveIndex);
                     bytArrReadFile = null;
                 }
             }
@@ -2006,28 +2006,28 @@ namespace TORTEZA.VMReader
                 int iCurrFldInode;
                 VMFile currFile;
                 VMFolder currFld;
-                foreach (GenericDiskItem txtGenericItem in p_arrGenericItems)
+                foreach (GenericDiskItem genericItem in p_arrGenericItems)
                 {
                     if (p_arrGenericItems.Count == 1)
                     {
-                        currGenericItem = (GenericDiskItem)txtGenericItem;
+                        currGenericItem = genericItem;
                         break;
                     }
                     iCurrFldInode=0;
-                    if (!txtGenericItem.m_bIsFolder)
+                    if (!genericItem.m_bIsFolder)
                     {
-                        currFile = (VMFile)txtGenericItem;
+                        currFile = (VMFile)genericItem;
                         iCurrFldInode = (int)currFile.m_dwMftParentDir;
                     }
                     else
                     {
-                        currFld = (VMFolder)txtGenericItem;
+                        currFld = (VMFolder)genericItem;
                         iCurrFldInode = (int)currFld.m_dwMftParentDir;
                     }
 
                     if (iCurrFldInode == p_ParentInode)
                     {
-                        currGenericItem = (GenericDiskItem)txtGenericItem;
+                        currGenericItem = genericItem;
                         break;
                     }
                 }
@@ -2688,7 +2688,7 @@ namespace TORTEZA.VMReader
                 if ( null != arrSelItemIds && arrSelItemIds.Count > 0)
                 {
                     mftFile = vmDrive.m_objMFTFile;
-                    long lMftPos = long.Parse(vmDrive.driveID.m_DriveIndexOrID);
+                    long lDriveIndex = long.Parse(vmDrive.driveID.m_DriveIndexOrID);
                     Int64 mftPos = 1024;
                     Int64 mftSize = mftFile.Size;
                     rdParams = new ReadParams(false, mftPos, 1024, 0, mftFile.m_arrStartOffsets, mftFile.m_arrAllocClusters, mftFile.m_objFileID);
@@ -2701,7 +2701,7 @@ namespace TORTEZA.VMReader
                             p_objSrchParams.m_uiItemCnt += processSearchItems(vmDrive, ref mftFile, bytArrReadFile, p_objSrchParams.m_objSearchParams, arrSelItemIds);
                         }
                         mftPos += 1024;
-                        calPercentage(mftPos, mftSize, lMftPos);
+                        calPercentage(mftPos, mftSize, lDriveIndex);
                     }
                 }
             }
