@@ -20,7 +20,6 @@ namespace TORTEZA.VMReader
         internal PathArgs(int InodeNo, int ParentInodeNo,VMDrive p_VmDrive,
             string p_Path,bool p_bReadInodePath)
         {
-           m_InodePath = string.Empty;
             m_InodeNo = InodeNo;    
             m_ParentInodeNo = ParentInodeNo;
             m_VmDrive = p_VmDrive;

@@ -30,7 +30,7 @@ namespace TORTEZA.VMReader
 
             m_arrStartOffsets = new System.Collections.ArrayList();
             m_arrAllocClusters = new System.Collections.ArrayList();
-            m_objFileID = new SysFileID(); ;
+            m_objFileID = new SysFileID();
         }
 
          /// <summary>

@@ -159,7 +159,6 @@ namespace TORTEZA.VMReader
                 if (readFile0Entries(fileEntryParams))
                 {
                     arrGenericItems = fileEntryParams.m_arrGenericItems;
-                    GenericDiskItem objResultSet = (GenericDiskItem)fileEntryParams.m_arrGenericItems[0];
                     foreach (GenericDiskItem currGenericItem in fileEntryParams.m_arrGenericItems)
                     {
                         if (!IsSystemFile(currGenericItem))
@@ -548,7 +547,6 @@ namespace TORTEZA.VMReader
         {
             VMFile objVmFile = null;
             ArrayList arrGenericItems = null;
-            GenericDiskItem genericItem;
             byte[] bytArrReadFile = null;
             try
             {
@@ -559,8 +557,7 @@ namespace TORTEZA.VMReader
                         m_objGuid.ToString());
                     if (readFile0Entries(fileEntryParams))
                     {
-                        genericItem = (GenericDiskItem)fileEntryParams.m_arrGenericItems[0];
-                        objVmFile = (VMFile)genericItem;
+                        objVmFile = (VMFile)fileEntryParams.m_arrGenericItems[0];
                     }
                 }
             }
@@ -1175,7 +1172,7 @@ namespace TORTEZA.VMReader
                     if (VMFileSystemFile0Sig.FILE == (VMFileSystemFile0Sig)file0Header.uiSign)
                     {
                         getDrive(p_entryParams.m_objDriveId.m_DriveIndexOrID, out p_VmDrive);
-                        dictParToFileNameAttrib = new Dictionary<uint, ATTR_FILENAME>(); ;
+                        dictParToFileNameAttrib = new Dictionary<uint, ATTR_FILENAME>();
                         /**
                          * Initializing generic items in case of readFile0Entries function
                          */
@@ -1429,7 +1426,6 @@ namespace TORTEZA.VMReader
                 standInfo.n64Modify = binReader.ReadInt64();
                 standInfo.n64Modfil = binReader.ReadInt64();
                 standInfo.n64Access = binReader.ReadInt64();
-                standInfo.dwAttributes = 0;
                 standInfo.dwAttributes = binReader.ReadUInt32();
             }
             catch (Exception ex)
@@ -2889,7 +2885,7 @@ namespace TORTEZA.VMReader
         {
             DriveCompletionInfo objDrvCmpltInfo = new DriveCompletionInfo();
             objDrvCmpltInfo.m_objDriveID = p_DriveID;
-            if (null != this.eDriveCompletion && null != eDriveCompletion)
+            if (null != this.eDriveCompletion)
             {
                 eDriveCompletion(objDrvCmpltInfo);
             }
