@@ -15,7 +15,7 @@ using Xunit;
 namespace TORTEZA.Tests
 {
     /// <summary>
-    /// Job 8: NTFS disks in VMDK images (tests/data/make-ntfs-images.sh). VMReaderFactory's key
+    /// NTFS disks in VMDK images (tests/data/make-ntfs-images.sh). VMReaderFactory's key
     /// check refuses any key it is not given, so the tests start behind it: DiskInfoParams filled
     /// as the factory fills it, then the reader type the descriptor names.
     /// </summary>
@@ -163,7 +163,7 @@ namespace TORTEZA.Tests
 
         [Theory]
         [MemberData(nameof(Kinds))]
-        public void Job8_ScanBrowseSearchReadSaveAndRestore(string[] p_strNames, string p_strType)
+        public void ScanBrowseSearchReadSaveAndRestore(string[] p_strNames, string p_strType)
         {
             DiskInfoParams objInfo;
             VMReaderManager objReader = Open(p_strNames, out objInfo);
