@@ -203,9 +203,9 @@ namespace TORTEZA.VMWareReader
             SysFile[] l_objFiles = null;
             if (FileSystemReaderLst != null)
             {
-                foreach (IFileSystemReader p_objFSReader in FileSystemReaderLst)
+                foreach (IFileSystemReader l_objFSReader in FileSystemReaderLst)
                 {
-                    l_objFiles = p_objFSReader.ReadFileNodes(p_objFileIDs);
+                    l_objFiles = l_objFSReader.ReadFileNodes(p_objFileIDs);
                     if (l_objFiles != null)
                         break;
                 }
@@ -220,9 +220,9 @@ namespace TORTEZA.VMWareReader
             bool l_blResult = false;
             SysFile l_objFile = null;
 
-            foreach (IFileSystemReader p_objFSReader in FileSystemReaderLst)
+            foreach (IFileSystemReader l_objFSReader in FileSystemReaderLst)
             {
-                l_objFolderObjs = p_objFSReader.GetFolderObjects(p_objFolderID);
+                l_objFolderObjs = l_objFSReader.GetFolderObjects(p_objFolderID);
                 if (l_objFolderObjs != null)
                     break;
             }
@@ -330,9 +330,9 @@ namespace TORTEZA.VMWareReader
             object[] l_objFolderObjs = null;
             SysFolder l_objFolder = null;
 
-            foreach (IFileSystemReader p_objFSReader in FileSystemReaderLst)
+            foreach (IFileSystemReader l_objFSReader in FileSystemReaderLst)
             {
-                l_objFolderObjs = p_objFSReader.GetFolderObjects(p_objFolderID);
+                l_objFolderObjs = l_objFSReader.GetFolderObjects(p_objFolderID);
                 if (l_objFolderObjs != null)
                     break;
             }
@@ -357,15 +357,15 @@ namespace TORTEZA.VMWareReader
         {
             bool l_blResult = false;
             m_objScanFilter = p_objScanParams.ScanFilter;
-            int l_intPartitionCount = 0;
-            foreach (IFileSystemReader p_objFSReader in FileSystemReaderLst)
+            int l_intReaderIdx = 0;
+            foreach (IFileSystemReader l_objFSReader in FileSystemReaderLst)
             {
                 if (m_objAppVar.m_blStopScan) break;
-                CurrentScanningPart = (VMwareCommonStructures.PartitionInfo)m_objAppVar.m_objReaderPartInfoLst[l_intPartitionCount];
-                VMwareCommonStructures.StreamObjects.SetFileSysReader(p_objFSReader);
-                if (p_objFSReader.NormalScan(p_objScanParams))
+                CurrentScanningPart = (VMwareCommonStructures.PartitionInfo)m_objAppVar.m_objReaderPartInfoLst[l_intReaderIdx];
+                VMwareCommonStructures.StreamObjects.SetFileSysReader(l_objFSReader);
+                if (l_objFSReader.NormalScan(p_objScanParams))
                     l_blResult = true;
-                l_intPartitionCount++;
+                l_intReaderIdx++;
             }
             return l_blResult;
         }
@@ -389,9 +389,9 @@ namespace TORTEZA.VMWareReader
                     try
                     {
                         l_objFiles = null;
-                        foreach (IFileSystemReader p_objFSReader in FileSystemReaderLst)
+                        foreach (IFileSystemReader l_objFSReader in FileSystemReaderLst)
                         {
-                            l_objFiles = p_objFSReader.GetFolderObjects(l_objFolder.FolderID);
+                            l_objFiles = l_objFSReader.GetFolderObjects(l_objFolder.FolderID);
                             if (l_objFiles != null)
                                 break;
                         }
@@ -529,7 +529,7 @@ namespace TORTEZA.VMWareReader
         {
             MemoryStream l_objMemoryStream = null;
             BinaryReader l_objBinaryReader = null;
-            IFileSystemReader p_objFSReader = null;
+            IFileSystemReader l_objFSReader = null;
             FileSystemReaderManager.FileSystemReaderManager l_objFSReaderMgr = null;
             byte[] l_objMBRSect = null;
             string strPartName = "Partition";
@@ -543,7 +543,7 @@ namespace TORTEZA.VMWareReader
                 l_objMemoryStream.Position = 446;// 0x1BE;
                 ArrayList l_objPartArr = new System.Collections.ArrayList();
                 l_objFSReaderMgr = new FileSystemReaderManager.FileSystemReaderManager();
-                for (int iCont = 0; iCont < 4; iCont++)
+                for (int l_intPartIdx = 0; l_intPartIdx < 4; l_intPartIdx++)
                 {
                     TORTEZA.VMwareCommonStructures.PartitionInfo l_objPartInfo = new VMwareCommonStructures.PartitionInfo();
                     l_objPartInfo.BootIndicator = l_objBinaryReader.ReadByte();
@@ -575,21 +575,21 @@ namespace TORTEZA.VMWareReader
                         }
                         p_objReaderParams.BootSectorBlock = GetBootSectorBlock((Int64)l_ui64Offset);
                         p_objReaderParams.PartitionStartOffset = (long)l_ui64Offset;
-                        p_objReaderParams.PartitionName = strPartName + iCont;
+                        p_objReaderParams.PartitionName = strPartName + l_intPartIdx;
 
-                        p_objFSReader = l_objFSReaderMgr.GetFileSystemReader(p_objReaderParams);
-                        if (p_objFSReader != null)
+                        l_objFSReader = l_objFSReaderMgr.GetFileSystemReader(p_objReaderParams);
+                        if (l_objFSReader != null)
                         {
-                            m_objHelper.LogDebug(p_objFSReader.GetType().ToString());
-                            p_objFSReader.eFileFoundEvent += new DelFileFound(f_objFSReader_eFileFoundEvent);
-                            p_objFSReader.eFolderFoundEvent += new DelFolderFound(f_objFSReader_eFolderFoundEvent);
-                            p_objFSReader.eGetBufferEvent += new DelGetBuffer(f_objFSReader_eGetBufferEvent);
-                            p_objFSReader.eGetActualOffset += new DelGetActualOffset(f_objFSReader_eGetActualOffset);
-                            if (p_objFSReader != null)
+                            m_objHelper.LogDebug(l_objFSReader.GetType().ToString());
+                            l_objFSReader.eFileFoundEvent += new DelFileFound(f_objFSReader_eFileFoundEvent);
+                            l_objFSReader.eFolderFoundEvent += new DelFolderFound(f_objFSReader_eFolderFoundEvent);
+                            l_objFSReader.eGetBufferEvent += new DelGetBuffer(f_objFSReader_eGetBufferEvent);
+                            l_objFSReader.eGetActualOffset += new DelGetActualOffset(f_objFSReader_eGetActualOffset);
+                            if (l_objFSReader != null)
                             {
-                                if (FileSystemReaderLst != null && !FileSystemReaderLst.Contains(p_objFSReader))
+                                if (FileSystemReaderLst != null && !FileSystemReaderLst.Contains(l_objFSReader))
                                 {
-                                    FileSystemReaderLst.Add(p_objFSReader);
+                                    FileSystemReaderLst.Add(l_objFSReader);
                                     m_objAppVar.m_objReaderPartInfoLst.Add(l_objPartInfo);
                                 }
                             }
@@ -608,19 +608,19 @@ namespace TORTEZA.VMWareReader
         {
             ulong l_ui64Offset = 0;
             int l_intGrainOff = 0;
-            int l_iRet = 0;
+            int l_i32Idx = 0;
             long l_intTableOff = 0;
             long l_i64RealoffToUse = 0;
             CurrentFileOffsets.Add(p_lngOffset - StreamObjects.GetFileSysReader().PartitionOffset);
 
             if (VMStreamObjects.GetVMReaderMgr().GetType().ToString().Contains("MonolithicSparse"))
             {
-                l_iRet = VMStreamObjects.GetVMReaderMgr().virtualOffToGrainPos((long)(CurrentScanningPart.PartStartOff.SectToBytes), out l_intGrainOff);
-                l_i64RealoffToUse = l_iRet + VMStreamObjects.GetVMReaderMgr().m_FirstGrainEntry.EntryFileOffset;
+                l_i32Idx = VMStreamObjects.GetVMReaderMgr().virtualOffToGrainPos((long)(CurrentScanningPart.PartStartOff.SectToBytes), out l_intGrainOff);
+                l_i64RealoffToUse = l_i32Idx + VMStreamObjects.GetVMReaderMgr().m_FirstGrainEntry.EntryFileOffset;
 
                 p_lngOffset -= StreamObjects.GetFileSysReader().PartitionOffset;
-                l_iRet = VMStreamObjects.GetVMReaderMgr().virtualOffToGrainPos(p_lngOffset, out l_intGrainOff);
-                l_intTableOff = l_i64RealoffToUse + l_iRet;
+                l_i32Idx = VMStreamObjects.GetVMReaderMgr().virtualOffToGrainPos(p_lngOffset, out l_intGrainOff);
+                l_intTableOff = l_i64RealoffToUse + l_i32Idx;
                 StreamObjects.GetBinReader().BaseStream.Position = l_intTableOff;
                 l_intTableOff = StreamObjects.GetBinReader().ReadUInt32();
                 l_ui64Offset = (ulong)(l_intTableOff * 512 + l_intGrainOff);
@@ -731,12 +731,12 @@ namespace TORTEZA.VMWareReader
         {
             UInt64 l_ui64Offset = 0;
             int l_intGrainOff = -1;
-            int l_iRet = 0;
+            int l_i32Idx = 0;
             Int64 l_lngTotalSize = 0;
             Int64 l_intTableOffRead = 0;
             long l_i64RealoffToUse = 0;
-            long l_CompareSize = 0;
-            int l_CompareGrainOff = 0;
+            long l_lngGrainEnd = 0;
+            int l_intSizeInGrain = 0;
             uint l_SecondEntry = 0;
             UInt64 l_ui64SecondOffset = 0;
             long l_Fillsize = 0;
@@ -772,21 +772,21 @@ namespace TORTEZA.VMWareReader
                             if (m_objAppVar.m_blStopScan)
                                 return;
 
-                            l_iRet = VMStreamObjects.GetVMReaderMgr().virtualOffToGrainPos((long)(CurrentScanningPart.PartStartOff.SectToBytes) + CurrentFileOffsets[l_intOffItr] + l_lngTotalSize - l_lngRunStart, out l_intGrainOff);
-                            l_i64RealoffToUse = l_iRet + VMStreamObjects.GetVMReaderMgr().m_FirstGrainEntry.EntryFileOffset;
+                            l_i32Idx = VMStreamObjects.GetVMReaderMgr().virtualOffToGrainPos((long)(CurrentScanningPart.PartStartOff.SectToBytes) + CurrentFileOffsets[l_intOffItr] + l_lngTotalSize - l_lngRunStart, out l_intGrainOff);
+                            l_i64RealoffToUse = l_i32Idx + VMStreamObjects.GetVMReaderMgr().m_FirstGrainEntry.EntryFileOffset;
                             StreamObjects.GetBinReader().BaseStream.Position = l_i64RealoffToUse;
                             l_intTableOffRead = StreamObjects.GetBinReader().ReadUInt32();
 
                             l_ui64Offset = (UInt64)(l_intTableOffRead * 512 + l_intGrainOff);
-                            l_CompareSize = (l_intTableOffRead * 512) + VMStreamObjects.GetVMReaderMgr().m_iGrainSize;
-                            if (l_CompareSize <= (long)(l_ui64Offset) + VMStreamObjects.GetVMReaderMgr().m_iGrainSize)
+                            l_lngGrainEnd = (l_intTableOffRead * 512) + VMStreamObjects.GetVMReaderMgr().m_iGrainSize;
+                            if (l_lngGrainEnd <= (long)(l_ui64Offset) + VMStreamObjects.GetVMReaderMgr().m_iGrainSize)
                             {
-                                l_CompareGrainOff = (int)Math.Min(l_CompareSize - (long)(l_ui64Offset), l_lngRunEnd - l_lngTotalSize);
+                                l_intSizeInGrain = (int)Math.Min(l_lngGrainEnd - (long)(l_ui64Offset), l_lngRunEnd - l_lngTotalSize);
                                 p_objFile.Offsets.Add((long)l_ui64Offset);
-                                p_objFile.Sizes.Add(l_CompareGrainOff);
-                                l_lngTotalSize += l_CompareGrainOff;
+                                p_objFile.Sizes.Add(l_intSizeInGrain);
+                                l_lngTotalSize += l_intSizeInGrain;
 
-                                l_Fillsize = VMStreamObjects.GetVMReaderMgr().m_iGrainSize - l_CompareGrainOff;
+                                l_Fillsize = VMStreamObjects.GetVMReaderMgr().m_iGrainSize - l_intSizeInGrain;
                                 if (l_lngRunEnd - l_lngTotalSize < VMStreamObjects.GetVMReaderMgr().m_iGrainSize)
                                     continue;
 
@@ -794,9 +794,9 @@ namespace TORTEZA.VMWareReader
                                 l_SecondEntry = StreamObjects.GetBinReader().ReadUInt32();
                                 l_ui64SecondOffset = (UInt64)l_SecondEntry * 512;
 
-                                l_CompareSize = (l_SecondEntry * 512L) + VMStreamObjects.GetVMReaderMgr().m_iGrainSize;
+                                l_lngGrainEnd = (l_SecondEntry * 512L) + VMStreamObjects.GetVMReaderMgr().m_iGrainSize;
                                 l_ui64Offset = l_ui64SecondOffset;
-                                l_Fillsize = (int)(l_CompareSize - (long)(l_ui64Offset));
+                                l_Fillsize = (int)(l_lngGrainEnd - (long)(l_ui64Offset));
 
                                 p_objFile.Offsets.Add((long)l_ui64SecondOffset);
                                 if (l_Fillsize == VMStreamObjects.GetVMReaderMgr().m_iGrainSize)
@@ -806,8 +806,8 @@ namespace TORTEZA.VMWareReader
                                 }
                                 else
                                 {
-                                    p_objFile.Sizes.Add(l_Fillsize - l_CompareGrainOff);
-                                    l_lngTotalSize += l_Fillsize - l_CompareGrainOff;
+                                    p_objFile.Sizes.Add(l_Fillsize - l_intSizeInGrain);
+                                    l_lngTotalSize += l_Fillsize - l_intSizeInGrain;
                                 }
                             }
                             else
