@@ -217,7 +217,6 @@ namespace TORTEZA.VMWareReader
         public bool GetFolderFiles(FolderID p_objFolderID)
         {
             object[] l_objFolderObjs = null;
-            bool l_blResult = false;
             SysFile l_objFile = null;
 
             foreach (IFileSystemReader l_objFSReader in FileSystemReaderLst)
@@ -241,8 +240,7 @@ namespace TORTEZA.VMWareReader
                     }
                 }
             }
-            l_blResult = true;
-            return l_blResult;
+            return true;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -297,7 +295,6 @@ namespace TORTEZA.VMWareReader
         [MethodImpl(MethodImplOptions.NoInlining)]
         public TORTEZA.FileSystemItems.PartitionInfo[] GetPartitions()
         {
-            TORTEZA.FileSystemItems.PartitionInfo[] l_objPartitions = null;
             List<TORTEZA.FileSystemItems.PartitionInfo> l_objPartLst = new List<TORTEZA.FileSystemItems.PartitionInfo>();
             for (int l_intPartIdx = 0; l_intPartIdx < PartInfoLst.Count; l_intPartIdx++)
             {
@@ -305,17 +302,16 @@ namespace TORTEZA.VMWareReader
                 if (l_objPartInfo.PartStartOff.Sectors == 0)
                     continue;
                 TORTEZA.FileSystemItems.PartitionInfo l_objPartition = new TORTEZA.FileSystemItems.PartitionInfo();
-                if (l_objPartInfo.driveType == 7)
+                if (l_objPartInfo.driveType == (int)TORTEZA.SysDiskItems.PartType.NTFS)
                     l_objPartition.FileSystemType = FileSystemType.NTFS;
-                if (l_objPartInfo.driveType == 11)
+                if (l_objPartInfo.driveType == (int)TORTEZA.SysDiskItems.PartType.FAT32)
                     l_objPartition.FileSystemType = FileSystemType.FAT32;
                 l_objPartition.PartitionLabel = "Partition" + l_intPartIdx;
                 l_objPartition.Offset = l_objPartInfo.PartStartOff.Sectors;
                 l_objPartition.TotalSpace = l_objPartInfo.PartSize.Sectors;
                 l_objPartLst.Add(l_objPartition);
             }
-            l_objPartitions = l_objPartLst.ToArray();
-            return l_objPartitions;
+            return l_objPartLst.ToArray();
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -373,7 +369,6 @@ namespace TORTEZA.VMWareReader
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Search(SearchReaderParams p_objSearchReaderParams)
         {
-            List<object> l_objFolders = null;
             object[] l_objFiles = null;
             DateTime l_objFileTime = DateTime.MinValue;
             SysFile l_objSysFile = null;
@@ -383,8 +378,7 @@ namespace TORTEZA.VMWareReader
                 return;
             try
             {
-                l_objFolders = p_objSearchReaderParams.FoldersToSearch;
-                foreach (SysFolder l_objFolder in l_objFolders)
+                foreach (SysFolder l_objFolder in p_objSearchReaderParams.FoldersToSearch)
                 {
                     try
                     {
@@ -532,7 +526,6 @@ namespace TORTEZA.VMWareReader
             IFileSystemReader l_objFSReader = null;
             FileSystemReaderManager.FileSystemReaderManager l_objFSReaderMgr = null;
             byte[] l_objMBRSect = null;
-            string strPartName = "Partition";
             UInt64 l_ui64Offset = 0;
 
             try
@@ -541,7 +534,6 @@ namespace TORTEZA.VMWareReader
                 l_objMemoryStream = new MemoryStream(l_objMBRSect);
                 l_objBinaryReader = new BinaryReader(l_objMemoryStream);
                 l_objMemoryStream.Position = 446;// 0x1BE;
-                ArrayList l_objPartArr = new System.Collections.ArrayList();
                 l_objFSReaderMgr = new FileSystemReaderManager.FileSystemReaderManager();
                 for (int l_intPartIdx = 0; l_intPartIdx < 4; l_intPartIdx++)
                 {
@@ -557,7 +549,6 @@ namespace TORTEZA.VMWareReader
                     PartInfoLst.Add(l_objPartInfo);
                     if (l_objPartInfo.PartStartOff.Sectors != 0)
                     {
-                        l_objPartArr.Add(l_objPartInfo);
                         if (VMStreamObjects.GetVMReaderMgr().GetType().ToString().Contains("MonolithicSparse"))
                         {
                             int l_iGrainOff = 0;
@@ -575,7 +566,7 @@ namespace TORTEZA.VMWareReader
                         }
                         p_objReaderParams.BootSectorBlock = GetBootSectorBlock((Int64)l_ui64Offset);
                         p_objReaderParams.PartitionStartOffset = (long)l_ui64Offset;
-                        p_objReaderParams.PartitionName = strPartName + l_intPartIdx;
+                        p_objReaderParams.PartitionName = "Partition" + l_intPartIdx;
 
                         l_objFSReader = l_objFSReaderMgr.GetFileSystemReader(p_objReaderParams);
                         if (l_objFSReader != null)
@@ -606,7 +597,6 @@ namespace TORTEZA.VMWareReader
         [MethodImpl(MethodImplOptions.NoInlining)]
         private Int64 f_objFSReader_eGetActualOffset(Int64 p_lngOffset)
         {
-            ulong l_ui64Offset = 0;
             int l_intGrainOff = 0;
             int l_i32Idx = 0;
             long l_intTableOff = 0;
@@ -623,9 +613,7 @@ namespace TORTEZA.VMWareReader
                 l_intTableOff = l_i64RealoffToUse + l_i32Idx;
                 StreamObjects.GetBinReader().BaseStream.Position = l_intTableOff;
                 l_intTableOff = StreamObjects.GetBinReader().ReadUInt32();
-                l_ui64Offset = (ulong)(l_intTableOff * 512 + l_intGrainOff);
-
-                return (long)l_ui64Offset;
+                return l_intTableOff * 512 + l_intGrainOff;
             }
             return p_lngOffset;
         }

@@ -14,7 +14,6 @@ namespace TORTEZA.VMWareReader
         /// </summary>
         public override IStorageReader CreateInstance(StorageParams p_objStorageParams)
         {
-            IStorageReader objStorageReader = null;
             VMwareReader objVMwareReader = null;
             
             if (p_objStorageParams!=null && p_objStorageParams.FileSystemReaderParams!=null && !string.IsNullOrEmpty(p_objStorageParams.FileSystemReaderParams.DriveFilePath))
@@ -23,8 +22,7 @@ namespace TORTEZA.VMWareReader
             }
             
             
-            objStorageReader = objVMwareReader;  
-            return objStorageReader;
+            return objVMwareReader;
         }
 
 
@@ -33,11 +31,7 @@ namespace TORTEZA.VMWareReader
         /// </summary>
         internal VMwareReader GenerateInstance(StorageParams p_objStorageParams)
         {
-            VMwareReader objVMwareReader = null;
-            
-                objVMwareReader = new VMwareReader(p_objStorageParams.FileSystemReaderParams);
-            
-            return objVMwareReader;
+            return new VMwareReader(p_objStorageParams.FileSystemReaderParams);
 
         }
 
