@@ -17,7 +17,7 @@ using Xunit;
 namespace TORTEZA.Tests
 {
     /// <summary>
-    /// Job 9: the FAT32 disk of tests/data as monolithicSparse and monolithicFlat VMDK storage.
+    /// The FAT32 disk of tests/data as monolithicSparse and monolithicFlat VMDK storage.
     /// The reader's constructor stops at the key check; the tests do the rest of it behind the check.
     /// </summary>
     public class VMwareReaderTests
